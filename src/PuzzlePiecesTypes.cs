@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Asset that holds the available puzzle piece types.
+/// </summary>
+[CreateAssetMenu]
+public class PuzzlePiecesTypes : ScriptableObject
+{
+    public PiecesTypeData[] piecesType;
+}
