@@ -1,0 +1,69 @@
+// Stand-in for the Unity engine (UnityEngine.Events): events with listeners. A listener wired as a scene wires it
+// is a serialized one, so Instantiate copies it and points it at the copy of its target.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> listeners = new List<Delegate>();
+
+        public void RemoveAllListeners() => listeners.Clear();
+
+        internal void Add(Delegate call) => listeners.Add(call);
+
+        internal void Remove(Delegate call)
+        {
+            int i = listeners.FindIndex(d => d.Equals(call));
+            if (i >= 0) listeners.RemoveAt(i);
+        }
+
+        internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            foreach (Delegate d in listeners)
+            {
+                if (d.Target is Object target && map.TryGetValue(target, out Object mapped))
+                    copy.listeners.Add(Delegate.CreateDelegate(d.GetType(), mapped, d.Method));
+                else
+                    copy.listeners.Add(d);
+            }
+            return copy;
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public UnityEvent() { }
+
+        public void AddListener(UnityAction call) => Add(call);
+
+        public void RemoveListener(UnityAction call) => Remove(call);
+
+        public void Invoke()
+        {
+            foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate d in listeners.ToArray()) ((UnityAction<T0>)d)(arg0);
+        }
+    }
+}
