@@ -3,7 +3,7 @@ using Firebase.Auth;
 using Firebase.Extensions;
 using Firebase.Firestore;
 using CalleRo.Firebase;
-using CalleRo.Belmeto.Actuality;
+using CalleRo.Actuality;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Firebase.Extensions;
 using Firebase.Firestore;
-using CalleRo.Content;
 using CalleRo.Firebase;
 using TMPro;
 using UnityEngine;
