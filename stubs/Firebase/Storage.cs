@@ -1,0 +1,97 @@
+// Stand-in for Firebase Cloud Storage (Firebase.Storage): a small working replacement keeping each object as a file
+// in a local folder (setting GAME_STORAGE_PATH, default <persistentDataPath>/firebase-storage), named by its path
+// in the bucket. The bucket named in a gs:// URL is kept in the reference's text only: all buckets share that folder.
+// GetDownloadUrlAsync answers the object's file:// URL, or fails with "Object does not exist at location.".
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace Firebase.Storage
+{
+    public sealed class FirebaseStorage
+    {
+        internal const string DefaultBucket = "default-bucket";
+        private static readonly FirebaseStorage instance = new FirebaseStorage();
+
+        private FirebaseStorage() { }
+
+        public static FirebaseStorage DefaultInstance => instance;
+
+        public StorageReference GetReference(string location) => new StorageReference(DefaultBucket, location);
+
+        public StorageReference GetReferenceFromUrl(string fullUrl)
+        {
+            if (fullUrl == null || !fullUrl.StartsWith("gs://", StringComparison.Ordinal))
+                throw new ArgumentException("The storage Uri could not be parsed: '" + fullUrl + "'");
+            string rest = fullUrl.Substring(5);
+            int slash = rest.IndexOf('/');
+            return slash < 0 ? new StorageReference(rest, "") : new StorageReference(rest.Substring(0, slash), rest.Substring(slash + 1));
+        }
+
+        internal static string Root
+        {
+            get
+            {
+                string root = Environment.GetEnvironmentVariable("GAME_STORAGE_PATH");
+                if (string.IsNullOrEmpty(root)) root = Path.Combine(Application.persistentDataPath, "firebase-storage");
+                return Path.GetFullPath(root);
+            }
+        }
+    }
+
+    public sealed class StorageMetadata
+    {
+        internal readonly string path;
+        internal readonly long sizeBytes;
+
+        internal StorageMetadata(string path, long sizeBytes)
+        {
+            this.path = path;
+            this.sizeBytes = sizeBytes;
+        }
+    }
+
+    public sealed class StorageReference
+    {
+        private readonly string bucket;
+        private readonly string path;
+
+        internal StorageReference(string bucket, string path)
+        {
+            this.bucket = bucket;
+            this.path = (path ?? "").Trim('/');
+        }
+
+        /// <summary>The object's file; refuses a path that would leave the storage folder.</summary>
+        private string FilePath
+        {
+            get
+            {
+                string root = FirebaseStorage.Root;
+                string file = Path.GetFullPath(Path.Combine(root, path));
+                if (path.Length == 0 || !file.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    throw new ArgumentException("Invalid storage object path: '" + path + "'");
+                return file;
+            }
+        }
+
+        public Task<StorageMetadata> PutBytesAsync(byte[] bytes)
+        {
+            string file = FilePath;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, bytes);
+            return Task.FromResult(new StorageMetadata(path, bytes.Length));
+        }
+
+        public Task<Uri> GetDownloadUrlAsync()
+        {
+            string file = FilePath;
+            return File.Exists(file)
+                ? Task.FromResult(new Uri(new Uri(file).AbsoluteUri))
+                : Task.FromException<Uri>(new Exception("Object does not exist at location."));
+        }
+
+        public override string ToString() => "gs://" + bucket + "/" + path;
+    }
+}
