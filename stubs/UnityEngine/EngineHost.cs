@@ -109,6 +109,7 @@ namespace UnityEngine
             Application.Reset();
             Camera.mainCamera = null;
             global::Firebase.FirebaseApp.ResetForTests();
+            Purchasing.UnityPurchasing.ResetForTests();
         }
 
         /// <summary>Feeds a key (or mouse button) to Input for the next frame: down and held during it, up after.</summary>
