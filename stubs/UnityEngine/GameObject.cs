@@ -74,6 +74,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return transform;
             var c = (Component)Activator.CreateInstance(type, true);
+            InitSerialized(c, type, 0);
             c.owner = this;
             components.Add(c);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))

@@ -152,6 +152,29 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As Unity's serializer does when it makes a component: serialized strings, arrays, lists and
+        /// [Serializable] classes are never null.</summary>
+        internal static void InitSerialized(object target, Type type, int depth)
+        {
+            if (depth > 7) return;
+            Type stopAt = typeof(Object).IsAssignableFrom(type) ? typeof(Object) : typeof(object);
+            foreach (FieldInfo f in SerializedFields(type, stopAt))
+            {
+                if (f.GetValue(target) != null) continue;
+                Type t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(target, "");
+                else if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
+                else if (!t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                    && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    object value = Activator.CreateInstance(t);
+                    InitSerialized(value, t, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         private static void CopyFields(object source, object target, Type type, Dictionary<Object, Object> map)
         {
             Type stopAt = typeof(Object).IsAssignableFrom(type) ? typeof(Object) : typeof(object);
