@@ -108,6 +108,7 @@ namespace UnityEngine
             PlayerPrefs.Clear();
             Application.Reset();
             Camera.mainCamera = null;
+            PluginsReset.ResetForTests();
         }
 
         /// <summary>Feeds a key (or mouse button) to Input for the next frame: down and held during it, up after.</summary>
