@@ -29,8 +29,8 @@ namespace Spine.Unity
 
     public class AnimationReferenceAsset : ScriptableObject
     {
-        [SerializeField] protected SkeletonDataAsset skeletonDataAsset;
-        [SerializeField] protected string animationName;
+        [SerializeField] private SkeletonDataAsset skeletonDataAsset;
+        [SerializeField] private string animationName;
         private Animation animation;
 
         /// <summary>The named animation of the skeleton data (looked up once), or null when there is none of that name.</summary>
