@@ -110,6 +110,7 @@ namespace UnityEngine
             Camera.mainCamera = null;
             global::Firebase.FirebaseApp.ResetForTests();
             Purchasing.UnityPurchasing.ResetForTests();
+            PluginsReset.ResetForTests();
         }
 
         /// <summary>Feeds a key (or mouse button) to Input for the next frame: down and held during it, up after.</summary>
