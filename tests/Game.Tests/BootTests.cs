@@ -9,7 +9,7 @@ public class BootTests
 {
     public BootTests()
     {
-        Scene.Reset();
+        Scene.Reset(booted: false);
     }
 
     [Fact]

@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using CalleRo.Firebase;
+using Firebase.Auth;
+using Firebase.Firestore;
+using Firebase.Storage;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,12 +30,21 @@ public static class Scene
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
     }
 
-    /// <summary>A fresh play session: no objects, no saved files, no signed-in user or data.</summary>
-    public static void Reset()
+    /// <summary>
+    /// A fresh start of the game: no objects, no saved files, no signed-in user or data. booted: the
+    /// Boot scene has run, so FirebaseSetup holds its handles as GameInitialization sets them.
+    /// </summary>
+    public static void Reset(bool booted = true)
     {
         EngineHost.Reset();
         if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
         Directory.CreateDirectory(DataPath);
+        Session.auth = null;
+        Session.parent = null;
+        Session.player = null;
+        FirebaseSetup.auth = booted ? FirebaseAuth.DefaultInstance : null;
+        FirebaseSetup.db = booted ? FirebaseFirestore.DefaultInstance : null;
+        FirebaseSetup.storage = booted ? FirebaseStorage.DefaultInstance : null;
     }
 
     /// <summary>An inactive root to build a scene under; activate it once its fields are set.</summary>
