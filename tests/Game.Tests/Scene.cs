@@ -45,6 +45,8 @@ public static class Scene
         FirebaseSetup.auth = booted ? FirebaseAuth.DefaultInstance : null;
         FirebaseSetup.db = booted ? FirebaseFirestore.DefaultInstance : null;
         FirebaseSetup.storage = booted ? FirebaseStorage.DefaultInstance : null;
+        Set(typeof(Purchaser), "m_StoreController", null);
+        Set(typeof(Purchaser), "m_StoreExtensionProvider", null);
     }
 
     /// <summary>An inactive root to build a scene under; activate it once its fields are set.</summary>
