@@ -1,6 +1,6 @@
 // Stand-in for the Firebase Unity SDK's core (Firebase.FirebaseApp, DependencyStatus) and its main-thread task
-// helper (Firebase.Extensions.TaskExtension): dependencies are always available here, and continuations run on the
-// engine stand-in's game loop.
+// helper (Firebase.Extensions.TaskExtension): dependencies are always available here (the check ends on a later
+// frame), and continuations run on the engine stand-in's game loop.
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -11,7 +11,14 @@ namespace Firebase
 
     public static class FirebaseApp
     {
-        public static Task<DependencyStatus> CheckAndFixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
+        /// <summary>Ends later, as the SDK's check does: the awaiting code resumes on the game loop after the
+        /// scene's Start calls (completed on the next frame's loop, continuations posted to the frame after).</summary>
+        public static Task<DependencyStatus> CheckAndFixDependenciesAsync()
+        {
+            var check = new TaskCompletionSource<DependencyStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EngineHost.Post(() => check.SetResult(DependencyStatus.Available));
+            return check.Task;
+        }
 
         /// <summary>Clears the in-memory Firebase state (Firestore documents, Auth users, current user, reset mails);
         /// called from EngineHost.Reset. Storage files stay in their folder.</summary>
