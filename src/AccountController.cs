@@ -351,8 +351,8 @@ public class AccountController : MonoBehaviour
         mail.Subject = "Confirmation d'inscription !";
         mail.Body = "Merci pour votre inscription à l'application CalleRo.";
            
-        System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient("smtp.gmail.com");
-        smtpClient.Port = 587;
+        System.Net.Mail.SmtpClient smtpClient = new System.Net.Mail.SmtpClient(System.Environment.GetEnvironmentVariable("GAME_SMTP_HOST") ?? "smtp.gmail.com");
+        smtpClient.Port = int.Parse(System.Environment.GetEnvironmentVariable("GAME_SMTP_PORT") ?? "587");
         smtpClient.Credentials = new System.Net.NetworkCredential("noreply@mailer.example", "SMTP_PASSWORD_PLACEHOLDER");
         smtpClient.EnableSsl = true;
         smtpClient.Send(mail);
