@@ -88,13 +88,13 @@ public class UnlockQuiz : MonoBehaviour
                 currentPrice = 2500;
                 break;
         }
+        SetupUnlockPanel(currentPrice, name_quiz, img_quiz);
         if (Session.player.Money < currentPrice)
         {
             unlockPanel.SetActive(false);
             notEnoughMoneyPanel.SetActive(true);
             gameObject.SetActive(true);
         }
-        SetupUnlockPanel(currentPrice, name_quiz, img_quiz);
     }
 
     public void Unlock()
