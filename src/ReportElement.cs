@@ -42,9 +42,8 @@ public class ReportElement : MonoBehaviour
 				documentSnapshot.ToDictionary().TryGetValue("point", out var val);
 				player = val != null && System.Convert.ToInt32(val) > player ? System.Convert.ToInt32(val) : player;
 			}
-			percentage_sum += ((float)player / max) * 100;
-			if (percentage_sum >= 0 && percentage_sum <= 100) nb_quiz++;
-			else percentage_sum = 100;
+			float quizPercentage = ((float)player / max) * 100;
+			if (quizPercentage >= 0 && quizPercentage <= 100) { percentage_sum += quizPercentage; nb_quiz++; }
 		}
 	}
 
