@@ -11,6 +11,7 @@ public class CustomAudioSource : MonoBehaviour
     private AudioStrategy audioStrategy;
 
     private AudioSource audioSource;
+    private System.Action listen;
 
     void Start()
     {
@@ -19,7 +20,7 @@ public class CustomAudioSource : MonoBehaviour
 
         // Listens again whenever the strategy reconnects, and also right away for the current
         // state.
-        audioStrategy.EventConnecting(() =>
+        audioStrategy.EventConnecting(listen = () =>
         {
             audioStrategy.Listen(audioSource);
         });
@@ -29,12 +30,7 @@ public class CustomAudioSource : MonoBehaviour
 
     private void OnDestroy()
     {
-        audioStrategy.EventDisconnecting(
-            () =>
-            {
-                audioStrategy.Listen(audioSource);
-            }
-            );
+        audioStrategy.EventDisconnecting(listen);
     }
 
 }
