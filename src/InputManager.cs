@@ -15,7 +15,7 @@ public class InputManager : MonoBehaviour
     /// </summary>
     private List<Button> activeBackButtons;
 
-    private void Start()
+    private void Awake()
     {
         ServiceLocator.AddService<InputManager>(this.gameObject);
     }
