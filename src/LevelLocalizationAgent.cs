@@ -49,7 +49,7 @@ public class LevelLocalizationAgent : MonoBehaviour
         SetText();
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         languageManager.LanguageChanged -= OnLanguageChanged;
     }

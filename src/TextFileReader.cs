@@ -42,7 +42,7 @@ public class TextFileReader : MonoBehaviour
         SetText();
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         if (languageManager)
         {
