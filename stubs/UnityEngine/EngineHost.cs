@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: what Unity does between frames, driven by the host's part (the
 // start example or a test). Step runs one frame at a fixed 1/60 s; RunUntil steps frames until a condition holds;
-// Reset gives a fresh play session; PressKey feeds Input for one frame.
+// Reset gives a fresh play session; PressKey feeds Input for one frame; MoveMouse moves the pointer.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -115,6 +115,9 @@ namespace UnityEngine
 
         /// <summary>Feeds a key (or mouse button) to Input for the next frame: down and held during it, up after.</summary>
         public static void PressKey(KeyCode key) => Input.Press(key);
+
+        /// <summary>Moves the mouse pointer (Input.mousePosition) to a screen position.</summary>
+        public static void MoveMouse(Vector3 position) => Input.mousePosition = position;
 
         internal static void EnsureContext()
         {
