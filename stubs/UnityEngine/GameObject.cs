@@ -136,14 +136,14 @@ namespace UnityEngine
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
+        /// <summary>As Unity does: the object itself is always searched, its children only when active.</summary>
         public T GetComponentInChildren<T>()
         {
-            if (!owner.activeInHierarchy) return default;
             T found = owner.GetComponent<T>();
-            if (found != null) return found;
+            if (found != null || !owner.activeInHierarchy) return found;
             foreach (Transform child in owner.transform.children)
             {
-                found = child.GetComponentInChildren<T>();
+                found = child.owner.activeInHierarchy ? child.GetComponentInChildren<T>() : default;
                 if (found != null) return found;
             }
             return default;
