@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.JsonUtility): Unity's rules (public and [SerializeField] fields of
 // [Serializable] types, no properties, no dictionaries or engine objects, absent fields keep their defaults, lists
-// replaced), handed on to Newtonsoft.Json.
+// replaced; objects are made without calling a constructor when they have no parameterless one, and after reading
+// a null or absent string, array, list or [Serializable] class field holds an empty one), handed on to Newtonsoft.Json.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,13 @@ namespace UnityEngine
                     .Reverse()
                     .Cast<MemberInfo>()
                     .ToList();
+            }
+
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface) contract.DefaultCreator = () => Object.NewSerialized(objectType);
+                return contract;
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
@@ -60,8 +68,9 @@ namespace UnityEngine
         private static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            object target = Activator.CreateInstance(type, true);
+            object target = Object.NewSerialized(type);
             FromJsonOverwrite(json, target);
+            Object.InitSerialized(target, type, 0);
             return target;
         }
 

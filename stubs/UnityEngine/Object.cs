@@ -166,14 +166,19 @@ namespace UnityEngine
                 else if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
                 else if (!t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
-                    && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition && t.GetConstructor(Type.EmptyTypes) != null)
+                    && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition)
                 {
-                    object value = Activator.CreateInstance(t);
+                    object value = NewSerialized(t);
                     InitSerialized(value, t, depth + 1);
                     f.SetValue(target, value);
                 }
             }
         }
+
+        /// <summary>An instance as Unity's serializer makes one: by its parameterless constructor, else without one.</summary>
+        internal static object NewSerialized(Type t) =>
+            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         private static void CopyFields(object source, object target, Type type, Dictionary<Object, Object> map)
         {
