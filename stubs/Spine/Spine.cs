@@ -120,6 +120,10 @@ namespace Spine
                 this.attachment = attachment;
             }
 
+            public int SlotIndex => slotIndex;
+            public string Name => name;
+            public Attachment Attachment => attachment;
+
             public override string ToString() => slotIndex + ":" + name + "=" + attachment;
         }
     }
