@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's static services: Time (fixed 1/60 s frames), Debug (standard output and
 // Application.logMessageReceived), Application, PlayerPrefs (kept in a file under persistentDataPath), Screen,
-// Cursor and Input (keys and mouse buttons fed by EngineHost.PressKey).
+// Cursor and Input (keys and mouse buttons fed by EngineHost.PressKey, pointer and wheel by MoveMouse/ScrollWheel).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -206,7 +206,9 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) => touches[index];
 
-        public static float GetAxis(string axisName) => 0f;
+        private static float wheel, fedWheel;
+
+        public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? wheel : 0f;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
@@ -222,10 +224,14 @@ namespace UnityEngine
 
         internal static void Press(KeyCode key) => fed.Add(key);
 
+        internal static void Scroll(float amount) => fedWheel += amount;
+
         internal static void BeginFrame()
         {
             held = new HashSet<KeyCode>(fed);
             fed.Clear();
+            wheel = fedWheel;
+            fedWheel = 0f;
         }
 
         internal static void EndFrame() => previous = held;
@@ -236,6 +242,7 @@ namespace UnityEngine
             held = new HashSet<KeyCode>();
             previous = new HashSet<KeyCode>();
             mousePosition = Vector3.zero;
+            wheel = fedWheel = 0f;
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's player loop: what Unity does between frames, driven by the host's part (the
 // start example or a test). Step runs one frame at a fixed 1/60 s; RunUntil steps frames until a condition holds;
-// Reset gives a fresh play session; PressKey feeds Input for one frame.
+// Reset gives a fresh play session; PressKey feeds Input for one frame; MoveMouse and ScrollWheel move the pointer
+// and turn the wheel.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -115,6 +116,12 @@ namespace UnityEngine
 
         /// <summary>Feeds a key (or mouse button) to Input for the next frame: down and held during it, up after.</summary>
         public static void PressKey(KeyCode key) => Input.Press(key);
+
+        /// <summary>Moves the mouse pointer to this screen position (pixels from the bottom left).</summary>
+        public static void MoveMouse(Vector3 position) => Input.mousePosition = position;
+
+        /// <summary>Turns the mouse wheel by this amount ("Mouse ScrollWheel" axis) for the next frame.</summary>
+        public static void ScrollWheel(float amount) => Input.Scroll(amount);
 
         internal static void EnsureContext()
         {
