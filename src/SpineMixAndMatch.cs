@@ -63,5 +63,7 @@ public class SpineMixAndMatch : MonoBehaviour
     {
         var attachments = source.Attachments;
         var toSkinAttachments = destination.Attachments;
+        foreach (var entry in attachments)
+            destination.SetAttachment(entry.SlotIndex, entry.Name, entry.Attachment);
     }
 }
