@@ -96,7 +96,6 @@ public class CharacterController : MonoBehaviour
         Material initialMaterial = skeleton.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial;
 
         skeleton.CustomMaterialOverride[initialMaterial] = material;
-        skeleton.CustomMaterialOverride.Remove(initialMaterial);
     }
 
 
