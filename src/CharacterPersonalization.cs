@@ -43,6 +43,7 @@ public class CharacterPersonalization : PersonalizationBase
     public override void Quit()
     {
         base.Quit();
+        LoadLocked();
         RebuildCharacter();
     }
 
