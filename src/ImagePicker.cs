@@ -40,6 +40,7 @@ public class ImagePicker : MonoBehaviour
             {
                 Debug.Log("Request for gallery access finished.");
                 Debug.Log("Gallery access status: " + result.AccessStatus.ToString());
+                GetImageFromGallery();
             });
 
         if (readAccessStatus == GalleryAccessStatus.Allowed)
@@ -66,6 +67,7 @@ public class ImagePicker : MonoBehaviour
             {
                 Debug.Log("Request for camera access finished.");
                 Debug.Log("Camera access status: " + result.AccessStatus.ToString());
+                GetImageFromCamera();
             });
 
         if (cameraAccessStatus == CameraAccessStatus.Allowed)
