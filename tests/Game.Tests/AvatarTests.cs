@@ -17,7 +17,7 @@ using Kind = PersonalizationBase.Type;
 /// The parts of the Menu scene the avatar, room and profile picture jobs use, built as the scene joins
 /// them, and a child made and selected as PlayerCreator and AccountController do.
 /// </summary>
-internal sealed class MenuScene
+internal sealed class AvatarScene
 {
     public readonly GameObject Root = Scene.Root("Menu");
     public readonly GameObject Prefabs = Scene.Root("Prefabs");
@@ -37,7 +37,7 @@ internal sealed class MenuScene
         public override Material PrimaryMaterial => primary;
     }
 
-    public MenuScene()
+    public AvatarScene()
     {
         PanelDictionnary = Scene.Child<PanelDictionnary>(Root, "Panels");
         Scene.Set(PanelDictionnary, "panels", Panels);
@@ -97,7 +97,7 @@ internal sealed class MenuScene
     }
 
     /// <summary>The hall of the house, its personalization and the main menu's camera switch.</summary>
-    public MenuScene WithHall()
+    public AvatarScene WithHall()
     {
         GameObject rooms = Scene.Child(Root, "Rooms");
         FadeEffect hall = Scene.Child(rooms, "hall").AddComponent<FadeEffect>();
@@ -280,12 +280,12 @@ public class AvatarTests
     [Fact]
     public void ChoosingAndBuyingAvatarItemsChangesTheLookAndSavesIt()
     {
-        var menu = new MenuScene();
+        var menu = new AvatarScene();
         menu.Start();
         Child child = menu.NewChild(0);
-        string hair = MenuScene.Key(child.infoPlayer.character.selectedElements, "hair");
+        string hair = AvatarScene.Key(child.infoPlayer.character.selectedElements, "hair");
         Assert.Contains(hair, new[] { "brown", "black" });
-        Assert.Equal("dress", MenuScene.Key(child.infoPlayer.character.selectedElements, "outfit"));
+        Assert.Equal("dress", AvatarScene.Key(child.infoPlayer.character.selectedElements, "outfit"));
 
         menu.Select(child);
         Assert.Equal(hair + "_dress", menu.Material);
@@ -293,88 +293,88 @@ public class AvatarTests
         Assert.Equal("hair-kid", menu.Shown(1));
 
         string other = hair == "brown" ? "black" : "brown";
-        MenuScene.OpenType(menu.Avatar, "hair");
-        MenuScene.ChoiceToggle(menu.Avatar, other).isOn = true;
+        AvatarScene.OpenType(menu.Avatar, "hair");
+        AvatarScene.ChoiceToggle(menu.Avatar, other).isOn = true;
         Assert.Equal(other + "_dress", menu.Material);
 
-        MenuScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
-        Assert.True(MenuScene.Popup(menu.Avatar, "BuyPopup"));
+        AvatarScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
+        Assert.True(AvatarScene.Popup(menu.Avatar, "BuyPopup"));
         Assert.Equal("1500", Scene.Get<TextMeshProUGUI>(menu.Avatar, "BuyPrice").text);
-        MenuScene.Press(menu.Avatar, "YesButton");
+        AvatarScene.Press(menu.Avatar, "YesButton");
         Assert.Equal("blond_dress", menu.Material);
         Assert.Equal(3500, Session.player.Money);
-        Assert.True(EngineHost.RunUntil(() => MenuScene.Money(child.Id_joueur) == 3500, 1));
-        Assert.False(MenuScene.Locked(MenuScene.Info(child.Id_joueur), "character", "blond"));
-        Assert.True(MenuScene.Locked(MenuScene.Info(child.Id_joueur), "character", "red"));
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Money(child.Id_joueur) == 3500, 1));
+        Assert.False(AvatarScene.Locked(AvatarScene.Info(child.Id_joueur), "character", "blond"));
+        Assert.True(AvatarScene.Locked(AvatarScene.Info(child.Id_joueur), "character", "red"));
 
-        MenuScene.Press(menu.Avatar, "Validate");
-        Assert.True(EngineHost.RunUntil(() => MenuScene.Key(MenuScene.Info(child.Id_joueur).character.selectedElements, "hair") == "blond", 1));
+        AvatarScene.Press(menu.Avatar, "Validate");
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Key(AvatarScene.Info(child.Id_joueur).character.selectedElements, "hair") == "blond", 1));
     }
 
     [Fact]
     public void AnItemCostingTheWholeBalanceIsBoughtAndOneCostingMoreIsRefused()
     {
-        var menu = new MenuScene();
+        var menu = new AvatarScene();
         menu.Start();
         Child child = menu.NewChild(1);
         menu.Select(child);
-        MenuScene.OpenType(menu.Avatar, "hair");
-        MenuScene.ChoiceToggle(menu.Avatar, "red").isOn = true;
-        MenuScene.Press(menu.Avatar, "YesButton");
-        MenuScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
-        MenuScene.Press(menu.Avatar, "YesButton");
+        AvatarScene.OpenType(menu.Avatar, "hair");
+        AvatarScene.ChoiceToggle(menu.Avatar, "red").isOn = true;
+        AvatarScene.Press(menu.Avatar, "YesButton");
+        AvatarScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
+        AvatarScene.Press(menu.Avatar, "YesButton");
         Assert.Equal(0, Session.player.Money);
         Assert.Equal("blond_dress", menu.Material);
-        Assert.True(EngineHost.RunUntil(() => MenuScene.Money(child.Id_joueur) == 0, 1));
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Money(child.Id_joueur) == 0, 1));
 
-        MenuScene.OpenType(menu.Avatar, "outfit");
-        MenuScene.ChoiceToggle(menu.Avatar, "cape").isOn = true;
-        MenuScene.Press(menu.Avatar, "YesButton");
-        Assert.True(MenuScene.Popup(menu.Avatar, "NotEnoughMoneyPopup"));
+        AvatarScene.OpenType(menu.Avatar, "outfit");
+        AvatarScene.ChoiceToggle(menu.Avatar, "cape").isOn = true;
+        AvatarScene.Press(menu.Avatar, "YesButton");
+        Assert.True(AvatarScene.Popup(menu.Avatar, "NotEnoughMoneyPopup"));
         menu.PanelDictionnary.Close();
-        MenuScene.Press(menu.Avatar, "NoButton");
+        AvatarScene.Press(menu.Avatar, "NoButton");
         Assert.Equal(0, Session.player.Money);
         Assert.Equal("blond_dress", menu.Material);
-        Assert.True(MenuScene.ChoiceToggle(menu.Avatar, "dress").isOn);
-        Assert.True(MenuScene.ChoiceToggle(menu.Avatar, "cape").transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(AvatarScene.ChoiceToggle(menu.Avatar, "dress").isOn);
+        Assert.True(AvatarScene.ChoiceToggle(menu.Avatar, "cape").transform.GetChild(0).gameObject.activeSelf);
         EngineHost.Step();
-        Assert.Equal(0, MenuScene.Money(child.Id_joueur));
-        Assert.True(MenuScene.Locked(MenuScene.Info(child.Id_joueur), "character", "cape"));
+        Assert.Equal(0, AvatarScene.Money(child.Id_joueur));
+        Assert.True(AvatarScene.Locked(AvatarScene.Info(child.Id_joueur), "character", "cape"));
     }
 
     [Fact]
     public void QuittingRestoresTheValidatedLookButKeepsBoughtItemsUnlockedForTheNextSession()
     {
-        var menu = new MenuScene();
+        var menu = new AvatarScene();
         menu.Start();
         Child child = menu.NewChild(0);
         menu.Select(child);
-        string hair = MenuScene.Key(child.infoPlayer.character.selectedElements, "hair");
-        MenuScene.OpenType(menu.Avatar, "hair");
-        MenuScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
-        MenuScene.Press(menu.Avatar, "YesButton");
+        string hair = AvatarScene.Key(child.infoPlayer.character.selectedElements, "hair");
+        AvatarScene.OpenType(menu.Avatar, "hair");
+        AvatarScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
+        AvatarScene.Press(menu.Avatar, "YesButton");
         Assert.Equal("blond_dress", menu.Material);
 
         menu.Avatar.Quit();
         Assert.Equal(hair + "_dress", menu.Material);
-        MenuScene.OpenType(menu.Avatar, "hair");
-        Assert.False(MenuScene.ChoiceToggle(menu.Avatar, "blond").transform.GetChild(0).gameObject.activeSelf);
-        Assert.True(MenuScene.ChoiceToggle(menu.Avatar, "red").transform.GetChild(0).gameObject.activeSelf);
+        AvatarScene.OpenType(menu.Avatar, "hair");
+        Assert.False(AvatarScene.ChoiceToggle(menu.Avatar, "blond").transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(AvatarScene.ChoiceToggle(menu.Avatar, "red").transform.GetChild(0).gameObject.activeSelf);
 
         UnityEngine.Object.Destroy(menu.Root);
-        var next = new MenuScene();
+        var next = new AvatarScene();
         next.Start();
-        next.Select(MenuScene.Load(child.Id_joueur));
+        next.Select(AvatarScene.Load(child.Id_joueur));
         Assert.Equal(hair + "_dress", next.Material);
-        MenuScene.OpenType(next.Avatar, "hair");
-        Assert.False(MenuScene.ChoiceToggle(next.Avatar, "blond").transform.GetChild(0).gameObject.activeSelf);
-        Assert.True(MenuScene.ChoiceToggle(next.Avatar, "red").transform.GetChild(0).gameObject.activeSelf);
+        AvatarScene.OpenType(next.Avatar, "hair");
+        Assert.False(AvatarScene.ChoiceToggle(next.Avatar, "blond").transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(AvatarScene.ChoiceToggle(next.Avatar, "red").transform.GetChild(0).gameObject.activeSelf);
     }
 
     [Fact]
     public void RoomObjectsAreToggledBoughtAndSavedFromTheHouse()
     {
-        var menu = new MenuScene().WithHall();
+        var menu = new AvatarScene().WithHall();
         menu.Start();
         Child child = menu.NewChild(1);
         menu.Select(child);
@@ -387,25 +387,25 @@ public class AvatarTests
         Assert.Same(Camera.main, house.worldCamera);
         Assert.True(house.GetComponent<CanvasScaler>().enabled);
         Assert.False(menu.Root.transform.Find("Rooms/bedroom").gameObject.activeSelf);
-        MenuScene.OpenType(menu.Hall, "decoration");
-        MenuScene.ChoiceToggle(menu.Hall, "lamp").isOn = true;
-        MenuScene.ChoiceToggle(menu.Hall, "plant").isOn = false;
+        AvatarScene.OpenType(menu.Hall, "decoration");
+        AvatarScene.ChoiceToggle(menu.Hall, "lamp").isOn = true;
+        AvatarScene.ChoiceToggle(menu.Hall, "plant").isOn = false;
         Assert.True(Thing("decoration/lamp").activeSelf);
         Assert.False(Thing("decoration/plant").activeSelf);
-        MenuScene.OpenType(menu.Hall, "bed");
-        MenuScene.ChoiceToggle(menu.Hall, "bed_red").isOn = true;
-        MenuScene.Press(menu.Hall, "YesButton");
+        AvatarScene.OpenType(menu.Hall, "bed");
+        AvatarScene.ChoiceToggle(menu.Hall, "bed_red").isOn = true;
+        AvatarScene.Press(menu.Hall, "YesButton");
         Assert.True(Thing("bed/bed_red").activeSelf);
         Assert.False(Thing("bed/bed_blue").activeSelf);
-        MenuScene.Press(menu.Hall, "Validate");
+        AvatarScene.Press(menu.Hall, "Validate");
 
-        Assert.True(EngineHost.RunUntil(() => MenuScene.Money(child.Id_joueur) == 1500, 1));
-        PlayerInfo saved = MenuScene.Info(child.Id_joueur);
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Money(child.Id_joueur) == 1500, 1));
+        PlayerInfo saved = AvatarScene.Info(child.Id_joueur);
         PersonalizationBase.SelectedElement[] hall = saved.rooms.Single(r => r.roomName == "hall").selectedElements;
-        Assert.Equal("bed_red", MenuScene.Key(hall, "bed"));
-        Assert.Equal("lamp", MenuScene.Key(hall, "decoration"));
-        Assert.False(MenuScene.Locked(saved, "hall_lock", "bed_red"));
-        Assert.True(MenuScene.Locked(saved, "hall_lock", "poster"));
+        Assert.Equal("bed_red", AvatarScene.Key(hall, "bed"));
+        Assert.Equal("lamp", AvatarScene.Key(hall, "decoration"));
+        Assert.False(AvatarScene.Locked(saved, "hall_lock", "bed_red"));
+        Assert.True(AvatarScene.Locked(saved, "hall_lock", "poster"));
 
         menu.MainMenu.CameraBack();
         Assert.Same(Scene.Get<Camera>(menu.MainMenu, "personalizationCamera"), house.worldCamera);

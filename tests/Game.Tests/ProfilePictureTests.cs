@@ -7,7 +7,7 @@ using Xunit;
 
 public class ProfilePictureTests : IDisposable
 {
-    private readonly MenuScene menu;
+    private readonly AvatarScene menu;
     private readonly ImagePicker picker;
     private readonly ImageEditor editor;
     private readonly ProfilePictureDisplay display;
@@ -20,7 +20,7 @@ public class ProfilePictureTests : IDisposable
     public ProfilePictureTests()
     {
         Scene.Reset();
-        menu = new MenuScene();
+        menu = new AvatarScene();
         GameObject ui = Scene.Child(menu.Root, "UI");
         profile = menu.Panel(ui, "Profile");
         display = Scene.Child<Image>(profile.gameObject, "ProfilePicture").gameObject.AddComponent<ProfilePictureDisplay>();
@@ -112,8 +112,8 @@ public class ProfilePictureTests : IDisposable
         Assert.Equal(1.5f, picture.transform.localScale.x);
         Scene.Get<Button>(editor, "cropButton").onClick.Invoke();
 
-        Assert.True(EngineHost.RunUntil(() => MenuScene.Doc(child.Id_joueur)["default_PI"] is false && profile.gameObject.activeSelf, 1));
-        Texture2D saved = ImageUtility.BytesStringToTexture2D(MenuScene.Info(child.Id_joueur).profile_picture);
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Doc(child.Id_joueur)["default_PI"] is false && profile.gameObject.activeSelf, 1));
+        Texture2D saved = ImageUtility.BytesStringToTexture2D(AvatarScene.Info(child.Id_joueur).profile_picture);
         Assert.Equal((200, 200), (saved.width, saved.height));
         Assert.True(Red(saved, 72, 100));
         Assert.False(Red(saved, 88, 100));
@@ -133,7 +133,7 @@ public class ProfilePictureTests : IDisposable
         Assert.True(EngineHost.RunUntil(() => profile.gameObject.activeSelf && !editing.gameObject.activeSelf, 1));
         Assert.Null(picture.sprite);
         Assert.True(Session.player.Default_PI);
-        Assert.Equal(avatarPicture, MenuScene.Info(child.Id_joueur).profile_picture);
+        Assert.Equal(avatarPicture, AvatarScene.Info(child.Id_joueur).profile_picture);
 
         Environment.SetEnvironmentVariable("GAME_PICKED_IMAGE", Path.Combine(Scene.DataPath, "missing.png"));
         Assert.False(Pick("Gallerie"));
