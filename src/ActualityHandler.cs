@@ -203,9 +203,9 @@ public class ActualityHandler : MonoBehaviour
                 string IntroPDFURL = "";
 
                 quizDico.TryGetValue("introPDF", out object pdfIntroObject);
-                quizDico.TryGetValue("introPDFUrl", out object introPDFURL);
+                quizDico.TryGetValue("introPDFURL", out object introPDFURL);
                 
-                // An introPDF storage entry wins over a plain introPDFUrl; with neither, urlpdf is
+                // An introPDF storage entry wins over a plain introPDFURL; with neither, urlpdf is
                 // not set.
                 if (pdfIntroObject != null)
                 {

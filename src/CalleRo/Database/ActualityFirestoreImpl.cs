@@ -56,7 +56,7 @@ namespace CalleRo.Database
                     var isAvailable = (bool)news["gameIsAvailableForKids"];
 
                     var medias = (List<object>)news["gameIntroMediaFiles"]; //liste de media quon peut retrouver depuis firebase (objet content title img etc)
-                    var webUrl = news["introPDFUrl"].ToString();
+                    var webUrl = news["introPDFURL"].ToString();
 
                     var coverDic = (Dictionary<string, object>)news["coverImage"];
                     
