@@ -49,7 +49,7 @@ public class Contact : MonoBehaviour
         messageInputfield.characterLimit = maxChar;
         messageInputfield.onValueChanged.AddListener((string a)=> { charLeftText.text = CharLeftCount.ToString(); });
 
-        emailRegex.RegexMatch += () => { invalidEmailText.gameObject.SetActive(true); };
+        emailRegex.RegexUnmatch += () => { invalidEmailText.gameObject.SetActive(true); };
     }
 
 
