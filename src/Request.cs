@@ -378,6 +378,7 @@ public class Request : MonoBehaviour
     /// </summary>
     private void TreatResponse()
     {
+        UnityWebRequest answered = uwr;
         Debug.Log(uwr.responseCode);
         // Connection errors go to the network error dialog unless the session is offline; HTTP and
         // protocol errors go through the configured response codes.
@@ -412,9 +413,9 @@ public class Request : MonoBehaviour
         if (loadingPanel)
             loadingPanel.SetActive(false);
 
-        // uwr is disposed after every response, so it cannot be read again until it is prepared
-        // anew.
-        uwr.Dispose();
+        // The answered request is disposed after every response (a listener may have prepared and
+        // sent a new one meanwhile), so it cannot be read again until it is prepared anew.
+        answered.Dispose();
     }
 
     /// <summary>
