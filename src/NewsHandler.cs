@@ -82,11 +82,11 @@ public class NewsHandler : AInfoElementHandler
 
     public void CheckBirthday()
     {
-        // Compares UTC today with the birthday date, so both the year and the day must match.
+        // Compares UTC today's day and month with the birthday's.
         DateTime today = DateTime.UtcNow.Date;
         DateTime birthday = Session.player.GetBirthdayDate();
 
-        if (today.CompareTo(birthday) == 0)
+        if (today.Month == birthday.Month && today.Day == birthday.Day)
         {
             birthdayObject.SetActive(true);
             Debug.Log("Happy Birthday !");
