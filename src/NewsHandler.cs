@@ -100,7 +100,7 @@ public class NewsHandler : AInfoElementHandler
                         "Happy Birthday !",
                         "",
                         "http://kefisrael.com/2011/03/10/comment-fete-t-on-les-anniversaires-en-israel/"
-                    );
+                    ) { date_debut_actu = today.ToString("yyyy-MM-dd"), date_fin_actu = today.ToString("yyyy-MM-dd") };
             }
 
             news.Add(birthdayNews);
