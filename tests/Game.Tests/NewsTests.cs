@@ -137,6 +137,11 @@ public class NewsTests : IDisposable
         news.CheckBirthday();
         Assert.True(Scene.Get<GameObject>(news, "birthdayObject").activeSelf);
         Assert.True(EngineHost.RunUntil(() => Text(news) == "Happy Birthday !", 5f));
+        Scene.Get<Button>(news, "button").onClick.Invoke();
+        Assert.Equal("Happy Birthday !", Scene.Get<TextMeshProUGUI>(news, "detailsTitleText").text);
+        Assert.Equal(DateTime.UtcNow.Date.ToShortDateString(), Scene.Get<TextMeshProUGUI>(news, "detailsDateText").text);
+        Scene.Get<Button>(news, "openUrlButton").onClick.Invoke();
+        Assert.Contains(log, l => l.StartsWith("Application.OpenURL: http://kefisrael.com/"));
     }
 
     [Fact]
@@ -145,6 +150,7 @@ public class NewsTests : IDisposable
         using var backend = Backend();
         backend.SetItems("pubs", Pub("En cours", -1, 1), Pub("Finie hier", -5, -1), Pub("Demain", 1, 3), Pub("Depuis ce matin", 0, 7));
         GameObject root = Scene.Root("Menu");
+        MenuParts.Language(root);
         MenuParts.ErrorDialog(root);
         PubHandler pubs = Banner<PubHandler>(root, "pubs");
         root.SetActive(true);
