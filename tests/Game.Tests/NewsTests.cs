@@ -56,18 +56,17 @@ public class NewsTests : IDisposable
         handler.CheckNews();
         var pages = Scene.Get<List<GameObject>>(handler, "panelsFromPool");
         Assert.True(EngineHost.RunUntil(() => pages.Count == 2 && !Scene.Get<GameObject>(handler, "loadingActuality").activeSelf, 5f));
-        Assert.Equal(Title(pages[0]), Page(pages));
+        Assert.Equal("Hanoucca", Page(pages));
         Assert.True(Scene.Get<GameObject>(handler, "actualityRightArrow").activeSelf);
         handler.NextPanel();
-        Assert.Equal(Title(pages[1]), Page(pages));
+        Assert.Equal("Tou Bichvat", Page(pages));
         handler.NextPanel();
         handler.LastPanel();
-        Assert.Equal(Title(pages[1]), Page(pages));
-        Assert.Equal(new[] { "Hanoucca", "Tou Bichvat" }, pages.Select(Title).OrderBy(t => t));
-        GameObject hanoucca = pages.First(p => Title(p) == "Hanoucca");
-        Assert.True(EngineHost.RunUntil(() => Scene.Get<ImageDownloader>(hanoucca.GetComponent<ActualityPanel>(), "imageDownloader").CurrentSprite != null, 5f));
-        Assert.Equal(2, Scene.Get<GameObject>(hanoucca.GetComponent<ActualityPanel>(), "mediaButtonGroup").transform.childCount);
-        Assert.Equal("https://www.example.org/arbres.pdf", Scene.Get<string>(Scene.Get<PdfViewer>(pages.First(p => p != hanoucca).GetComponent<ActualityPanel>(), "pdfviewer"), "urlPdf"));
+        Assert.Equal("Tou Bichvat", Page(pages));
+        ActualityPanel hanoucca = pages[0].GetComponent<ActualityPanel>();
+        Assert.True(EngineHost.RunUntil(() => Scene.Get<ImageDownloader>(hanoucca, "imageDownloader").CurrentSprite != null, 5f));
+        Assert.Equal(2, Scene.Get<GameObject>(hanoucca, "mediaButtonGroup").transform.childCount);
+        Assert.Equal("https://www.example.org/arbres.pdf", Scene.Get<string>(Scene.Get<PdfViewer>(pages[1].GetComponent<ActualityPanel>(), "pdfviewer"), "urlPdf"));
 
         // The same updatedAt again loads nothing more; a closed panel opens again without a new load.
         handler.CheckNews();
@@ -109,7 +108,9 @@ public class NewsTests : IDisposable
         backend.ServeFile("images/atelier.png", Png(), "image/png");
         backend.SetItems("news", News("Atelier bougies", "https://api.backend.example/images/atelier.png", -1, 1, "https://www.example.org/atelier"));
         backend.SetItems("pubs", Pub("Livres", -1, 1), Pub("Jeux", -1, 1));
-        Session.player = new Child { Firstname = "Noa", Birthday = "Timestamp: " + DateTime.UtcNow.Date.AddYears(-8).ToString("yyyy-MM-dd") + "T00:00:00Z" };
+        // Born eight years ago today, picked as a local date and read back from Firestore as its UTC time.
+        DateTime born = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddYears(-8), DateTimeKind.Local).ToUniversalTime();
+        Session.player = new Child { Firstname = "Noa", Birthday = "Timestamp: " + born.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'") };
         GameObject root = Scene.Root("Menu");
         LanguageManager language = MenuParts.Language(root);
         MenuParts.ErrorDialog(root);
