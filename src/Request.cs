@@ -246,7 +246,7 @@ public class Request : MonoBehaviour
             else
                 Prepare(pRequestData.dico, pRequestData.token);
             return;
-        } else if (!string.IsNullOrEmpty(pRequestData.data))
+        } else if (pRequestData.data != null)
         {
             // If Params is not null or empty
             if (!string.IsNullOrEmpty(pRequestData.param))
