@@ -166,22 +166,31 @@ public class NewsTests : IDisposable
     }
 
     [Fact]
-    public void FailedBannerCallIsSentAgainUntilAnswered()
+    public void BannerCallRetriedFromTheNetworkDialogThenSentAgainUntilAnswered()
     {
         using var backend = Backend();
         backend.SetItems("news", News("Atelier bougies", "", -1, 1, ""));
         backend.SetStatus("news", 500);
+        Servers.GameHostMap.Add(Servers.BackendServer.Host, "127.0.0.1:1");
         GameObject root = Scene.Root("Menu");
-        MenuParts.Language(root);
+        LanguageManager language = MenuParts.Language(root);
         HttpResponseCodeHandler dialog = MenuParts.ErrorDialog(root);
         NewsHandler news = Banner<NewsHandler>(root, "news");
         root.SetActive(true);
 
+        // No server answers: the network error dialog; its Retry sends the call again, now to the backend.
+        GameObject errorPanel = Scene.Get<GameObject>(dialog, "errorPanel");
+        Assert.True(EngineHost.RunUntil(() => errorPanel.activeSelf, 5f));
+        Assert.Equal(language.GetText(language.GetText("network_error")), Scene.Get<TextMeshProUGUI>(dialog, "errorText").text);
+        Servers.GameHostMap.Add(Servers.BackendServer.Host, backend.Address);
+        Scene.Get<Button>(dialog, "retryButton").onClick.Invoke();
+
+        // A code outside the list: the banner sends the call again by itself until it is answered.
         Assert.True(EngineHost.RunUntil(() => backend.Requests.Count > 0, 5f));
         backend.SetStatus("news", 200);
         Assert.True(EngineHost.RunUntil(() => Text(news) == "Atelier bougies", 5f));
         Assert.True(backend.Requests.Count >= 2);
-        Assert.False(Scene.Get<GameObject>(dialog, "errorPanel").activeSelf);
+        Assert.False(errorPanel.activeSelf);
     }
 
     // ---- J28 scene: the backend's news and ads, a banner per list ----
