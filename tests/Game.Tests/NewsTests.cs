@@ -293,16 +293,8 @@ public class NewsTests : IDisposable
 
     private static byte[] Png() => new Texture2D(4, 4).EncodeToPNG();
 
-    /// <summary>A tenth of a second of silent 8 kHz 16-bit mono WAV.</summary>
-    private static byte[] Wav()
-    {
-        var stream = new MemoryStream();
-        var w = new BinaryWriter(stream);
-        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 1600); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(1600); w.Write(new byte[1600]);
-        return stream.ToArray();
-    }
+    /// <summary>Two milliseconds of silent 8 kHz 16-bit mono WAV.</summary>
+    private static byte[] Wav() => Convert.FromBase64String("UklGRkQAAABXQVZFZm10IBAAAAABAAEAQB8AAIA+AAACABAAZGF0YSAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");
 
     private static string Title(GameObject page) => Scene.Get<TextMeshProUGUI>(page.GetComponent<ActualityPanel>(), "titleText").text;
 
