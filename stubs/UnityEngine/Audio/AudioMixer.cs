@@ -20,6 +20,8 @@ namespace UnityEngine.Audio
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
             if (groups.Count == 0) groups.Add(new AudioMixerGroup { name = "Master", audioMixer = this });
+            // The mixer asset is not here: the group a caller names (a music track's group) is taken to be in it.
+            if (!string.IsNullOrEmpty(subPath) && !groups.Any(g => g.name.Contains(subPath))) groups.Add(new AudioMixerGroup { name = "Master/" + subPath, audioMixer = this });
             return groups.Where(g => string.IsNullOrEmpty(subPath) || g.name.Contains(subPath)).ToArray();
         }
     }
