@@ -78,7 +78,7 @@ public class QuizController : MonoBehaviour {
     private UserRoundData userRoundData;
     private RoundData[] allRoundData;
 
-    private void Start() {
+    private void Awake() {
         ServiceLocator.AddService<QuizController>(gameObject);
     }
 
