@@ -152,10 +152,10 @@ public class QuestionDrawHandler : AQuestionHandler
 
     private void NotifyMediaLoading()
     {
-        notifyPanel.transform.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().SetText("Envoie du fichier en cours...");
-
         notifyPanel.transform.GetChild(0).gameObject.SetActive(true);
         notifyPanel.SetActive(true);
+
+        notifyPanel.transform.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().SetText("Envoie du fichier en cours...");
         FreezeTimer(true);
     }
 

@@ -650,9 +650,9 @@ public class QuestionOpenHandler : AQuestionHandler
 
     private void NotifyMediaLoading(string text)
     {
-        notifyPanel.transform.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().SetText(text);
         notifyPanel.transform.GetChild(0).gameObject.SetActive(true);
         notifyPanel.SetActive(true);
+        notifyPanel.transform.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().SetText(text);
 
         FreezeTimer(true);
     }
