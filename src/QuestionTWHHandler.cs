@@ -9,6 +9,7 @@ public class QuestionTWHHandler : AQuestionHandler
     [SerializeField][Space(5)] private SimpleObjectPool answerObjectPool;
     [SerializeField] private Transform answerParent;
     [SerializeField] private Transform answerTempParent;
+    [SerializeField] private Question_State question_State;
     private List<GameObject> answerGameObjects = new List<GameObject>();
 
     private QuestionTWHData currentQuestion;
@@ -82,6 +83,7 @@ public class QuestionTWHHandler : AQuestionHandler
 
         ShuffleAnswers();
         AllowSubmit(true);
+        question_State.next = true;
     }
 
     private AnswerTWH CreateAnswerObject(AnswerTWHElement pAnswerElement)
