@@ -63,6 +63,7 @@ public abstract class AQuestionHandler : MonoBehaviour
 
     protected void DisplayQuestion_Base(QuestionData q)
     {
+        FreezeTimer(false);
         questionDisplayText.text = q.questionText;
         RTLChecker.CheckIfRTL(questionDisplayText);
 

@@ -22,11 +22,9 @@ public class Feedback_State : AChrono_State {
 	}
 	public override void ExitState() {
 		panel.SetActive(false);
+		next = false;
 	}
 
-	/// <summary>
-	/// next is never reset here, so once set it makes every later entry leave on its first frame.
-	/// </summary>
 	public override State UpdateState() {
 		if (next) {
 			return m_leaveState;

@@ -276,7 +276,7 @@ public class QuestionPuzzleHandler : AQuestionHandler
         // pressing the show button again reopens the panel instead of generating a second puzzle.
         question_State.next = true;
 
-        // Stops the timer and input for the rest of the quiz while the pupil assembles the puzzle.
+        // Stops the timer while the pupil assembles the puzzle.
         player_Input_State.noTime = true;
         player_Input_State.freeze = true;
         AllowSubmit(true);
