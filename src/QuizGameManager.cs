@@ -1186,6 +1186,9 @@ public class QuizGameManager : MonoBehaviour
                             };
                             questionDatas.Add(puzzlequestion);
                             break;
+                        default:
+                            UnpublishedQuestion++;
+                            continue;
                     }
 
                     Debug.Log("STATEMENT AUDIO: START");
@@ -1200,11 +1203,10 @@ public class QuizGameManager : MonoBehaviour
                                                         .GetReferenceFromUrl("gs://app-storage.example/QuestionStatement/" + Convert.ToString(outputSoundUrl) + "/audio-file")
                                                         .GetDownloadUrlAsync();
                         yield return new YieldTask(uriSoundTask);
-                        // Only published questions are added to questionDatas, so the snapshot
-                        // index i is shifted down by the number skipped so far. For example, if i
-                        // is 3 and one earlier question was unpublished, the entry is at index 2.
-                        // This lines up only when the switch above added exactly one entry for
-                        // this question.
+                        // Only published questions of a known type are added to questionDatas, so
+                        // the snapshot index i is shifted down by the number skipped so far. For
+                        // example, if i is 3 and one earlier question was skipped, the entry is at
+                        // index 2.
                         questionDatas[i - UnpublishedQuestion].questionAudio = uriSoundTask.Exception == null ? (uriSoundTask.Result.OriginalString + "$" + System.Convert.ToString(outputAudioType).Split('/')[1]) : "";
                     }
 
