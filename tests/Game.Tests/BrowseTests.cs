@@ -71,7 +71,7 @@ public static class Browse
 }
 
 /// <summary>The Quiz scene: QuizGameManager with its panels, lists, pooled rows, backgrounds and unlock popup.</summary>
-public sealed class QuizScene
+public sealed class BrowseScene
 {
     public QuizGameManager Manager;
     public MusicManager Music;
@@ -110,9 +110,9 @@ public sealed class QuizScene
     }
 
     /// <summary>Builds the scene for the quiz_location set in PlayerPrefs; the child has seen the home tutorial.</summary>
-    public static QuizScene Build()
+    public static BrowseScene Build()
     {
-        var s = new QuizScene();
+        var s = new BrowseScene();
         GameObject root = Scene.Root("Quiz");
         GameObject prefabs = Scene.Root("Prefabs");
         s.Manager = Scene.Child<QuizGameManager>(root, "QuizGameManager");
@@ -172,7 +172,7 @@ public sealed class QuizScene
         return s;
     }
 
-    public static QuizScene Open(string location)
+    public static BrowseScene Open(string location)
     {
         PlayerPrefs.SetString("quiz_location", location);
         MenuScene.Core();
@@ -193,11 +193,11 @@ public class BrowseTests
         Browse.Doc("Classrooms/" + id, ("name", name), ("organisationId", "org1"), ("password", "code-" + id),
             ("students", students.ToDictionary(k => k, k => (object)"student")));
 
-    private static List<T> Rows<T>(QuizScene s) where T : AMenuElement =>
+    private static List<T> Rows<T>(BrowseScene s) where T : AMenuElement =>
         Browse.Rows<T>(typeof(T) == typeof(ClassElement) ? s.Classes : typeof(T) == typeof(CourseElement) ? s.Courses : s.Quizs);
 
     /// <summary>Clicks the class, then the course, named, and gives the quiz rows.</summary>
-    private static List<QuizElement> OpenCourse(QuizScene s, string className, string courseName)
+    private static List<QuizElement> OpenCourse(BrowseScene s, string className, string courseName)
     {
         Assert.True(EngineHost.RunUntil(() => Rows<ClassElement>(s).Any(r => Browse.Name(r) == className), 3));
         Browse.Click(Rows<ClassElement>(s).First(r => Browse.Name(r) == className));
@@ -222,7 +222,7 @@ public class BrowseTests
         Browse.Answer("a1", "g1", 15);
         Browse.Answer("a2", "g1", 5);
 
-        QuizScene s = QuizScene.Open("school");
+        BrowseScene s = BrowseScene.Open("school");
         Assert.True(EngineHost.RunUntil(() => Rows<ClassElement>(s).Count > 0, 3));
         ClassElement row = Assert.Single(Rows<ClassElement>(s));
         Assert.True(EngineHost.RunUntil(() => Scene.Get<SoundDownloader>(row, "sound").CurrentClip != null && Scene.Get<ImageDownloader>(row, "img").CurrentSprite != null, 3));
@@ -254,7 +254,7 @@ public class BrowseTests
         SchoolClass("c1", "CE1", "other");
         Browse.Doc("Classrooms/c2", ("name", "A"), ("organisationId", "org1"), ("password", "shared"));
         Browse.Doc("Classrooms/c3", ("name", "B"), ("organisationId", "org1"), ("password", "shared"));
-        QuizScene s = QuizScene.Open("school");
+        BrowseScene s = BrowseScene.Open("school");
         Assert.True(EngineHost.RunUntil(() => s.NoClass.activeSelf, 3));
         TMP_InputField code = Scene.Get<TMP_InputField>(s.Manager, "codeInputfield");
         foreach (string wrong in new[] { "wrong", "shared" })
@@ -284,7 +284,7 @@ public class BrowseTests
         Browse.Doc("Classrooms/c1", ("name", "Family"), ("organisationId", "org2"));
         Browse.Doc("Classrooms/c2", ("name", "Cousins"), ("organisationId", "org2"), ("students", Browse.Map(("other", "student"))));
         SchoolClass("c3", "School", Browse.Kid);
-        QuizScene s = QuizScene.Open("home");
+        BrowseScene s = BrowseScene.Open("home");
         Assert.True(EngineHost.RunUntil(() => Rows<ClassElement>(s).Count > 0, 3));
         Assert.Equal(new[] { "Family", "Cousins" }, Rows<ClassElement>(s).Select(Browse.Name));
         Assert.Contains(Browse.Kid, Browse.Students("c1").Keys);
@@ -302,7 +302,7 @@ public class BrowseTests
         Browse.Game("g1", "k1", "NoFlag", null, 10);
         Browse.Game("g2", "k1", "Shown", ("gameIsAvailableForKids", true), 10);
         Browse.Game("g3", "k1", "Hidden", ("gameIsAvailableForKids", false), 10);
-        QuizScene s = QuizScene.Open("school");
+        BrowseScene s = BrowseScene.Open("school");
 
         List<QuizElement> quizs = OpenCourse(s, "CE1", "Maths");
         Assert.Equal(new[] { "Maths", "Hebrew" }, Rows<CourseElement>(s).Select(Browse.Name));
@@ -316,7 +316,7 @@ public class BrowseTests
         Browse.Doc("Courses/k1", ("name", "Maths"), ("classroomId", "c1"));
         Browse.Game("g1", "k1", "Cheap", ("pricingCategory", "level2"), 10);
         Browse.Game("g2", "k1", "Dear", ("pricingCategory", "level4"), 10);
-        QuizScene s = QuizScene.Open("school");
+        BrowseScene s = BrowseScene.Open("school");
         List<QuizElement> quizs = OpenCourse(s, "CE1", "Maths");
         Assert.All(quizs, q => Assert.True(Scene.Get<Button>(q, "lockQuiz").gameObject.activeSelf));
         GameObject unlockPanel = Scene.Get<GameObject>(s.Unlock, "unlockPanel");
@@ -376,7 +376,7 @@ public class BrowseTests
         Browse.Answer("a1", "g1", 15);
         Browse.Answer("a2", "g1", 5);
         Browse.Answer("a3", "g3", 5);
-        QuizScene s = QuizScene.Open("school");
+        BrowseScene s = BrowseScene.Open("school");
         OpenCourse(s, "CE1", "Maths");
         Func<string> report = () => string.Join(", ", Browse.Rows<ReportElement>(s.Reports)
             .Select(r => MenuScene.Text(r, "quizName").text + ":" + MenuScene.Text(r, "percentage").text));

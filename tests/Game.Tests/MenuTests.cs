@@ -169,7 +169,7 @@ public class MenuTests
             Assert.False(m.Main);
             Assert.True(EngineHost.RunUntil(() => !loading.activeSelf && !Scene.Get<GameObject>(selector, "exitTransition").activeSelf, 5));
 
-            QuizScene q = QuizScene.Build();
+            BrowseScene q = BrowseScene.Build();
             var language = ServiceLocator.GetService<LanguageManager>();
             Assert.True(EngineHost.RunUntil(() => MenuScene.Text(q.Manager, "baseClassNameDisplay").text == language.GetText("q_Menu_school"), 2));
             Assert.Equal("Ecole", MenuScene.Source(q.Music).clip.name);
