@@ -60,7 +60,9 @@ namespace UnityEngine
         private static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            object target = Activator.CreateInstance(type, true);
+            // As Unity's serializer, a class without a parameterless constructor is made without running one.
+            object target = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             FromJsonOverwrite(json, target);
             return target;
         }
