@@ -474,6 +474,7 @@ public class AccountController : MonoBehaviour
     public void SelectOtherPlayer()
     {
         ClearPlayerList(); 
+        pg.StopTimer();
         playerCreator.GetPlayers();
     }
 
