@@ -73,6 +73,7 @@ public class AccountUpdater : MonoBehaviour
 
         updatePasswordRequest.RemoveAllListener();
         updatePasswordRequest.AddSuccessListener(UpdatePasswordSuccess);
+        updatePasswordRequest.Prepare(body);
         updatePasswordRequest.Send();
     }
 
@@ -98,6 +99,7 @@ public class AccountUpdater : MonoBehaviour
 
         updateEmailRequest.RemoveAllListener();
         updateEmailRequest.AddSuccessListener(UpdateEmailSuccess);
+        updateEmailRequest.Prepare(body);
         updateEmailRequest.Send();
     }
 

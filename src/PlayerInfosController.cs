@@ -31,6 +31,7 @@ public class PlayerInfosController : MonoBehaviour
             this.updatePlayerRequest.AddSuccessListener(pOnSuccess);
         }
 
+        this.updatePlayerRequest.Prepare(dict);
         this.updatePlayerRequest.Send();
     }
 }

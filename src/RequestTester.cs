@@ -32,11 +32,10 @@ public class RequestTester : MonoBehaviour
 
     void UpdatePassword()
     {
-        // The dictionary is built but not passed on, so Send() goes out with whatever was prepared
-        // before.
         Dictionary<string, string> d = new Dictionary<string, string>();
         d.Add("password_user", "PASSWORD_PLACEHOLDER");
 
+        updateUserPasswordRequest.Prepare(d);
         updateUserPasswordRequest.Send();
     }
 
@@ -45,6 +44,7 @@ public class RequestTester : MonoBehaviour
         Dictionary<string, string> d = new Dictionary<string, string>();
         d.Add("email_user", "test.user@mail.example");
 
+        updateUserEmailRequest.Prepare(d);
         updateUserEmailRequest.Send();
     }
 }
