@@ -51,7 +51,7 @@ public class Child
 
     public string Email;
 
-    // "2023-12-15T00:00:00Z"
+    // "Timestamp: 2023-12-15T00:00:00Z"
     public string Birthday;
 
     public bool Default_PI;
@@ -66,12 +66,12 @@ public class Child
     public PlayerInfo infoPlayer;
 
     /// <summary>
-    /// Reads only the time part after index 11. A UTC midnight stored as an evening hour (over 12)
-    /// means the local date falls on the following day.
+    /// Substring(11) cuts the "Timestamp: " prefix and leaves the date and time. A birthday stored at
+    /// an evening hour (over 12, as the birthday toggle's 18:00) counts from the following day.
     /// </summary>
     public bool IsBirthdayTomorrow()
     {
-        // "2023-12-15T00:00:00Z" => 00:00:00
+        // "Timestamp: 2023-12-15T00:00:00Z" => 2023-12-15T00:00:00Z
         Debug.Log(Birthday.Substring(11));
 
         // 00:00:00 => GMT 0, peut changer selon l'heure en France 1 ou 2
@@ -80,10 +80,9 @@ public class Child
 
     public DateTime GetBirthdayDate()
     {
-        // "2023-12-15T00:00:00Z" => 00:00:00
+        // "Timestamp: 2023-12-15T00:00:00Z" => 2023-12-15T00:00:00Z
         Debug.Log(Birthday.Substring(11));
 
-        // Parsing only a time gives today's date at that hour, not the birth date.
         DateTime birthdayDate = DateTime.Parse(Birthday.Substring(11));
 
         // 15 => au true, peut varier selon les fuseaux horraires
@@ -96,7 +95,7 @@ public class Child
 
     public DateTime GetBirthdayDateExact()
     {
-        // "2023-12-15T00:00:00Z" => 00:00:00
+        // "Timestamp: 2023-12-15T00:00:00Z" => 2023-12-15T00:00:00Z
         Debug.Log(Birthday.Substring(11));
 
         DateTime birthdayDate = DateTime.Parse(Birthday.Substring(11));
