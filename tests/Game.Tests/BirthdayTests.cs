@@ -62,11 +62,9 @@ public class BirthdayTests : IDisposable
         ChildrenMenu.AddChild("Eli", yesterday);
         menu.Login(2);
 
-        menu.Select(menu.PlayerButtons.FindIndex(b => b.GetComponentInChildren<TextMeshProUGUI>().text == "Eli"));
+        menu.Select("Eli");
         Assert.False(EngineHost.RunUntil(() => menu.BirthdayPanel.gameObject.activeSelf, 1f));
-        menu.Accounts.SelectOtherPlayer();
-        Assert.True(EngineHost.RunUntil(() => menu.PlayerButtons.Count == 2, 1f));
-        menu.Select(menu.PlayerButtons.FindIndex(b => b.GetComponentInChildren<TextMeshProUGUI>().text == "Noa"));
+        menu.SelectOther("Noa");
         Assert.True(EngineHost.RunUntil(() => menu.BirthdayPanel.gameObject.activeSelf, 1f));
         Assert.Equal(2, Scene.Get<GameObject>(menu.Birthday, "practiceLayout").transform.childCount);
     }

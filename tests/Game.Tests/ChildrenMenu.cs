@@ -7,6 +7,7 @@ using Firebase.Firestore;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Choice = PersonalizationBase.Type.Choice;
 
 /// <summary>
 /// The Menu scene's parts for children, the parental gate, the play-time limit, account settings and
@@ -15,27 +16,23 @@ using UnityEngine.UI;
 public sealed class ChildrenMenu
 {
     public const string Email = "parent@mail.example", Password = "secret-1";
-    public readonly GameObject Root = Scene.Root("Menu"), Prefabs = Scene.Root("Prefabs");
-    public LanguageManager Lm;
-    public PanelDictionnary Panels;
-    public FadeEffect Title, Account, SelectPlayer, Menu, EditorPanel, DeletePanel, BirthdayPanel, LockPanel;
-    public ParentalGate Gate;
-    public ParentalGateChecker Checker;
-    public ParentalGateTimer Timer;
-    public CharacterPersonalization Avatar;
-    public AccountController Accounts;
-    public PlayerCreator Creator;
-    public DatePicker CreateDate, EditDate;
-    public PlayerEditor Editor;
-    public RegexChecker NameRegex, FirstnameRegex;
-    public TimerSettings TimerSettings;
-    public AccountSettings Settings;
-    public HttpResponseCodeHandler Http;
-    public Request EmailRequest, PasswordRequest, InfosRequest;
-    public AccountUpdater Updater;
-    public PlayerInfosController Infos;
-    public RequestTester Tester;
-    public BirthdayChecker Birthday;
+    private readonly GameObject Root = Scene.Root("Menu"), Prefabs = Scene.Root("Prefabs");
+    private readonly PanelDictionnary panels;
+    public readonly LanguageManager Lm;
+    public readonly FadeEffect SelectPlayer, Menu, DeletePanel, BirthdayPanel, LockPanel;
+    public readonly ParentalGate Gate;
+    public readonly ParentalGateChecker Checker;
+    public readonly ParentalGateTimer Timer;
+    public readonly AccountController Accounts;
+    public readonly PlayerCreator Creator;
+    public readonly DatePicker CreateDate, EditDate;
+    public readonly PlayerEditor Editor;
+    public readonly RegexChecker NameRegex, FirstnameRegex;
+    public readonly TimerSettings TimerSettings;
+    public readonly AccountSettings Settings;
+    public readonly HttpResponseCodeHandler Http;
+    public readonly AccountUpdater Updater;
+    public readonly BirthdayChecker Birthday;
 
     public ChildrenMenu()
     {
@@ -43,101 +40,71 @@ public sealed class ChildrenMenu
         Scene.Set(Lm, "langList", new LanguageList { languageElements = new List<LanguageElement> { new LanguageElement { key = "fr", name = "Français" } } });
         Scene.Child<AudioManager>(Root, "AudioManager");
         Http = Scene.Fill(Scene.Child<HttpResponseCodeHandler>(Root, "HttpResponseCodeHandler"));
-        Panels = Scene.Child<PanelDictionnary>(Root, "Panels");
-        Title = Panel("Title", true); Account = Panel("Account"); SelectPlayer = Panel("SelectPlayer"); Menu = Panel("Menu");
-        EditorPanel = Panel("PlayerEditor"); DeletePanel = Panel("PlayerDelete"); BirthdayPanel = Panel("Birthday");
-        LockPanel = Scene.Child(Root, "Lock").AddComponent<FadeEffect>();
+        panels = Scene.Child<PanelDictionnary>(Root, "Panels");
+        Panel("Title", true);
+        SelectPlayer = Panel("SelectPlayer"); Menu = Panel("Menu"); DeletePanel = Panel("PlayerDelete"); BirthdayPanel = Panel("Birthday");
+        LockPanel = Scene.Child<FadeEffect>(Root, "Lock");
 
-        Checker = Scene.Fill(Scene.Child<ParentalGateChecker>(Root, "ParentalGateChecker"));
-        Scene.Set(Checker, "lockPanel", LockPanel);
-        Gate = Scene.Fill(Scene.Child<ParentalGate>(Root, "ParentalGate"));
-        Scene.Set(Gate, "parentalGateChecker", Checker);
+        Checker = Wire(Scene.Child<ParentalGateChecker>(Root, "ParentalGateChecker"), ("lockPanel", LockPanel));
+        Gate = Wire(Scene.Child<ParentalGate>(Root, "ParentalGate"), ("parentalGateChecker", Checker));
         Gate.autoInterrupt = true;
         Scene.Get<GameObject>(Gate, "timeOutPanel").SetActive(false);
         Scene.Get<Slider>(Gate, "timeExtendSlider").maxValue = 60;
         Timer = Scene.Fill(Scene.Child<ParentalGateTimer>(Root, "ParentalGateTimer"));
 
-        Avatar = Scene.Child<CharacterPersonalization>(Root, "Avatar");
-        var type = new PersonalizationBase.Type { name = "hair", Choices = new[] { new PersonalizationBase.Type.Choice { key = "brown", selected = true }, new PersonalizationBase.Type.Choice { key = "blond" } } };
-        Scene.Set(Avatar, "types", new List<PersonalizationBase.Type> { type });
-        GameObject typeToggle = Scene.Child(Prefabs, "TypeToggle");
-        typeToggle.AddComponent<Toggle>();
+        var avatar = Scene.Child<CharacterPersonalization>(Root, "Avatar");
+        GameObject typeToggle = Scene.Child<Toggle>(Prefabs, "TypeToggle").gameObject;
         Scene.Child<Image>(Scene.Child<Image>(typeToggle, "Icon").gameObject, "Toggled");
-        Scene.Set(Avatar, "TypePrefab", typeToggle);
-        Scene.Set(Avatar, "TypeContainer", Scene.Child(Avatar.gameObject, "Types"));
-        Scene.Set(Avatar, "genders", new List<Toggle> { Gender("Girl"), Gender("Boy") });
-        Scene.Set(Avatar, "character_head", new RenderTexture { width = 8, height = 8 });
-        Scene.Set(Avatar, "display", Picture(Avatar.gameObject));
+        Wire(avatar, ("types", new List<PersonalizationBase.Type> { new PersonalizationBase.Type { name = "hair", Choices = new[] { new Choice { key = "brown", selected = true }, new Choice { key = "blond" } } } }),
+            ("TypePrefab", typeToggle), ("TypeContainer", Scene.Child(avatar.gameObject, "Types")), ("display", Picture(avatar.gameObject)),
+            ("genders", new List<Toggle> { Gender(avatar, "Girl"), Gender(avatar, "Boy") }), ("character_head", new RenderTexture { width = 8, height = 8 }));
 
         Creator = Scene.Fill(Scene.Child<PlayerCreator>(Root, "PlayerCreator"));
         CreateDate = Scene.Fill(Scene.Child<DatePicker>(Creator.gameObject, "Birthday"));
-        Scene.Set(Creator, "characterPersonalization", Avatar);
-        Scene.Set(Creator, "createPlayer_birthdayDatePicker", CreateDate);
-
-        Accounts = Scene.Fill(Scene.Child<AccountController>(Root, "AccountController"));
-        foreach (var (field, panel) in new[] { ("selectPlayer", SelectPlayer), ("Account", Account), ("Menu", Menu), ("Title", Title), ("Language", Panel("Language")) })
-            Scene.Set(Accounts, field, panel);
-        Scene.Set(Accounts, "playerButtonPool", Pool("PlayerButtons", PlayerButton()));
-        Scene.Set(Accounts, "characterCustomization", Avatar);
-        Scene.Set(Accounts, "playerCreator", Creator);
+        Wire(Creator, ("characterPersonalization", avatar), ("createPlayer_birthdayDatePicker", CreateDate));
+        var button = Scene.Child<Image>(Prefabs, "PlayerButton").gameObject.AddComponent<Button>();
+        button.targetGraphic = button.GetComponent<Image>();
+        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
+        Picture(button.gameObject);
+        Accounts = Wire(Scene.Child<AccountController>(Root, "AccountController"), ("selectPlayer", SelectPlayer), ("Account", Panel("Account")),
+            ("Menu", Menu), ("Language", Panel("Language")), ("playerButtonPool", Pool(button.gameObject)), ("characterCustomization", avatar), ("playerCreator", Creator));
         Scene.Get<UnityEngine.Events.UnityEvent>(Creator, "onSuccess").AddListener(Accounts.DisplayPlayers);
 
         Editor = Scene.Fill(Scene.Child<PlayerEditor>(Root, "PlayerEditor"));
         EditDate = Scene.Fill(Scene.Child<DatePicker>(Editor.gameObject, "Birthday"));
-        Scene.Set(Editor, "playerEditorPanel", EditorPanel);
-        Scene.Set(Editor, "playerDeletePanel", DeletePanel);
-        Scene.Set(Editor, "updatePlayer_birthdayDatePicker", EditDate);
         var dayNight = Scene.Child<ToggleGroup>(Editor.gameObject, "DayNight");
-        Scene.Get<Toggle>(Editor, "updatePlayer_sunToggle").group = dayNight;
-        Scene.Get<Toggle>(Editor, "updatePlayer_moonToggle").group = dayNight;
+        Scene.Get<Toggle>(Editor, "updatePlayer_sunToggle").group = Scene.Get<Toggle>(Editor, "updatePlayer_moonToggle").group = dayNight;
         NameRegex = Regex(Editor, "updatePlayer_nameInputfield", @"^[\p{L} '-]+$");
         FirstnameRegex = Regex(Editor, "updatePlayer_firstnameInputfield", "");
-        var regex = Scene.Child<MultipleRegexChecker>(Editor.gameObject, "Regex");
-        Scene.Set(regex, "regexCheckers", new[] { NameRegex, FirstnameRegex });
-        Scene.Set(Editor, "regex", regex);
-        GameObject row = Scene.Child(Prefabs, "EditRow");
+        GameObject row = Scene.Child(Prefabs, "EditRow"), buttons = Scene.Child(row, "Buttons");
         Scene.Child<TextMeshProUGUI>(Scene.Child(row, "Name"), "Text");
-        GameObject buttons = Scene.Child(row, "Buttons");
         Scene.Child<Button>(buttons, "Edit");
         Scene.Child<Button>(buttons, "Remove");
         Picture(row);
-        Scene.Set(Editor, "playerButtonPool", Pool("EditRows", row));
+        Wire(Editor, ("playerEditorPanel", Panel("PlayerEditor")), ("playerDeletePanel", DeletePanel), ("updatePlayer_birthdayDatePicker", EditDate),
+            ("regex", Wire(Scene.Child<MultipleRegexChecker>(Editor.gameObject, "Regex"), ("regexCheckers", new[] { NameRegex, FirstnameRegex }))),
+            ("playerButtonPool", Pool(row)));
 
-        TimerSettings = Scene.Fill(Scene.Child<TimerSettings>(Root, "TimerSettings"));
-        GameObject pgRow = Scene.Child(Prefabs, "PGChild");
-        var pgChild = pgRow.AddComponent<PGChildObject>();
-        Scene.Set(pgChild, "nameText", Scene.Child<TextMeshProUGUI>(Scene.Child(pgRow, "Name"), "Text"));
-        Scene.Fill(pgChild);
+        var pgChild = Scene.Child<PGChildObject>(Prefabs, "PGChild");
+        Wire(pgChild, ("nameText", Scene.Child<TextMeshProUGUI>(Scene.Child(pgChild.gameObject, "Name"), "Text")));
         Scene.Get<Slider>(pgChild, "timeSlider").maxValue = 120;
-        Picture(pgRow);
-        Scene.Set(TimerSettings, "pgChildObjectPool", Pool("PGChildren", pgRow));
-        Settings = Scene.Child<AccountSettings>(Root, "AccountSettings");
-        Scene.Set(Settings, "parentalGateChecker", Checker);
+        Picture(pgChild.gameObject);
+        TimerSettings = Wire(Scene.Child<TimerSettings>(Root, "TimerSettings"), ("pgChildObjectPool", Pool(pgChild.gameObject)));
+        Settings = Wire(Scene.Child<AccountSettings>(Root, "AccountSettings"), ("parentalGateChecker", Checker));
 
-        EmailRequest = NewRequest("user/email");
-        PasswordRequest = NewRequest("user/password");
-        InfosRequest = NewRequest("user/infos");
-        Updater = Scene.Fill(Scene.Child<AccountUpdater>(Root, "AccountUpdater"));
-        Scene.Set(Updater, "updateEmailRequest", EmailRequest);
-        Scene.Set(Updater, "updatePasswordRequest", PasswordRequest);
+        Request email = NewRequest("user/email"), password = NewRequest("user/password");
+        Updater = Wire(Scene.Child<AccountUpdater>(Root, "AccountUpdater"), ("updateEmailRequest", email), ("updatePasswordRequest", password));
         Scene.Set(Updater, "languages", new List<Toggle> { Scene.Child<Toggle>(Updater.gameObject, "Français") });
-        Infos = Scene.Child<PlayerInfosController>(Root, "PlayerInfosController");
-        Scene.Set(Infos, "updatePlayerRequest", InfosRequest);
-        Tester = Scene.Child<RequestTester>(Root, "RequestTester");
-        Scene.Set(Tester, "updateUserEmailRequest", EmailRequest);
-        Scene.Set(Tester, "updateUserPasswordRequest", PasswordRequest);
+        Wire(Scene.Child<PlayerInfosController>(Root, "PlayerInfosController"), ("updatePlayerRequest", NewRequest("user/infos")));
+        Wire(Scene.Child<RequestTester>(Root, "RequestTester"), ("updateUserEmailRequest", email), ("updateUserPasswordRequest", password));
 
-        Birthday = Scene.Fill(Scene.Child<BirthdayChecker>(Root, "BirthdayChecker"));
-        Scene.Set(Birthday, "BirthdayPanel", BirthdayPanel);
         var locker = Scene.Child<PanelLocker>(Root, "PanelLocker");
-        Scene.Set(locker, "menuCameraController", Scene.Child<MenuCameraController>(Root, "MenuCamera"));
-        Scene.Set(locker, "lockPanel", Scene.Child<Image>(locker.gameObject, "LockPanel").gameObject);
-        Scene.Set(Birthday, "panelLocker", locker);
+        Wire(locker, ("menuCameraController", Scene.Child<MenuCameraController>(Root, "MenuCamera")), ("lockPanel", Scene.Child<Image>(locker.gameObject, "LockPanel").gameObject));
         var practice = Scene.Child<TextMeshProUGUI>(Prefabs, "Practice");
         Scene.Child<Image>(practice.gameObject, "Star");
-        Scene.Set(Birthday, "practicePrefab", practice.gameObject);
         Sprite Star() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-        Scene.Set(Birthday, "stars", new[] { Star(), Star() });
+        Birthday = Wire(Scene.Child<BirthdayChecker>(Root, "BirthdayChecker"), ("BirthdayPanel", BirthdayPanel), ("panelLocker", locker),
+            ("practicePrefab", practice.gameObject), ("stars", new[] { Star(), Star() }));
         var sections = Scene.Get<IList>(Birthday, "practicesCount");
         sections.Add(AgeSection("tips_small", 2, 0, 5));
         sections.Add(AgeSection("tips_school", 3, 6, 12));
@@ -156,6 +123,8 @@ public sealed class ChildrenMenu
 
     public static CollectionReference Users => FirebaseFirestore.DefaultInstance.Collection("Users");
 
+    public static Dictionary<string, object> Doc(string id) => Users.Document(id).GetSnapshotAsync().Result.ToDictionary();
+
     /// <summary>A child's Users doc as PlayerCreator writes it, plus any timer fields.</summary>
     public static string AddChild(string firstname, DateTime birthday, Dictionary<string, object> more = null)
     {
@@ -165,11 +134,13 @@ public sealed class ChildrenMenu
             { "name", "Levi" }, { "firstName", firstname }, { "birthday", birthday }, { "default_PI", true }, { "createdAt", DateTime.Now },
             { "playerInfo", JsonUtility.ToJson(info) }, { "email", Email }, { "type", "student" }, { "money", 5000 }
         };
-        foreach (var pair in more ?? new Dictionary<string, object>()) doc[pair.Key] = pair.Value;
+        if (more != null) foreach (var pair in more) doc[pair.Key] = pair.Value;
         return Users.AddAsync(doc).Result.Id;
     }
 
-    public static Dictionary<string, object> Doc(string id) => Users.Document(id).GetSnapshotAsync().Result.ToDictionary();
+    /// <summary>The play-time fields ParentalGate saves in a child's Users doc.</summary>
+    public static Dictionary<string, object> TimerFields(DateTime lastLogin, float limit, float remaining) =>
+        new Dictionary<string, object> { { "lastLoginDate", lastLogin }, { "timerMaxValue", limit }, { "remainingTime", remaining } };
 
     public List<Button> PlayerButtons => Scene.Get<List<Button>>(Accounts, "playerButtons");
 
@@ -188,16 +159,34 @@ public sealed class ChildrenMenu
         Scene.Get<Button>(Accounts, "selectPlayer_button").onClick.Invoke();
     }
 
+    public void Select(string firstname) => Select(PlayerButtons.FindIndex(b => b.GetComponentInChildren<TextMeshProUGUI>().text == firstname));
+
+    /// <summary>Goes back to the child list (the scene's "other player" button) and selects a child.</summary>
+    public void SelectOther(string firstname)
+    {
+        Accounts.SelectOtherPlayer();
+        if (!EngineHost.RunUntil(() => PlayerButtons.Count == Session.parent.childs.Length && PlayerButtons.Count > 0, 1f))
+            throw new InvalidOperationException("the child list did not show");
+        Select(firstname);
+    }
+
+    /// <summary>Sets the given fields, then gives the other engine-typed ones objects (Scene.Fill).</summary>
+    private static T Wire<T>(T component, params (string field, object value)[] fields) where T : Component
+    {
+        foreach (var (field, value) in fields) Scene.Set(component, field, value);
+        return Scene.Fill(component);
+    }
+
     private FadeEffect Panel(string name, bool active = false)
     {
         var panel = Scene.Child(Root, name, active).AddComponent<FadeEffect>();
-        Scene.Get<List<FadeEffect>>(Panels, "panels").Add(panel);
+        Scene.Get<List<FadeEffect>>(panels, "panels").Add(panel);
         return panel;
     }
 
-    private Toggle Gender(string name)
+    private static Toggle Gender(Component avatar, string name)
     {
-        var toggle = Scene.Child<Toggle>(Avatar.gameObject, name);
+        var toggle = Scene.Child<Toggle>(avatar.gameObject, name);
         Scene.Child(toggle.gameObject, "Arrow");
         return toggle;
     }
@@ -209,50 +198,26 @@ public sealed class ChildrenMenu
         return picture;
     }
 
-    private GameObject PlayerButton()
+    private SimpleObjectPool Pool(GameObject prefab)
     {
-        var button = Scene.Child<Image>(Prefabs, "PlayerButton").gameObject.AddComponent<Button>();
-        button.targetGraphic = button.GetComponent<Image>();
-        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
-        Picture(button.gameObject);
-        return button.gameObject;
-    }
-
-    private SimpleObjectPool Pool(string name, GameObject prefab)
-    {
-        var pool = Scene.Child<SimpleObjectPool>(Root, name);
+        var pool = Scene.Child<SimpleObjectPool>(Root, prefab.name + "Pool");
         pool.prefab = prefab;
         return pool;
     }
 
-    private static RegexChecker Regex(Component owner, string field, string pattern)
-    {
-        var checker = Scene.Child<RegexChecker>(owner.gameObject, field + "Regex");
-        Scene.Set(checker, "inputfield", Scene.Get<TMP_InputField>(owner, field));
-        Scene.Set(checker, "regex", pattern);
-        return checker;
-    }
+    private static RegexChecker Regex(Component owner, string field, string pattern) =>
+        Wire(Scene.Child<RegexChecker>(owner.gameObject, field + "Regex"), ("inputfield", Scene.Get<TMP_InputField>(owner, field)), ("regex", pattern));
 
-    private Request NewRequest(string method)
+    private Request NewRequest(string method) => Wire(Scene.Child<Request>(Root, method), ("method", method), ("timeOut", 10), ("responsesCode", new List<HttpResponseCode>
     {
-        var request = Scene.Child<Request>(Root, method);
-        Scene.Set(request, "method", method);
-        Scene.Set(request, "timeOut", 10);
-        Scene.Set(request, "responsesCode", new List<HttpResponseCode>
-        {
-            new HttpResponseCode { code = 200, isSuccess = true },
-            new HttpResponseCode { code = 500, isSuccess = false, shouldWarn = true, message = "server_error", canRetry = true }
-        });
-        return request;
-    }
+        new HttpResponseCode { code = 200, isSuccess = true },
+        new HttpResponseCode { code = 500, isSuccess = false, shouldWarn = true, message = "server_error", canRetry = true }
+    }));
 
     private static object AgeSection(string key, int amount, int minAge, int maxAge)
     {
         object section = Activator.CreateInstance(typeof(BirthdayChecker).GetNestedType("AgeSectionEntry", BindingFlags.NonPublic), true);
-        Scene.Set(section, "key", key);
-        Scene.Set(section, "amount", amount);
-        Scene.Set(section, "minAge", minAge);
-        Scene.Set(section, "maxAge", maxAge);
+        foreach (var (field, value) in new (string, object)[] { ("key", key), ("amount", amount), ("minAge", minAge), ("maxAge", maxAge) }) Scene.Set(section, field, value);
         return section;
     }
 }

@@ -14,7 +14,7 @@ public class ChildrenTests
     }
 
     [Fact]
-    public void J5_CreatedChildGetsAStudentDocAndEveryChildABUtton()
+    public void J5_CreatedChildGetsAStudentDocAndEveryChildAButton()
     {
         var menu = new ChildrenMenu().Start();
         ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2));
@@ -29,8 +29,7 @@ public class ChildrenTests
         Assert.Equal(new[] { "Eli", "Noa" }, menu.PlayerButtons.Select(b => b.GetComponentInChildren<TextMeshProUGUI>().text).OrderBy(n => n));
         var eli = ChildrenMenu.Users.WhereEqualTo("firstName", "Eli").GetSnapshotAsync().Result[0].ToDictionary();
         Assert.Equal(("Cohen", "student", 5000L, ChildrenMenu.Email), (eli["name"], eli["type"], eli["money"], eli["email"]));
-        DateTime now = DateTime.Now, picked = new DateTime(now.Year - 7, now.Month, Math.Min(now.Day, DateTime.DaysInMonth(now.Year - 7, now.Month)));
-        Assert.Equal("Timestamp: " + picked.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'"), eli["birthday"].ToString());
+        Assert.Equal("Timestamp: " + DateTime.Today.AddYears(-7).ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'"), eli["birthday"].ToString());
         var look = JsonUtility.FromJson<PlayerInfo>((string)eli["playerInfo"]).character.selectedElements.Single();
         Assert.Equal("hair", look.name);
         Assert.Contains(look.key, new[] { "brown", "blond" });
@@ -41,11 +40,10 @@ public class ChildrenTests
     {
         var menu = new ChildrenMenu().Start();
         ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2));
-        string eli = ChildrenMenu.AddChild("Eli", new DateTime(2018, 1, 9), new Dictionary<string, object>
-            { { "lastLoginDate", DateTime.Now }, { "timerMaxValue", 600 }, { "remainingTime", 300 } });
+        string eli = ChildrenMenu.AddChild("Eli", new DateTime(2018, 1, 9), ChildrenMenu.TimerFields(DateTime.Now, 600, 300));
         menu.Login(2);
 
-        menu.Select(menu.PlayerButtons.FindIndex(b => b.GetComponentInChildren<TextMeshProUGUI>().text == "Eli"));
+        menu.Select("Eli");
 
         Assert.Equal(eli, Session.player.Id_joueur);
         Assert.True(EngineHost.RunUntil(() => menu.Menu.gameObject.activeSelf && !menu.SelectPlayer.gameObject.activeSelf, 1f));

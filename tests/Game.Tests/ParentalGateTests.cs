@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -78,23 +77,16 @@ public class ParentalGateTests
     public void RemainingTimeRefillsOnANewDayOnlyAndSwitchingChildKeepsTheTimePlayed()
     {
         var menu = new ChildrenMenu().Start();
-        ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2), Timer(DateTime.Now.AddDays(-1), 600, 5));
-        ChildrenMenu.AddChild("Eli", new DateTime(2018, 1, 9), Timer(DateTime.Now, 600, 5));
+        ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2), ChildrenMenu.TimerFields(DateTime.Now.AddDays(-1), 600, 5));
+        ChildrenMenu.AddChild("Eli", new DateTime(2018, 1, 9), ChildrenMenu.TimerFields(DateTime.Now, 600, 5));
         menu.Login(2);
         var timerText = Scene.Get<TextMeshProUGUI>(menu.Timer, "timerText");
-        void Choose(string firstname)
-        {
-            menu.Accounts.SelectOtherPlayer();
-            Assert.True(EngineHost.RunUntil(() => menu.PlayerButtons.Count == 2, 1f));
-            menu.Select(menu.PlayerButtons.FindIndex(b => b.GetComponentInChildren<TextMeshProUGUI>().text == firstname));
-        }
-
-        Choose("Noa");
+        menu.Select("Noa");
         Assert.Equal("10:00", timerText.text);
         Assert.True(EngineHost.RunUntil(() => timerText.text == "09:57", 4f));
-        Choose("Noa");
+        menu.SelectOther("Noa");
         Assert.Equal("09:57", timerText.text);
-        Choose("Eli");
+        menu.SelectOther("Eli");
         Assert.Equal("00:05", timerText.text);
     }
 
@@ -102,7 +94,7 @@ public class ParentalGateTests
     public void WithoutAutoInterruptTimeOutWaitsForCheckAndAPausedTimerStands()
     {
         var menu = new ChildrenMenu().Start();
-        ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2), Timer(DateTime.Now, 600, 3));
+        ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2), ChildrenMenu.TimerFields(DateTime.Now, 600, 3));
         menu.Gate.autoInterrupt = false;
         menu.Login(1);
         menu.Select(0);
@@ -121,7 +113,4 @@ public class ParentalGateTests
         Assert.True(timeOut.activeSelf);
         Assert.True(menu.LockPanel.gameObject.activeSelf);
     }
-
-    private static Dictionary<string, object> Timer(DateTime lastLogin, float limit, float remaining) =>
-        new Dictionary<string, object> { { "lastLoginDate", lastLogin }, { "timerMaxValue", limit }, { "remainingTime", remaining } };
 }
