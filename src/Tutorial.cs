@@ -138,7 +138,7 @@ public class Tutorial : MonoBehaviour
     private void ClearTutorial()
     {
         Session.player.infoPlayer.tutos = new System.Collections.Generic.List<string>();
-        Session.player.UpdateChild();
+        StartCoroutine(Session.player.UpdateChild());
     }
 
     public void NextStep()
