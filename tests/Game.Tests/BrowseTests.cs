@@ -81,6 +81,7 @@ public sealed class BrowseScene
     public UnlockQuiz Unlock;
     public ClassDisplaySwitcher Switcher;
     public Image[] Backgrounds = new Image[3];
+    public Tutorial Tutorial;
 
     /// <summary>A panel whose rows sit four levels down (scroll view, viewport, content, grid).</summary>
     private static GameObject Panel(GameObject root, string name, out Transform content)
@@ -109,8 +110,9 @@ public sealed class BrowseScene
         return pool;
     }
 
-    /// <summary>Builds the scene for the quiz_location set in PlayerPrefs; the child has seen the home tutorial.</summary>
-    public static BrowseScene Build()
+    /// <summary>Builds the scene for the quiz_location set in PlayerPrefs; the child has seen the home tutorial.
+    /// beforeStart: wires more of the scene before it starts.</summary>
+    public static BrowseScene Build(Action<BrowseScene> beforeStart = null)
     {
         var s = new BrowseScene();
         GameObject root = Scene.Root("Quiz");
@@ -139,7 +141,7 @@ public sealed class BrowseScene
         var transition = Scene.Child<TransitionEffect>(root, "ClassToCourse");
         Scene.Set(transition, "from", s.ClassesPanel);
         Scene.Set(transition, "to", s.CoursesPanel);
-        var tutorial = Scene.Fill(Scene.Child<Tutorial>(root, "Tutorial"));
+        var tutorial = s.Tutorial = Scene.Fill(Scene.Child<Tutorial>(root, "Tutorial"));
         Scene.Set(tutorial, "tutoID", "quiz_home");
         Session.player.infoPlayer.AddTutoStep("quiz_home");
 
@@ -168,6 +170,7 @@ public sealed class BrowseScene
         for (int i = 0; i < 3; i++) Scene.Set(backgrounds, fields[i], new[] { s.Backgrounds[i] = Scene.Child<Image>(root, fields[i]) });
         s.Switcher = Scene.Fill(Scene.Child<ClassDisplaySwitcher>(root, "Switcher"));
 
+        beforeStart?.Invoke(s);
         root.SetActive(true);
         return s;
     }

@@ -296,7 +296,8 @@ internal sealed class QuizScene
         controller = Scene.Child<QuizController>(root, "QuizController");
         Scene.Fill(Wire(qgm, "quizController", controller, "StateMachine", machine, "Initialize_Quiz_State", intro));
 
-        GameObject answer = Prefab("Answer", typeof(AnswerButton), typeof(Image), typeof(Button));
+        // The answer button keeps the prefab's default name, by which TutorialQuiz finds the answers.
+        GameObject answer = Prefab("GameObject", typeof(AnswerButton), typeof(Image), typeof(Button));
         GameObject frame = Scene.Child(Scene.Child(answer, "Media"), "Frame");
         Media(answer.GetComponent<AnswerButton>(), "answerAudio");
         Scene.Fill(Wire(answer.GetComponent<AnswerButton>(), "background", answer.GetComponent<Image>(), "answerImg", Part(frame, "Image", typeof(ImageDownloader)),
