@@ -160,13 +160,20 @@ namespace UnityEngine
             Type stopAt = typeof(Object).IsAssignableFrom(type) ? typeof(Object) : typeof(object);
             foreach (FieldInfo f in SerializedFields(type, stopAt))
             {
-                if (f.GetValue(target) != null) continue;
+                object current = f.GetValue(target);
+                if (current != null)
+                {
+                    foreach (object item in current is IList items ? items : new[] { current })
+                    {
+                        if (item != null && IsSerializableClass(item.GetType())) InitSerialized(item, item.GetType(), depth + 1);
+                    }
+                    continue;
+                }
                 Type t = f.FieldType;
                 if (t == typeof(string)) f.SetValue(target, "");
                 else if (t.IsArray && t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
-                else if (!t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
-                    && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition)
+                else if (IsSerializableClass(t))
                 {
                     object value = NewSerialized(t);
                     InitSerialized(value, t, depth + 1);
@@ -174,6 +181,10 @@ namespace UnityEngine
                 }
             }
         }
+
+        private static bool IsSerializableClass(Type t) =>
+            t.IsClass && !t.IsAbstract && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+            && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition;
 
         /// <summary>An instance as Unity's serializer makes one: by its parameterless constructor, else without one.</summary>
         internal static object NewSerialized(Type t) =>
