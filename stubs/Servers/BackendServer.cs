@@ -9,55 +9,38 @@ using Newtonsoft.Json;
 
 namespace Servers
 {
-    public sealed class BackendServer : IDisposable
+    public sealed class BackendServer : LocalServer
     {
         /// <summary>The outside host this server stands in for (map it with GameHostMap.Add(Host, Address)).</summary>
         public const string Host = "api.backend.example";
 
-        private readonly HttpHost host;
         private readonly Dictionary<string, List<string>> items = new Dictionary<string, List<string>>();
         private readonly Dictionary<string, (byte[] body, string type)> files = new Dictionary<string, (byte[], string)>();
 
-        private BackendServer()
-        {
-            host = new HttpHost(Answer);
-        }
+        private BackendServer() { }
 
         public static BackendServer Start() => new BackendServer();
-
-        /// <summary>"127.0.0.1:port".</summary>
-        public string Address => host.Address;
-
-        public int Port => host.Port;
-
-        /// <summary>Every request received, oldest first.</summary>
-        public IReadOnlyList<ReceivedRequest> Requests => host.Requests;
 
         /// <summary>The items (serialized with Newtonsoft.Json) that GET path answers as a JSON array.</summary>
         public void SetItems(string path, params object[] newItems)
         {
-            lock (items) items[HttpHost.Normalize(path)] = newItems.Select(i => JsonConvert.SerializeObject(i)).ToList();
+            lock (items) items[Normalize(path)] = newItems.Select(i => JsonConvert.SerializeObject(i)).ToList();
         }
-
-        /// <summary>Every later request to path answers this HTTP status; 200 gives the normal answers back.</summary>
-        public void SetStatus(string path, int status) => host.SetStatus(path, status);
 
         /// <summary>GET path answers these bytes with this content type.</summary>
         public void ServeFile(string path, byte[] body, string contentType)
         {
-            lock (items) files[HttpHost.Normalize(path)] = (body, contentType);
+            lock (items) files[Normalize(path)] = (body, contentType);
         }
 
-        public void Dispose() => host.Dispose();
-
-        private HttpHost.Reply Answer(ReceivedRequest request)
+        internal override Reply Answer(ReceivedRequest request)
         {
             lock (items)
             {
-                if (request.Method == "GET" && files.TryGetValue(request.Path, out var file)) return new HttpHost.Reply { body = file.body, type = file.type };
+                if (request.Method == "GET" && files.TryGetValue(request.Path, out var file)) return new Reply { body = file.body, type = file.type };
                 bool held = items.TryGetValue(request.Path, out List<string> list);
-                if (request.Method == "GET") return HttpHost.Reply.Json("[" + string.Join(",", list ?? new List<string>()) + "]");
-                return HttpHost.Reply.Json(held ? "[" + string.Join(",", list) + "]" : "{}");
+                if (request.Method == "GET") return Reply.Json("[" + string.Join(",", list ?? new List<string>()) + "]");
+                return Reply.Json(held ? "[" + string.Join(",", list) + "]" : "{}");
             }
         }
     }

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace Servers
 {
-    public sealed class HebcalServer : IDisposable
+    public sealed class HebcalServer : LocalServer
     {
         /// <summary>The outside host this server stands in for (map it with GameHostMap.Add(Host, Address)).</summary>
         public const string Host = "www.hebcal.com";
@@ -17,35 +17,18 @@ namespace Servers
         private static readonly string[] CommonMonths = { "Tishrei", "Cheshvan", "Kislev", "Tevet", "Sh'vat", "Adar", "Nisan", "Iyyar", "Sivan", "Tamuz", "Av", "Elul" };
         private static readonly string[] LeapMonths = { "Tishrei", "Cheshvan", "Kislev", "Tevet", "Sh'vat", "Adar I", "Adar II", "Nisan", "Iyyar", "Sivan", "Tamuz", "Av", "Elul" };
 
-        private readonly HttpHost host;
-
-        private HebcalServer()
-        {
-            host = new HttpHost(Answer);
-        }
+        private HebcalServer() { }
 
         public static HebcalServer Start() => new HebcalServer();
 
-        /// <summary>"127.0.0.1:port".</summary>
-        public string Address => host.Address;
-
-        public int Port => host.Port;
-
-        public IReadOnlyList<ReceivedRequest> Requests => host.Requests;
-
-        /// <summary>Every later request to path (e.g. "converter") answers this HTTP status; 200 restores it.</summary>
-        public void SetStatus(string path, int status) => host.SetStatus(path, status);
-
-        public void Dispose() => host.Dispose();
-
-        private static HttpHost.Reply Answer(ReceivedRequest request)
+        internal override Reply Answer(ReceivedRequest request)
         {
             var query = HttpUtility.ParseQueryString(request.Query);
-            if (request.Path != "converter") return HttpHost.Reply.Json("{\"error\":\"Not Found\"}", 404);
-            if (query["cfg"] != "json" || query["g2h"] != "1") return HttpHost.Reply.Json("{\"error\":\"only cfg=json with g2h=1 is served\"}", 400);
+            if (request.Path != "converter") return Reply.Json("{\"error\":\"Not Found\"}", 404);
+            if (query["cfg"] != "json" || query["g2h"] != "1") return Reply.Json("{\"error\":\"only cfg=json with g2h=1 is served\"}", 400);
             if (!int.TryParse(query["gy"], out int gy) || !int.TryParse(query["gm"], out int gm) || !int.TryParse(query["gd"], out int gd))
             {
-                return HttpHost.Reply.Json("{\"error\":\"gy, gm and gd are required\"}", 400);
+                return Reply.Json("{\"error\":\"gy, gm and gd are required\"}", 400);
             }
             var calendar = new HebrewCalendar();
             DateTime date;
@@ -56,13 +39,13 @@ namespace Servers
             }
             catch (ArgumentOutOfRangeException)
             {
-                return HttpHost.Reply.Json("{\"error\":\"date out of range\"}", 400);
+                return Reply.Json("{\"error\":\"date out of range\"}", 400);
             }
             int hy = calendar.GetYear(date);
             int month = calendar.GetMonth(date);
             string hm = (calendar.IsLeapYear(hy) ? LeapMonths : CommonMonths)[month - 1];
             var answer = new { gy, gm, gd, afterSunset = false, hy, hm, hd = calendar.GetDayOfMonth(date), events = new string[0] };
-            return HttpHost.Reply.Json(JsonConvert.SerializeObject(answer));
+            return Reply.Json(JsonConvert.SerializeObject(answer));
         }
     }
 }

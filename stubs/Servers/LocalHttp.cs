@@ -1,6 +1,6 @@
 // Shared parts of the local stand-ins for outside servers (namespace Servers): GameHostMap adds a mapping to
-// GAME_HOST_MAP in-process; HttpHost is a small HttpListener on 127.0.0.1 at a free port that records each request
-// (ReceivedRequest) and can make a path answer a chosen HTTP status.
+// GAME_HOST_MAP in-process; LocalServer, the base of each HTTP stand-in, is a small HttpListener on 127.0.0.1 at a
+// free port that records each request (ReceivedRequest) and can make a path answer a chosen HTTP status.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,7 +60,7 @@ namespace Servers
         public override string ToString() => Method + " /" + Path + (Query.Length > 0 ? "?" + Query : "");
     }
 
-    internal sealed class HttpHost : IDisposable
+    public abstract class LocalServer : IDisposable
     {
         internal sealed class Reply
         {
@@ -72,13 +72,11 @@ namespace Servers
         }
 
         private readonly HttpListener listener = new HttpListener();
-        private readonly Func<ReceivedRequest, Reply> handle;
         private readonly List<ReceivedRequest> received = new List<ReceivedRequest>();
         private readonly Dictionary<string, int> statuses = new Dictionary<string, int>();
 
-        internal HttpHost(Func<ReceivedRequest, Reply> handle)
+        internal LocalServer()
         {
-            this.handle = handle;
             for (int attempt = 0; ; attempt++)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -99,11 +97,13 @@ namespace Servers
             Task.Run(Loop);
         }
 
-        internal int Port { get; }
+        public int Port { get; }
 
-        internal string Address => "127.0.0.1:" + Port;
+        /// <summary>"127.0.0.1:port".</summary>
+        public string Address => "127.0.0.1:" + Port;
 
-        internal IReadOnlyList<ReceivedRequest> Requests
+        /// <summary>Every request received, oldest first.</summary>
+        public IReadOnlyList<ReceivedRequest> Requests
         {
             get { lock (received) return received.ToArray(); }
         }
@@ -111,7 +111,7 @@ namespace Servers
         internal static string Normalize(string path) => (path ?? "").Trim('/');
 
         /// <summary>Every later request to path answers status (200 gives the path its normal answers back).</summary>
-        internal void SetStatus(string path, int status)
+        public void SetStatus(string path, int status)
         {
             lock (statuses)
             {
@@ -124,6 +124,9 @@ namespace Servers
             if (listener.IsListening) listener.Stop();
             listener.Close();
         }
+
+        /// <summary>The server's answer to a request (a path made to fail never gets here).</summary>
+        internal abstract Reply Answer(ReceivedRequest request);
 
         private async Task Loop()
         {
@@ -173,7 +176,7 @@ namespace Servers
                 int forced;
                 bool failing;
                 lock (statuses) failing = statuses.TryGetValue(item.Path, out forced);
-                Reply reply = failing ? Reply.Json("{\"error\":\"" + forced + "\"}", forced) : handle(item);
+                Reply reply = failing ? Reply.Json("{\"error\":\"" + forced + "\"}", forced) : Answer(item);
                 Send(response, reply);
             }
             catch (Exception e)

@@ -14,36 +14,19 @@ using UnityEngine.Video;
 
 namespace Servers
 {
-    public sealed class YoutubeImageServer : IDisposable
+    public sealed class YoutubeImageServer : LocalServer
     {
         /// <summary>The outside host this server stands in for (map it with GameHostMap.Add(Host, Address)).</summary>
         public const string Host = "img.youtube.com";
 
-        private readonly HttpHost host;
-
-        private YoutubeImageServer()
-        {
-            host = new HttpHost(Answer);
-        }
+        private YoutubeImageServer() { }
 
         public static YoutubeImageServer Start() => new YoutubeImageServer();
 
-        /// <summary>"127.0.0.1:port".</summary>
-        public string Address => host.Address;
-
-        public int Port => host.Port;
-
-        public IReadOnlyList<ReceivedRequest> Requests => host.Requests;
-
-        /// <summary>Every later request to path (e.g. "vi/abc/maxresdefault.jpg") answers this status; 200 restores it.</summary>
-        public void SetStatus(string path, int status) => host.SetStatus(path, status);
-
-        public void Dispose() => host.Dispose();
-
-        private static HttpHost.Reply Answer(ReceivedRequest request)
+        internal override Reply Answer(ReceivedRequest request)
         {
             string[] parts = request.Path.Split('/');
-            if (parts.Length != 3 || parts[0] != "vi") return HttpHost.Reply.Json("{\"error\":\"Not Found\"}", 404);
+            if (parts.Length != 3 || parts[0] != "vi") return Reply.Json("{\"error\":\"Not Found\"}", 404);
             (int w, int h) = Path.GetFileNameWithoutExtension(parts[2]) switch
             {
                 "maxresdefault" => (1280, 720),
@@ -62,31 +45,20 @@ namespace Servers
             }
             using var png = new MemoryStream();
             new ImageWriter().WritePng(pixels, w, h, ColorComponents.RedGreenBlue, png);
-            return new HttpHost.Reply { body = png.ToArray(), type = "image/png" };
+            return new Reply { body = png.ToArray(), type = "image/png" };
         }
     }
 
-    public sealed class VideoRelayServer : IDisposable
+    public sealed class VideoRelayServer : LocalServer
     {
         /// <summary>The outside host this server stands in for (the game's YoutubeDl.ServerUrl host).</summary>
         public const string Host = "video-relay.example";
 
-        private readonly HttpHost host;
         private double seconds = 3;
 
-        private VideoRelayServer()
-        {
-            host = new HttpHost(Answer);
-        }
+        private VideoRelayServer() { }
 
         public static VideoRelayServer Start() => new VideoRelayServer();
-
-        /// <summary>"127.0.0.1:port".</summary>
-        public string Address => host.Address;
-
-        public int Port => host.Port;
-
-        public IReadOnlyList<ReceivedRequest> Requests => host.Requests;
 
         /// <summary>The length of the videos it serves (3 s unless set).</summary>
         public double VideoSeconds
@@ -95,22 +67,17 @@ namespace Servers
             set { seconds = value; }
         }
 
-        /// <summary>Every later request to path (e.g. "watch") answers this status; 200 restores it.</summary>
-        public void SetStatus(string path, int status) => host.SetStatus(path, status);
-
-        public void Dispose() => host.Dispose();
-
-        private HttpHost.Reply Answer(ReceivedRequest request)
+        internal override Reply Answer(ReceivedRequest request)
         {
             var query = HttpUtility.ParseQueryString(request.Query);
             if (request.Path.StartsWith("videos/") && request.Path.EndsWith(".mp4"))
             {
-                return new HttpHost.Reply { body = Mp4Header.Write(seconds, 640, 360), type = "video/mp4" };
+                return new Reply { body = Mp4Header.Write(seconds, 640, 360), type = "video/mp4" };
             }
             string id = request.Path == "watch" ? query["v"] : request.Path == "v1/video" ? VideoId(query["url"]) : null;
-            if (string.IsNullOrEmpty(id)) return HttpHost.Reply.Json("{\"error\":\"no video id\"}", request.Path == "watch" || request.Path == "v1/video" ? 400 : 404);
+            if (string.IsNullOrEmpty(id)) return Reply.Json("{\"error\":\"no video id\"}", request.Path == "watch" || request.Path == "v1/video" ? 400 : 404);
             string playable = "http://" + Address + "/videos/" + Uri.EscapeDataString(id) + ".mp4";
-            return HttpHost.Reply.Json(JsonConvert.SerializeObject(new { id, title = id, duration = seconds, url = playable }));
+            return Reply.Json(JsonConvert.SerializeObject(new { id, title = id, duration = seconds, url = playable }));
         }
 
         private static string VideoId(string link)
