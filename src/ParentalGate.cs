@@ -156,6 +156,11 @@ public class ParentalGate : MonoBehaviour
         }
 
         this.data.Init();
+
+        // A reloaded list holds new records: the playing child's is looked up again, so a later
+        // SaveTimer replaces it instead of appending the old record after it.
+        if (playingChildData != null)
+            playingChildData = this.data.GetPGChildDataByID(playingChildData.id, out _);
          
         Save();
     }

@@ -40,26 +40,38 @@ public class ParentalGateTests
     }
 
     [Fact]
-    public void J9_LimitCountsDownInGameTimeThenTimesOutLocksAndIsExtended()
+    public void J9_LimitsSetAfterASwitchCountDownInGameTimeThenTimeOutLockAndAreExtended()
     {
         var menu = new ChildrenMenu().Start();
-        string noa = ChildrenMenu.AddChild("Noa", new DateTime(2016, 4, 2));
-        menu.Login(1);
-        menu.Select(0);
+        string tal = ChildrenMenu.AddChild("Tal", new DateTime(2015, 8, 20));
+        string noam = ChildrenMenu.AddChild("Noam", new DateTime(2016, 4, 2), ChildrenMenu.TimerFields(DateTime.Now, 900, 900));
+        menu.Login(2);
+        menu.Select("Tal");
         var timerText = Scene.Get<TextMeshProUGUI>(menu.Timer, "timerText");
         Assert.Equal("OFF", timerText.text);
+        EngineHost.RunUntil(() => false, 2f);
+        menu.SelectOther("Noam");
+        Assert.Equal("15:00", timerText.text);
 
         Scene.Get<Button>(menu.TimerSettings, "timeButton").onClick.Invoke();
-        var row = Scene.Get<Transform>(menu.TimerSettings, "pgChildObjectContainer").GetChild(0);
-        Assert.Equal("Noa", row.Find("Name").GetChild(0).GetComponent<TextMeshProUGUI>().text);
-        Scene.Get<Slider>(row.GetComponent<PGChildObject>(), "timeSlider").value = 1;
+        var rows = Scene.Get<Transform>(menu.TimerSettings, "pgChildObjectContainer");
+        Slider Row(string name)
+        {
+            for (int i = 0; i < rows.childCount; i++)
+                if (rows.GetChild(i).gameObject.activeSelf && rows.GetChild(i).Find("Name").GetChild(0).GetComponent<TextMeshProUGUI>().text == name)
+                    return Scene.Get<Slider>(rows.GetChild(i).GetComponent<PGChildObject>(), "timeSlider");
+            throw new InvalidOperationException(name + " has no row");
+        }
+        Row("Noam").value = 1;
+        Row("Tal").value = 45;
         Scene.Get<Button>(menu.TimerSettings, "setTimeButton").onClick.Invoke();
         Assert.True(Scene.Get<GameObject>(menu.TimerSettings, "warningPanel").activeSelf);
         Scene.Get<Button>(menu.TimerSettings, "confirmTimeButton").onClick.Invoke();
 
         Assert.True(EngineHost.RunUntil(() => timerText.text == "00:59", 2f));
-        Assert.Equal((60.0, 60.0), ((double)ChildrenMenu.Doc(noa)["timerMaxValue"], (double)ChildrenMenu.Doc(noa)["remainingTime"]));
-        Assert.Equal(DateTime.Today, DateTime.Parse(ChildrenMenu.Doc(noa)["lastLoginDate"].ToString().Substring(11)).Date);
+        Assert.Equal((60.0, 60.0), ((double)ChildrenMenu.Doc(noam)["timerMaxValue"], (double)ChildrenMenu.Doc(noam)["remainingTime"]));
+        Assert.Equal((2700.0, 2700.0), ((double)ChildrenMenu.Doc(tal)["timerMaxValue"], (double)ChildrenMenu.Doc(tal)["remainingTime"]));
+        Assert.Equal(DateTime.Today, DateTime.Parse(ChildrenMenu.Doc(noam)["lastLoginDate"].ToString().Substring(11)).Date);
         var timeOut = Scene.Get<GameObject>(menu.Gate, "timeOutPanel");
         Assert.False(EngineHost.RunUntil(() => timeOut.activeSelf, 58f));
         Assert.True(EngineHost.RunUntil(() => timeOut.activeSelf, 2f));
@@ -70,7 +82,10 @@ public class ParentalGateTests
         Assert.False(timeOut.activeSelf);
         Assert.Equal("20:00", timerText.text);
         Assert.True(EngineHost.RunUntil(() => timerText.text == "19:59", 2f));
-        Assert.Equal(1200.0, (double)ChildrenMenu.Doc(noa)["remainingTime"]);
+        Assert.Equal(1200.0, (double)ChildrenMenu.Doc(noam)["remainingTime"]);
+
+        menu.SelectOther("Tal");
+        Assert.Equal("45:00", timerText.text);
     }
 
     [Fact]
