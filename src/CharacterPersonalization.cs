@@ -130,15 +130,16 @@ public class CharacterPersonalization : PersonalizationBase
 
     public override void LoadLocked()
     {
-        // An empty lock list means none has been saved yet, so a fresh one is made from the
-        // current types.
+        // An empty lock list means none has been saved yet, so the child starts from the default
+        // locks.
         if (Session.player.infoPlayer.characterLock.locked.Length != 0)
         {
             Session.player.infoPlayer.characterLock.ReadSavedData(types);
         }
         else
         {
-            Session.player.infoPlayer.characterLock = new PersonalizationBase.LockedStruct(types, "character");
+            Session.player.infoPlayer.characterLock = new PersonalizationBase.LockedStruct(defaultTypes, "character");
+            Session.player.infoPlayer.characterLock.ReadSavedData(types);
         }
     }
 

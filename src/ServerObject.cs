@@ -378,6 +378,7 @@ public class RoomPersonalization : PersonalizationBase
         else
         {
             LockedSave = new LockedStruct(defaultTypes, lockFile);
+            LockedSave.ReadSavedData(types);
 
             Session.player.infoPlayer.roomsLock.Add(LockedSave);
             StartCoroutine(Session.player.UpdateChild());

@@ -8,6 +8,7 @@ using Spine.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 using Choice = PersonalizationBase.Type.Choice;
@@ -30,6 +31,7 @@ internal sealed class AvatarScene
     private readonly Material primary = new Material();
     public RoomPersonalization Hall;
     public MainMenu MainMenu;
+    public readonly AccountController Accounts;
 
     private sealed class Atlas : AtlasAssetBase
     {
@@ -94,6 +96,26 @@ internal sealed class AvatarScene
         Head = Scene.Child<Image>(Root, "Head").gameObject.AddComponent<ProfilePictureDisplay>();
         Scene.Set(Head, "auto", false);
         Scene.Set(Avatar, "display", Head);
+
+        // The child list: the parental gate, PlayerCreator (which loads the children) and AccountController.
+        Scene.Fill(Scene.Child<ParentalGate>(Root, "ParentalGate"));
+        var creator = Scene.Fill(Scene.Child<PlayerCreator>(Root, "PlayerCreator"));
+        Scene.Set(creator, "characterPersonalization", Avatar);
+        var button = Scene.Child<Image>(Prefabs, "PlayerButton").gameObject.AddComponent<Button>();
+        button.targetGraphic = button.GetComponent<Image>();
+        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
+        Scene.Set(Scene.Child<Image>(button.gameObject, "Picture").gameObject.AddComponent<ProfilePictureDisplay>(), "auto", false);
+        var buttons = Scene.Child<SimpleObjectPool>(Root, "PlayerButtonPool");
+        buttons.prefab = button.gameObject;
+        Accounts = Scene.Fill(Scene.Child<AccountController>(Root, "AccountController"));
+        Scene.Set(Accounts, "selectPlayer", Panel(Root, "SelectPlayer"));
+        Scene.Set(Accounts, "Menu", Panels[0]);
+        Scene.Set(Accounts, "playerButtonPool", buttons);
+        Scene.Set(Accounts, "characterCustomization", Avatar);
+        Scene.Set(Accounts, "playerCreator", creator);
+        Scene.Set(Accounts, "personalizations", new List<PersonalizationBase> { Avatar });
+        Scene.Get<UnityEvent>(Accounts, "onPlayerSelected").AddListener(() => Character.SetState("entrance"));
+        Scene.Get<UnityEvent>(creator, "onSuccess").AddListener(Accounts.DisplayPlayers);
     }
 
     /// <summary>The hall of the house, its personalization and the main menu's camera switch.</summary>
@@ -129,6 +151,7 @@ internal sealed class AvatarScene
         Scene.Set(MainMenu, "mainMenu", Panels[0]);
         Scene.Set(MainMenu, "characterController", Character);
         Scene.Set(MainMenu, "hall", Hall);
+        Scene.Get<List<PersonalizationBase>>(Accounts, "personalizations").Add(Hall);
         return this;
     }
 
@@ -210,20 +233,14 @@ internal sealed class AvatarScene
         return child;
     }
 
-    /// <summary>AccountController.ConfirmSelectedPlayer (onPlayerSelected starts the character's entrance).</summary>
+    /// <summary>The scene's "other player" button, then the child's button in the reloaded list and the confirm button.</summary>
     public void Select(Child child)
     {
-        Session.player = child;
-        Character.SetState("entrance");
-        foreach (PersonalizationBase screen in new PersonalizationBase[] { Avatar, Hall }.Where(s => s))
-        {
-            screen.LoadLocked();
-            screen.LoadData();
-            screen.DisplayType();
-        }
-        Avatar.RebuildCharacter();
-        if (Session.player.Default_PI && string.IsNullOrEmpty(Session.player.infoPlayer.profile_picture))
-            Avatar.SaveData();
+        Accounts.SelectOtherPlayer();
+        var buttons = Scene.Get<List<Button>>(Accounts, "playerButtons");
+        Assert.True(EngineHost.RunUntil(() => buttons.Count > 0 && buttons.Count == Session.parent.childs.Length, 1));
+        buttons[Array.FindIndex(Session.parent.childs, c => c.Id_joueur == child.Id_joueur)].onClick.Invoke();
+        Scene.Get<Button>(Accounts, "selectPlayer_button").onClick.Invoke();
         EngineHost.Step();
     }
 
@@ -410,5 +427,44 @@ public class AvatarTests
         menu.MainMenu.CameraBack();
         Assert.Same(Scene.Get<Camera>(menu.MainMenu, "personalizationCamera"), house.worldCamera);
         Assert.True(menu.Panels[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AChildSelectedForTheFirstTimeHasTheDefaultLocksNotWhatAnotherChildBought()
+    {
+        var menu = new AvatarScene().WithHall();
+        menu.Start();
+        Child noa = menu.NewChild(0), eli = menu.NewChild(1);
+        bool Locked(PersonalizationBase screen, string type, string key)
+        {
+            AvatarScene.OpenType(screen, type);
+            return AvatarScene.ChoiceToggle(screen, key).transform.GetChild(0).gameObject.activeSelf;
+        }
+        menu.Select(noa);
+        Assert.True(Locked(menu.Avatar, "hair", "blond"));
+        AvatarScene.ChoiceToggle(menu.Avatar, "blond").isOn = true;
+        AvatarScene.Press(menu.Avatar, "YesButton");
+        menu.MainMenu.CameraSwitch();
+        Assert.True(Locked(menu.Hall, "bed", "bed_red"));
+        AvatarScene.ChoiceToggle(menu.Hall, "bed_red").isOn = true;
+        AvatarScene.Press(menu.Hall, "YesButton");
+        AvatarScene.Press(menu.Hall, "Validate");
+        menu.MainMenu.CameraBack();
+        Assert.True(EngineHost.RunUntil(() => AvatarScene.Money(noa.Id_joueur) == 0, 1));
+
+        menu.Select(eli);
+        Assert.True(Locked(menu.Avatar, "hair", "blond"));
+        menu.MainMenu.CameraSwitch();
+        Assert.True(Locked(menu.Hall, "bed", "bed_red"));
+        EngineHost.Step();
+        PlayerInfo saved = AvatarScene.Info(eli.Id_joueur);
+        Assert.True(AvatarScene.Locked(saved, "character", "blond"));
+        Assert.True(AvatarScene.Locked(saved, "hall_lock", "bed_red"));
+        menu.MainMenu.CameraBack();
+
+        menu.Select(noa);
+        Assert.False(Locked(menu.Avatar, "hair", "blond"));
+        menu.MainMenu.CameraSwitch();
+        Assert.False(Locked(menu.Hall, "bed", "bed_red"));
     }
 }

@@ -71,8 +71,8 @@ public class ProfilePictureTests : IDisposable
 
     private Child OpenProfile()
     {
-        Child child = menu.NewChild(0);
-        menu.Select(child);
+        menu.Select(menu.NewChild(0));
+        Child child = Session.player;
         Assert.True(EngineHost.RunUntil(() => !string.IsNullOrEmpty(child.infoPlayer.profile_picture), 1));
         menu.PanelDictionnary.Open(profile);
         return child;
