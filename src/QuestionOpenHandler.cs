@@ -191,11 +191,13 @@ public class QuestionOpenHandler : AQuestionHandler
 
     public void AddMedia()
     {
+        NativeFilePicker.PickFile(PickMediaFinished, Application.platform == RuntimePlatform.Android ? allowedMimeTypesAndroid : Application.platform == RuntimePlatform.IPhonePlayer ? allowedMimeTypesIOS : allowedMimeTypesWindows);
     }
 
     public void AddCaptureVideoMedia()
     {
         Debug.Log("=============== AddCaptureVideoMedia ====================");
+        NativeCamera.RecordVideo(PickMediaFinished);
     }
 
     public void AddVoiceMedia()

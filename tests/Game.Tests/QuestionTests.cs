@@ -58,7 +58,7 @@ public class QuestionTests
     }
 
     [Fact]
-    public void J22_OpenQuestionIsAutoCorrectedOnTheExactTextOrSentWithItsRecordingAndPhoto()
+    public void J22_OpenQuestionIsAutoCorrectedOnTheExactTextOrSentWithItsRecordingPhotoFileAndVideo()
     {
         var quiz = new QuizScene();
         Child child = quiz.SignInChild();
@@ -95,6 +95,13 @@ public class QuestionTests
             quiz.open.SaveImageToGallery();
             Assert.True(File.Exists(Path.Combine(Scene.DataPath, "Gallery", "CalleRo", "photo.png")));
             Assert.True(Run(() => !Scene.Get<GameObject>(quiz.open, "notifyPanel").activeSelf));
+            foreach (var (name, pick) in new (string, Action)[] { ("devoir.pdf", quiz.open.AddMedia), ("film.mp4", quiz.open.AddCaptureVideoMedia), ("devoir.zip", quiz.open.AddMedia) })
+            {
+                File.WriteAllText(Path.Combine(Scene.DataPath, name), name);
+                Environment.SetEnvironmentVariable("GAME_PICKED_FILE", Path.Combine(Scene.DataPath, name));
+                pick();
+                EngineHost.Step();
+            }
             Scene.Get<TMP_InputField>(quiz.open, "answerField").text = "J'ai joué";
             quiz.Submit(quiz.open);
             Assert.Equal("Wait", quiz.Verdict());
@@ -104,15 +111,22 @@ public class QuestionTests
             Assert.Equal(true, doc["toCorrect"]);
             Assert.Equal(5L, doc["value"]);
             var audio = (Dictionary<string, object>)doc["audioFile"];
-            var photo = (Dictionary<string, object>)((List<object>)doc["media"]).Single();
-            Assert.Equal("image/png", photo["type"]);
+            var media = ((List<object>)doc["media"]).Cast<Dictionary<string, object>>().ToList();
+            var pdf = (Dictionary<string, object>)doc["pdfFile"];
+            Assert.Equal(new[] { "image/png", "video" }, media.Select(m => m["type"]));
+            Assert.Equal("pdf", pdf["type"]);
+            Assert.Equal(new[] { "audioFile", "pdfFile" }, doc.Keys.Where(k => k.EndsWith("File")).OrderBy(k => k));
             Assert.True(Stored("Audio/" + audio["id"] + "/audio"));
-            Assert.True(Stored("Images/" + photo["id"] + "/image"));
+            Assert.True(Stored("Images/" + media[0]["id"] + "/image"));
+            string storage = Path.Combine(Scene.DataPath, "firebase-storage");
+            Assert.Equal("devoir.pdf", File.ReadAllText(Path.Combine(storage, "PDF", (string)pdf["id"], "pdf")));
+            Assert.Equal("film.mp4", File.ReadAllText(Path.Combine(storage, "Videos", (string)media[1]["id"], "video")));
             Assert.Equal(120, child.Money);
         }
         finally
         {
             Environment.SetEnvironmentVariable("GAME_PICKED_IMAGE", null);
+            Environment.SetEnvironmentVariable("GAME_PICKED_FILE", null);
         }
     }
 
