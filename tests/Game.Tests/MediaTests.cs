@@ -358,7 +358,7 @@ public class MediaTests : IDisposable
     }
 
     /// <summary>An MP3 of silent frames (MPEG-1 layer III, 128 kbit/s, 44.1 kHz: 417 bytes and 1152 samples each).</summary>
-    private static byte[] Mp3(int frames)
+    internal static byte[] Mp3(int frames)
     {
         var data = new byte[417 * frames];
         for (int i = 0; i < frames; i++) new byte[] { 0xFF, 0xFB, 0x90, 0x00 }.CopyTo(data, i * 417);

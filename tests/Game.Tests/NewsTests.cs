@@ -38,7 +38,8 @@ public class NewsTests : IDisposable
     [Fact]
     public void NewsCourseShowsPageByPageLoaderListsItsNewsAndOldHandlerOpensItsLink()
     {
-        string pdf = SeedNewsCourse();
+        using var backend = Backend();
+        string pdf = SeedNewsCourse(backend);
         using var youtube = Servers.YoutubeImageServer.Start();
         Servers.GameHostMap.Add(Servers.YoutubeImageServer.Host, youtube.Address);
         GameObject root = Scene.Root("Menu");
@@ -76,15 +77,28 @@ public class NewsTests : IDisposable
         Assert.Equal(2, pages.Count);
         Assert.True(Scene.Get<GameObject>(handler, "Actualitypanel").activeSelf);
 
-        // ActualityLoader: the list in the course's gamesOrder; each news shows its media and its buttons.
+        // ActualityLoader: the list in the course's gamesOrder; each news shows its own media and its buttons.
         Transform list = Scene.Get<GameObject>(loader, "actualityListContainer").transform;
         Assert.Equal(2, list.childCount);
         Assert.Equal("Tou Bichvat", list.GetChild(0).GetComponentInChildren<TextMeshProUGUI>().text);
         Assert.Equal("Tou Bichvat", Scene.Get<TextMeshProUGUI>(loader, "title").text);
-        Assert.False(Scene.Get<ImageFromURL>(loader, "imageDisplay").gameObject.activeSelf);
+        Assert.False(Scene.Get<VideoFromURL>(loader, "videoPlayer").gameObject.activeSelf);
         Scene.Get<Button>(loader, "urlButton").onClick.Invoke();
         Assert.Contains("Application.OpenURL: https://www.example.org/arbres.pdf", log);
+        RawImage picture = Scene.Get<ImageFromURL>(loader, "imageDisplay").GetComponentInChildren<RawImage>();
+        AudioFromURL audio = Scene.Get<AudioFromURL>(loader, "audioPlayer");
+        AudioSource sound = audio.GetComponentInChildren<AudioSource>();
+        Assert.True(EngineHost.RunUntil(() => picture.texture?.width == 8 && sound.clip?.length > 0.4f, 5f));
+
+        // The sound plays to its end, then gives its play button back.
+        Scene.Get<Button>(audio, "playButton").onClick.Invoke();
+        Assert.True(Scene.Get<Button>(audio, "pauseButton").gameObject.activeSelf);
+        Assert.True(EngineHost.RunUntil(() => !sound.isPlaying, 2f));
+        EngineHost.Step();
+        Assert.True(Scene.Get<Button>(audio, "playButton").gameObject.activeSelf);
+        Assert.False(Scene.Get<Button>(audio, "pauseButton").gameObject.activeSelf);
         list.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => picture.texture.width == 4 && sound.clip.length < 0.1f, 5f));
         Assert.Equal("Hanoucca", Scene.Get<TextMeshProUGUI>(loader, "title").text);
         Assert.True(Scene.Get<ImageFromURL>(loader, "imageDisplay").gameObject.activeSelf);
         Assert.True(Scene.Get<VideoFromURL>(loader, "videoPlayer").gameObject.activeSelf);
@@ -93,6 +107,8 @@ public class NewsTests : IDisposable
         Scene.Get<Button>(loader, "pdfButton").onClick.Invoke();
         Assert.Contains("Application.OpenURL: " + pdf, log);
         Assert.True(EngineHost.RunUntil(() => list.GetChild(1).GetComponentInChildren<RawImage>().texture != null, 5f));
+        list.GetChild(0).GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => picture.texture.width == 8 && sound.clip.length > 0.4f, 5f));
 
         // OldActualityHandler: its one item plays in the video frame, and its button opens the link.
         Assert.Equal("Découvre Safety Action", Scene.Get<TextMeshProUGUI>(old, "Title").text);
@@ -241,28 +257,30 @@ public class NewsTests : IDisposable
 
     // ---- J27 scene: the news course in Firestore, its files in Storage, the news panels and the news list ----
 
-    /// <summary>Two news games of the news course; Hanoucca has an image, a video, a PDF file and a sound.
-    /// Returns Hanoucca's PDF download URL.</summary>
-    private static string SeedNewsCourse()
+    /// <summary>Two news games of the news course; Hanoucca has an image, a video, a PDF file and a WAV sound,
+    /// Tou Bichvat a wider image and an MP3 sound, both sounds on the backend. Returns Hanoucca's PDF download URL.</summary>
+    private static string SeedNewsCourse(Servers.BackendServer backend)
     {
         FirebaseFirestore db = FirebaseFirestore.DefaultInstance;
         string image = LocalFile("bougies.png", Png()), video = LocalFile("bougies.mp4", new byte[0]);
         Store("Images/cover1/image", Png());
         Store("Images/cover2/image", Png());
-        Store("Audio/audio1/audio", Wav());
+        backend.ServeFile("news/bougies.wav", Wav(), "audio/wav");
+        backend.ServeFile("news/arbre.mp3", MediaTests.Mp3(20), "audio/mpeg");
         string pdf = Store("PDF/pdf1/pdf", Encoding.ASCII.GetBytes("%PDF-1.4\n"));
         db.Collection("Games").Document("news1").SetAsync(new Dictionary<string, object>
         {
             ["courseId"] = NewsCourse, ["name"] = "Hanoucca", ["introDescription"] = "Allume une bougie chaque soir",
             ["gameIsAvailableForKids"] = true, ["introPDFURL"] = "", ["coverImage"] = Id("cover1"),
-            ["gameIntroMediaFiles"] = new List<object> { Media("image", image), Media("video", video) },
-            ["introPDF"] = Id("pdf1", "application/pdf"), ["introAudio"] = Id("audio1", "audio/wav")
+            ["gameIntroMediaFiles"] = new List<object> { Media("image", image), Media("video", video), Media("audio", "https://api.backend.example/news/bougies.wav") },
+            ["introPDF"] = Id("pdf1", "application/pdf"), ["introAudio"] = null
         });
         db.Collection("Games").Document("news2").SetAsync(new Dictionary<string, object>
         {
             ["courseId"] = NewsCourse, ["name"] = "Tou Bichvat", ["introDescription"] = "Plante un arbre",
             ["gameIsAvailableForKids"] = true, ["introPDFURL"] = "https://www.example.org/arbres.pdf", ["coverImage"] = Id("cover2"),
-            ["gameIntroMediaFiles"] = new List<object>(), ["introPDF"] = null, ["introAudio"] = null
+            ["gameIntroMediaFiles"] = new List<object> { Media("image", LocalFile("arbre.png", Png(8))), Media("audio", "https://api.backend.example/news/arbre.mp3") },
+            ["introPDF"] = null, ["introAudio"] = null
         });
         db.Collection("Courses").Document(NewsCourse).SetAsync(new Dictionary<string, object>
         {
@@ -291,7 +309,7 @@ public class NewsTests : IDisposable
         return new Uri(path).AbsoluteUri;
     }
 
-    private static byte[] Png() => new Texture2D(4, 4).EncodeToPNG();
+    private static byte[] Png(int width = 4) => new Texture2D(width, 4).EncodeToPNG();
 
     /// <summary>Two milliseconds of silent 8 kHz 16-bit mono WAV.</summary>
     private static byte[] Wav() => Convert.FromBase64String("UklGRkQAAABXQVZFZm10IBAAAAABAAEAQB8AAIA+AAACABAAZGF0YSAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA==");

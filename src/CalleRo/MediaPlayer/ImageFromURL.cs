@@ -15,7 +15,7 @@ namespace CalleRo.MediaPlayer
             FitVertically
         }
 
-        public string URL { set { url = value; } }
+        public string URL { set { url = value; if (isReady) StartCoroutine(DownloadImageFromURL(url)); } }
 
         [SerializeField]
         private string url;
@@ -27,10 +27,11 @@ namespace CalleRo.MediaPlayer
 
         private RectTransform gameObjectRectTransform;
         private RectTransform imageRectTransform;
+        private bool isReady = false;
 
 
         /// <summary>
-        /// The URL setter only matters before Start, because the download is started once, here.
+        /// A URL set before Start is downloaded here; one set after it is downloaded by the URL setter.
         /// </summary>
         private void Start()
         {
@@ -39,6 +40,7 @@ namespace CalleRo.MediaPlayer
             imageRectTransform = rawImage.gameObject.GetComponent<RectTransform>();
 
             StartCoroutine(DownloadImageFromURL(url));
+            isReady = true;
         }
 
         private IEnumerator DownloadImageFromURL(string imageUrl)

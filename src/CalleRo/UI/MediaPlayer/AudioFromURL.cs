@@ -10,9 +10,9 @@ namespace CalleRo.UI.MediaPlayer
     public class AudioFromURL : MonoBehaviour
     {
         /// <summary>
-        /// Setting URL after Start has no effect; the download is started only once, in Start.
+        /// Before Start only the field is stored; after it, a new download starts.
         /// </summary>
-        public string URL { set { url = value; } }
+        public string URL { set { url = value; if (isReady) StartCoroutine(DownloadAudioFromURL(url)); } }
 
         [Header("Parameters")]
         [SerializeField]
@@ -29,6 +29,7 @@ namespace CalleRo.UI.MediaPlayer
         private GameObject progressBar;
 
         private AudioSource audioSource;
+        private bool isReady = false;
 
 
         private void Awake()
@@ -39,6 +40,7 @@ namespace CalleRo.UI.MediaPlayer
 
         private void Start()
         {
+            isReady = true;
             if (string.IsNullOrEmpty(url))
             {
                 return;
@@ -82,12 +84,12 @@ namespace CalleRo.UI.MediaPlayer
         }
 
         /// <summary>
-        /// When playback reaches the clip's last sample, the player rewinds and shows the play
-        /// button again.
+        /// When playback reaches the clip's end (the source stops while the pause button still
+        /// shows, so not paused), the player rewinds and shows the play button again.
         /// </summary>
         private void Update()
         {
-            if (audioSource.clip != null && audioSource.timeSamples >= audioSource.clip.samples)
+            if (audioSource.clip != null && pauseButton.gameObject.activeSelf && !audioSource.isPlaying)
             {
                 ResetAudio();
             }
