@@ -101,16 +101,10 @@ internal sealed class AvatarScene
         Scene.Fill(Scene.Child<ParentalGate>(Root, "ParentalGate"));
         var creator = Scene.Fill(Scene.Child<PlayerCreator>(Root, "PlayerCreator"));
         Scene.Set(creator, "characterPersonalization", Avatar);
-        var button = Scene.Child<Image>(Prefabs, "PlayerButton").gameObject.AddComponent<Button>();
-        button.targetGraphic = button.GetComponent<Image>();
-        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
-        Scene.Set(Scene.Child<Image>(button.gameObject, "Picture").gameObject.AddComponent<ProfilePictureDisplay>(), "auto", false);
-        var buttons = Scene.Child<SimpleObjectPool>(Root, "PlayerButtonPool");
-        buttons.prefab = button.gameObject;
         Accounts = Scene.Fill(Scene.Child<AccountController>(Root, "AccountController"));
         Scene.Set(Accounts, "selectPlayer", Panel(Root, "SelectPlayer"));
         Scene.Set(Accounts, "Menu", Panels[0]);
-        Scene.Set(Accounts, "playerButtonPool", buttons);
+        Scene.Set(Accounts, "playerButtonPool", ChildrenMenu.PlayerButtonPool(Root, Prefabs));
         Scene.Set(Accounts, "characterCustomization", Avatar);
         Scene.Set(Accounts, "playerCreator", creator);
         Scene.Set(Accounts, "personalizations", new List<PersonalizationBase> { Avatar });

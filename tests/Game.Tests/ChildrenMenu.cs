@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Firebase.Auth;
 using Firebase.Firestore;
@@ -62,12 +63,8 @@ public sealed class ChildrenMenu
         Creator = Scene.Fill(Scene.Child<PlayerCreator>(Root, "PlayerCreator"));
         CreateDate = Scene.Fill(Scene.Child<DatePicker>(Creator.gameObject, "Birthday"));
         Wire(Creator, ("characterPersonalization", avatar), ("createPlayer_birthdayDatePicker", CreateDate));
-        var button = Scene.Child<Image>(Prefabs, "PlayerButton").gameObject.AddComponent<Button>();
-        button.targetGraphic = button.GetComponent<Image>();
-        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
-        Picture(button.gameObject);
         Accounts = Wire(Scene.Child<AccountController>(Root, "AccountController"), ("selectPlayer", SelectPlayer), ("Account", Panel("Account")),
-            ("Menu", Menu), ("Language", Panel("Language")), ("playerButtonPool", Pool(button.gameObject)), ("characterCustomization", avatar), ("playerCreator", Creator));
+            ("Menu", Menu), ("Language", Panel("Language")), ("playerButtonPool", PlayerButtonPool(Root, Prefabs)), ("characterCustomization", avatar), ("playerCreator", Creator));
         Scene.Get<UnityEngine.Events.UnityEvent>(Creator, "onSuccess").AddListener(Accounts.DisplayPlayers);
 
         Editor = Scene.Fill(Scene.Child<PlayerEditor>(Root, "PlayerEditor"));
@@ -169,6 +166,25 @@ public sealed class ChildrenMenu
             throw new InvalidOperationException("the child list did not show");
         Select(firstname);
     }
+
+    /// <summary>The child list's button prefab (name text, profile picture) and its pool under root.</summary>
+    public static SimpleObjectPool PlayerButtonPool(GameObject root, GameObject prefabs)
+    {
+        var button = Scene.Child<Image>(prefabs, "PlayerButton").gameObject.AddComponent<Button>();
+        button.targetGraphic = button.GetComponent<Image>();
+        Scene.Child<TextMeshProUGUI>(button.gameObject, "Name");
+        Picture(button.gameObject);
+        var pool = Scene.Child<SimpleObjectPool>(root, "PlayerButtonPool");
+        pool.prefab = button.gameObject;
+        return pool;
+    }
+
+    /// <summary>The shown rows of a list, and the one whose Name text is firstname.</summary>
+    public static IEnumerable<Transform> Rows(Transform container) =>
+        Enumerable.Range(0, container.childCount).Select(container.GetChild).Where(t => t.gameObject.activeSelf);
+
+    public static Transform Row(Transform container, string firstname) =>
+        Rows(container).Single(t => t.Find("Name").GetChild(0).GetComponent<TextMeshProUGUI>().text == firstname);
 
     /// <summary>Sets the given fields, then gives the other engine-typed ones objects (Scene.Fill).</summary>
     private static T Wire<T>(T component, params (string field, object value)[] fields) where T : Component

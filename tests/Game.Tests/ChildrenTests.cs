@@ -111,12 +111,7 @@ public class ChildrenTests
         Assert.True(EngineHost.RunUntil(() => (string)ChildrenMenu.Doc(noa)["name"] == "Ben-Haim", 1f));
     }
 
-    private static IEnumerable<Transform> Rows(ChildrenMenu menu)
-    {
-        Transform container = Scene.Get<Transform>(menu.Editor, "playerButtonContainer");
-        return Enumerable.Range(0, container.childCount).Select(container.GetChild).Where(t => t.gameObject.activeSelf);
-    }
+    private static IEnumerable<Transform> Rows(ChildrenMenu menu) => ChildrenMenu.Rows(Scene.Get<Transform>(menu.Editor, "playerButtonContainer"));
 
-    private static Transform Row(ChildrenMenu menu, string firstname) =>
-        Rows(menu).Single(t => t.Find("Name").GetChild(0).GetComponent<TextMeshProUGUI>().text == firstname);
+    private static Transform Row(ChildrenMenu menu, string firstname) => ChildrenMenu.Row(Scene.Get<Transform>(menu.Editor, "playerButtonContainer"), firstname);
 }

@@ -55,13 +55,7 @@ public class ParentalGateTests
 
         Scene.Get<Button>(menu.TimerSettings, "timeButton").onClick.Invoke();
         var rows = Scene.Get<Transform>(menu.TimerSettings, "pgChildObjectContainer");
-        Slider Row(string name)
-        {
-            for (int i = 0; i < rows.childCount; i++)
-                if (rows.GetChild(i).gameObject.activeSelf && rows.GetChild(i).Find("Name").GetChild(0).GetComponent<TextMeshProUGUI>().text == name)
-                    return Scene.Get<Slider>(rows.GetChild(i).GetComponent<PGChildObject>(), "timeSlider");
-            throw new InvalidOperationException(name + " has no row");
-        }
+        Slider Row(string name) => Scene.Get<Slider>(ChildrenMenu.Row(rows, name).GetComponent<PGChildObject>(), "timeSlider");
         Row("Noam").value = 1;
         Row("Tal").value = 45;
         Scene.Get<Button>(menu.TimerSettings, "setTimeButton").onClick.Invoke();
