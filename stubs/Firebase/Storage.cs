@@ -1,7 +1,9 @@
 // Stand-in for Firebase Cloud Storage (Firebase.Storage): a small working replacement keeping each object as a file
 // in a local folder (setting GAME_STORAGE_PATH, default <persistentDataPath>/firebase-storage), named by its path
 // in the bucket. The bucket named in a gs:// URL is kept in the reference's text only: all buckets share that folder.
-// GetDownloadUrlAsync answers the object's file:// URL, or fails with "Object does not exist at location.".
+// GetDownloadUrlAsync answers the object's file:// URL, or fails with "Object does not exist at location.". Read
+// through that URL (UnityWebRequest), an object answers the Content-Type its bytes show (WAV, MP3, PNG, JPEG, PDF,
+// else application/octet-stream), as no type is stored with it.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -37,6 +39,19 @@ namespace Firebase.Storage
                 if (string.IsNullOrEmpty(root)) root = Path.Combine(Application.persistentDataPath, "firebase-storage");
                 return Path.GetFullPath(root);
             }
+        }
+
+        /// <summary>The Content-Type served for a file of the storage folder, from its first bytes; null for any other file.</summary>
+        internal static string ServedType(string file, byte[] data)
+        {
+            if (!Path.GetFullPath(file).StartsWith(Root + Path.DirectorySeparatorChar, StringComparison.Ordinal)) return null;
+            bool Starts(int at, params byte[] bytes) => data.Length >= at + bytes.Length && data.AsSpan(at, bytes.Length).SequenceEqual(bytes);
+            if (Starts(0, 0x52, 0x49, 0x46, 0x46) && Starts(8, 0x57, 0x41, 0x56, 0x45)) return "audio/wav";
+            if (Starts(0, 0x89, 0x50, 0x4E, 0x47)) return "image/png";
+            if (Starts(0, 0xFF, 0xD8, 0xFF)) return "image/jpeg";
+            if (Starts(0, 0x25, 0x50, 0x44, 0x46)) return "application/pdf";
+            if (Starts(0, 0x49, 0x44, 0x33) || data.Length >= 2 && data[0] == 0xFF && (data[1] & 0xE0) == 0xE0) return "audio/mpeg";
+            return "application/octet-stream";
         }
     }
 

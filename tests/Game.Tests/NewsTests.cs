@@ -98,7 +98,8 @@ public class NewsTests : IDisposable
         Assert.True(Scene.Get<Button>(audio, "playButton").gameObject.activeSelf);
         Assert.False(Scene.Get<Button>(audio, "pauseButton").gameObject.activeSelf);
         list.GetChild(1).GetComponent<Button>().onClick.Invoke();
-        Assert.True(EngineHost.RunUntil(() => picture.texture.width == 4 && sound.clip.length < 0.1f, 5f));
+        Assert.True(EngineHost.RunUntil(() => picture.texture.width == 4 && sound.clip.samples == 16 && sound.clip.channels == 1, 5f));
+        Assert.DoesNotContain(log, l => l.Contains("Exception"));
         Assert.Equal("Hanoucca", Scene.Get<TextMeshProUGUI>(loader, "title").text);
         Assert.True(Scene.Get<ImageFromURL>(loader, "imageDisplay").gameObject.activeSelf);
         Assert.True(Scene.Get<VideoFromURL>(loader, "videoPlayer").gameObject.activeSelf);
@@ -257,23 +258,23 @@ public class NewsTests : IDisposable
 
     // ---- J27 scene: the news course in Firestore, its files in Storage, the news panels and the news list ----
 
-    /// <summary>Two news games of the news course; Hanoucca has an image, a video, a PDF file and a WAV sound,
-    /// Tou Bichvat a wider image and an MP3 sound, both sounds on the backend. Returns Hanoucca's PDF download URL.</summary>
+    /// <summary>Two news games of the news course; Hanoucca has an image, a video, a PDF file and its WAV sound as
+    /// introAudio in Storage, Tou Bichvat a wider image and an MP3 sound on the backend. Returns Hanoucca's PDF download URL.</summary>
     private static string SeedNewsCourse(Servers.BackendServer backend)
     {
         FirebaseFirestore db = FirebaseFirestore.DefaultInstance;
         string image = LocalFile("bougies.png", Png()), video = LocalFile("bougies.mp4", new byte[0]);
         Store("Images/cover1/image", Png());
         Store("Images/cover2/image", Png());
-        backend.ServeFile("news/bougies.wav", Wav(), "audio/wav");
+        Store("Audio/son1/audio", Wav());
         backend.ServeFile("news/arbre.mp3", MediaTests.Mp3(20), "audio/mpeg");
         string pdf = Store("PDF/pdf1/pdf", Encoding.ASCII.GetBytes("%PDF-1.4\n"));
         db.Collection("Games").Document("news1").SetAsync(new Dictionary<string, object>
         {
             ["courseId"] = NewsCourse, ["name"] = "Hanoucca", ["introDescription"] = "Allume une bougie chaque soir",
             ["gameIsAvailableForKids"] = true, ["introPDFURL"] = "", ["coverImage"] = Id("cover1"),
-            ["gameIntroMediaFiles"] = new List<object> { Media("image", image), Media("video", video), Media("audio", "https://api.backend.example/news/bougies.wav") },
-            ["introPDF"] = Id("pdf1", "application/pdf"), ["introAudio"] = null
+            ["gameIntroMediaFiles"] = new List<object> { Media("image", image), Media("video", video) },
+            ["introPDF"] = Id("pdf1", "application/pdf"), ["introAudio"] = Id("son1", "audio/wav")
         });
         db.Collection("Games").Document("news2").SetAsync(new Dictionary<string, object>
         {

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityWebRequest (UnityEngine.Networking): http(s) through HttpClient on a background task,
-// file:// read from disk, finished on the game loop thread so coroutines that yield the send resume. An outside
-// host can be mapped to a local stand-in server with GAME_HOST_MAP ("host=127.0.0.1:port;host2=...").
+// file:// read from disk (no response headers, but for a Storage stand-in object's Content-Type), finished on the
+// game loop thread so coroutines that yield the send resume. An outside host can be mapped to a local stand-in
+// server with GAME_HOST_MAP ("host=127.0.0.1:port;host2=...").
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,7 +90,7 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
 
-        /// <summary>Header names compare without case; null when no response headers came (e.g. file://).</summary>
+        /// <summary>Header names compare without case; null when no response headers came (e.g. file://, but for Storage objects).</summary>
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -139,7 +140,9 @@ namespace UnityEngine.Networking
             string path = uri.LocalPath;
             if (!File.Exists(path)) return new Outcome { result = Result.ConnectionError, error = "Cannot connect to destination host" };
             byte[] data = File.ReadAllBytes(path);
-            return new Outcome { result = Result.Success, code = 200, data = data.Length > 0 ? data : null };
+            string type = Firebase.Storage.FirebaseStorage.ServedType(path, data);
+            var headers = type == null ? null : new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Content-Type"] = type };
+            return new Outcome { result = Result.Success, code = 200, data = data.Length > 0 ? data : null, headers = headers, mediaType = type };
         }
 
         private async Task<Outcome> Fetch(Uri uri, CancellationToken token)
