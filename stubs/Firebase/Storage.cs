@@ -41,10 +41,13 @@ namespace Firebase.Storage
             }
         }
 
+        /// <summary>Whether a full path stands inside the storage folder.</summary>
+        internal static bool Holds(string file) => file.StartsWith(Root + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+
         /// <summary>The Content-Type served for a file of the storage folder, from its first bytes; null for any other file.</summary>
         internal static string ServedType(string file, byte[] data)
         {
-            if (!Path.GetFullPath(file).StartsWith(Root + Path.DirectorySeparatorChar, StringComparison.Ordinal)) return null;
+            if (!Holds(Path.GetFullPath(file))) return null;
             bool Starts(int at, params byte[] bytes) => data.Length >= at + bytes.Length && data.AsSpan(at, bytes.Length).SequenceEqual(bytes);
             if (Starts(0, 0x52, 0x49, 0x46, 0x46) && Starts(8, 0x57, 0x41, 0x56, 0x45)) return "audio/wav";
             if (Starts(0, 0x89, 0x50, 0x4E, 0x47)) return "image/png";
@@ -83,9 +86,8 @@ namespace Firebase.Storage
         {
             get
             {
-                string root = FirebaseStorage.Root;
-                string file = Path.GetFullPath(Path.Combine(root, path));
-                if (path.Length == 0 || !file.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                string file = Path.GetFullPath(Path.Combine(FirebaseStorage.Root, path));
+                if (path.Length == 0 || !FirebaseStorage.Holds(file))
                     throw new ArgumentException("Invalid storage object path: '" + path + "'");
                 return file;
             }
