@@ -20,12 +20,13 @@ namespace Firebase
             return check.Task;
         }
 
-        /// <summary>Clears the in-memory Firebase state (Firestore documents, Auth users, current user, reset mails);
-        /// called from EngineHost.Reset. Storage files stay in their folder.</summary>
+        /// <summary>Clears the in-memory Firebase state (Firestore documents, Auth users, current user, reset mails,
+        /// failing collections and uploads); called from EngineHost.Reset. Storage files stay in their folder.</summary>
         internal static void ResetForTests()
         {
             Firestore.FirebaseFirestore.ResetForTests();
             Auth.FirebaseAuth.ResetForTests();
+            Storage.FirebaseStorage.ResetForTests();
         }
     }
 }

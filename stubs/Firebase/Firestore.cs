@@ -2,6 +2,7 @@
 // and sub-collections, documents, auto ids, Set (with MergeAll), Update (dotted field paths), Add, Delete, Get,
 // WhereEqualTo chains, snapshots ordered by document id. Values are kept as the SDK reads them back (long, double,
 // bool, string, Timestamp, Dictionary<string, object>, List<object>); snapshots are copies. Tasks complete at once.
+// A test may make every call on a collection fail (DenyForTests), as Firestore answers a call it refuses or can't reach.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,6 +29,9 @@ namespace Firebase.Firestore
         private readonly Dictionary<string, SortedDictionary<string, Dictionary<string, object>>> collections =
             new Dictionary<string, SortedDictionary<string, Dictionary<string, object>>>();
 
+        // collections whose calls fail (DenyForTests)
+        private readonly HashSet<string> denied = new HashSet<string>();
+
         private FirebaseFirestore() { }
 
         public static FirebaseFirestore DefaultInstance => instance;
@@ -53,9 +57,34 @@ namespace Firebase.Firestore
             }
         }
 
+        /// <summary>Runs f as With does, in a task that fails when f throws or a test has denied the collection.</summary>
+        internal Task<T> Call<T>(string collection, Func<SortedDictionary<string, Dictionary<string, object>>, T> f)
+        {
+            try
+            {
+                lock (collections)
+                    if (denied.Contains(collection)) throw new Exception("PERMISSION_DENIED: Missing or insufficient permissions.");
+                return Task.FromResult(With(collection, f));
+            }
+            catch (Exception e)
+            {
+                return Task.FromException<T>(e);
+            }
+        }
+
+        /// <summary>For tests: every later call on the documents of this collection fails, until the next reset.</summary>
+        public static void DenyForTests(string collection)
+        {
+            lock (instance.collections) instance.denied.Add(collection);
+        }
+
         internal static void ResetForTests()
         {
-            lock (instance.collections) instance.collections.Clear();
+            lock (instance.collections)
+            {
+                instance.collections.Clear();
+                instance.denied.Clear();
+            }
         }
     }
 
@@ -76,9 +105,9 @@ namespace Firebase.Firestore
             new Query(db, this.path, filters.Append((FieldPath(path), FirestoreValues.Encode(value))).ToArray());
 
         public Task<QuerySnapshot> GetSnapshotAsync(Source source = Source.Default) =>
-            Task.FromResult(db.With(path, docs => new QuerySnapshot(docs
+            db.Call(path, docs => new QuerySnapshot(docs
                 .Where(d => filters.All(f => FirestoreValues.TryGet(d.Value, f.field, out object v) && FirestoreValues.AreEqual(v, f.value)))
-                .Select(d => new DocumentSnapshot(d.Key, d.Value)).ToList())));
+                .Select(d => new DocumentSnapshot(d.Key, d.Value)).ToList()));
 
         internal static string[] FieldPath(string path)
         {
@@ -104,8 +133,8 @@ namespace Firebase.Firestore
             const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             string id = new string(Enumerable.Range(0, 20).Select(_ => chars[Random.Shared.Next(chars.Length)]).ToArray());
             var reference = new DocumentReference(db, path, id);
-            reference.SetAsync(documentData);
-            return Task.FromResult(reference);
+            Task set = reference.SetAsync(documentData);
+            return set.IsFaulted ? Task.FromException<DocumentReference>(set.Exception.InnerException) : Task.FromResult(reference);
         }
     }
 
@@ -130,35 +159,29 @@ namespace Firebase.Firestore
         {
             if (!(FirestoreValues.Encode(documentData) is Dictionary<string, object> data))
                 throw new ArgumentException("Document data must be a map of fields, not '" + documentData + "'");
-            db.With(collection, docs =>
+            return db.Call(collection, docs =>
             {
                 if (options == SetOptions.MergeAll && docs.TryGetValue(Id, out var old)) FirestoreValues.Merge(old, data);
                 else docs[Id] = data;
                 return true;
             });
-            return Task.CompletedTask;
         }
 
         public Task UpdateAsync(IDictionary<string, object> updates)
         {
             var changes = updates.Select(u => (field: Query.FieldPath(u.Key), value: FirestoreValues.Encode(u.Value))).ToList();
-            bool found = db.With(collection, docs =>
+            return db.Call(collection, docs =>
             {
-                if (!docs.TryGetValue(Id, out var fields)) return false;
+                if (!docs.TryGetValue(Id, out var fields)) throw new Exception("No document to update: " + collection + "/" + Id);
                 foreach (var (field, value) in changes) FirestoreValues.Set(fields, field, value);
                 return true;
             });
-            return found ? Task.CompletedTask : Task.FromException(new Exception("No document to update: " + collection + "/" + Id));
         }
 
-        public Task DeleteAsync()
-        {
-            db.With(collection, docs => docs.Remove(Id));
-            return Task.CompletedTask;
-        }
+        public Task DeleteAsync() => db.Call(collection, docs => docs.Remove(Id));
 
         public Task<DocumentSnapshot> GetSnapshotAsync(Source source = Source.Default) =>
-            Task.FromResult(db.With(collection, docs => new DocumentSnapshot(Id, docs.TryGetValue(Id, out var d) ? d : null)));
+            db.Call(collection, docs => new DocumentSnapshot(Id, docs.TryGetValue(Id, out var d) ? d : null));
     }
 
     public sealed class DocumentSnapshot

@@ -3,7 +3,7 @@
 // in the bucket. The bucket named in a gs:// URL is kept in the reference's text only: all buckets share that folder.
 // GetDownloadUrlAsync answers the object's file:// URL, or fails with "Object does not exist at location.". Read
 // through that URL (UnityWebRequest), an object answers the Content-Type its bytes show (WAV, MP3, PNG, JPEG, PDF,
-// else application/octet-stream), as no type is stored with it.
+// else application/octet-stream), as no type is stored with it. A test may make every upload fail (FailUploadsForTests).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -15,6 +15,8 @@ namespace Firebase.Storage
     {
         internal const string DefaultBucket = "default-bucket";
         private static readonly FirebaseStorage instance = new FirebaseStorage();
+
+        internal static bool failUploads;
 
         private FirebaseStorage() { }
 
@@ -30,6 +32,11 @@ namespace Firebase.Storage
             int slash = rest.IndexOf('/');
             return slash < 0 ? new StorageReference(rest, "") : new StorageReference(rest.Substring(0, slash), rest.Substring(slash + 1));
         }
+
+        /// <summary>For tests: every later upload fails, as one cut off by the network does, until the next reset.</summary>
+        public static void FailUploadsForTests() => failUploads = true;
+
+        internal static void ResetForTests() => failUploads = false;
 
         internal static string Root
         {
@@ -96,6 +103,7 @@ namespace Firebase.Storage
         public Task<StorageMetadata> PutBytesAsync(byte[] bytes)
         {
             string file = FilePath;
+            if (FirebaseStorage.failUploads) return Task.FromException<StorageMetadata>(new Exception("The operation retry limit has been exceeded."));
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, bytes);
             return Task.FromResult(new StorageMetadata(path, bytes.Length));
