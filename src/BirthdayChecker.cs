@@ -76,7 +76,7 @@ public class BirthdayChecker : MonoBehaviour
             hebrewDateGetter.SendRequest();
 
             AgeSectionEntry ageSection = getAgeSection(computeAge(birthDate));
-            int numPractices = ageSection.amount;
+            int numPractices = ageSection?.amount ?? 0;
 
             // The tips are built only once, so checking again does not duplicate them.
             if (practiceLayout.transform.childCount == 0)
@@ -127,10 +127,10 @@ public class BirthdayChecker : MonoBehaviour
         var practice = Instantiate(practicePrefab, practiceLayout.transform);
 
         int randomIndex;
-        // Draws again until the star differs from the previous one, so two neighbours never match;
-        // this loops forever if stars has a single entry.
+        // Draws again until the star differs from the previous one, so two neighbours never match
+        // when there is more than one star to draw from.
         do randomIndex = UnityEngine.Random.Range(0, stars.Length);
-        while (randomIndex == lastStarIndex);
+        while (randomIndex == lastStarIndex && stars.Length > 1);
         lastStarIndex = randomIndex;
 
         practice.GetComponentInChildren<Image>().sprite = stars[randomIndex];
@@ -149,7 +149,7 @@ public class BirthdayChecker : MonoBehaviour
             }
         }
 
-        // Null when no entry covers the age, and CheckBirthday then fails reading its amount.
+        // Null when no entry covers the age, and CheckBirthday then builds no tips.
         return null;
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Servers;
 using TMPro;
 using UnityEngine;
@@ -67,6 +68,22 @@ public class BirthdayTests : IDisposable
         menu.SelectOther("Noa");
         Assert.True(EngineHost.RunUntil(() => menu.BirthdayPanel.gameObject.activeSelf, 1f));
         Assert.Equal(2, Scene.Get<GameObject>(menu.Birthday, "practiceLayout").transform.childCount);
+    }
+
+    [Fact]
+    public void AnAgeNoSectionCoversOpensTheScreenWithoutTipsAndOneStarServesEveryTip()
+    {
+        Scene.Set(menu.Birthday, "stars", Scene.Get<Sprite[]>(menu.Birthday, "stars").Take(1).ToArray());
+        ChildrenMenu.AddChild("Ada", Picked(DateTime.UtcNow.AddYears(-30)));
+        ChildrenMenu.AddChild("Eli", Picked(DateTime.UtcNow.AddYears(-4)));
+        menu.Login(2);
+
+        menu.Select("Ada");
+        Assert.True(EngineHost.RunUntil(() => menu.BirthdayPanel.gameObject.activeSelf, 1f));
+        Transform tips = Scene.Get<GameObject>(menu.Birthday, "practiceLayout").transform;
+        Assert.Equal(0, tips.childCount);
+        Assert.True(Task.Run(() => menu.SelectOther("Eli")).Wait(TimeSpan.FromSeconds(5)));
+        Assert.Equal(2, tips.childCount);
     }
 
     /// <summary>The day as the date picker gives it (a local date; CheckBirthday compares with UTC's day).</summary>
