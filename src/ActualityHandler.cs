@@ -187,7 +187,7 @@ public class ActualityHandler : MonoBehaviour
                     var uriSoundTask = (Task<Uri>)getSoundURLIntro.Task;
                     yield return getSoundURLIntro;
 
-                    Debug.Log("URL AUDIO INTRO: " + uriSoundTask.Result.OriginalString);
+                    Debug.Log("URL AUDIO INTRO: " + (uriSoundTask.Exception == null ? uriSoundTask.Result.OriginalString : ""));
 
                     // The stored sound string is the download URL, a "$", then the part of the
                     // type after the first "/", e.g. "audio/mpeg" gives "...$mpeg". A failed

@@ -119,6 +119,28 @@ public class NewsTests : IDisposable
     }
 
     [Fact]
+    public void ANewsWithAFieldOrItsSoundMissingLeavesTheOtherNewsShown()
+    {
+        using var backend = Backend();
+        SeedNewsCourse(backend);
+        FirebaseFirestore.DefaultInstance.Collection("Games").Document("news0").SetAsync(new Dictionary<string, object>
+            { ["courseId"] = NewsCourse, ["name"] = "Pourim", ["introDescription"] = "", ["introAudio"] = Id("absent", "audio/mpeg") });
+        GameObject root = Scene.Root("Menu");
+        root.AddComponent<Canvas>();
+        ActualityHandler handler = NewsPanels(root);
+        ActualityLoader loader = Loader(root);
+        root.SetActive(true);
+
+        // The panels show Pourim without its sound; the list, which needs every field, leaves Pourim out.
+        handler.CheckNews();
+        var pages = Scene.Get<List<GameObject>>(handler, "panelsFromPool");
+        Assert.True(EngineHost.RunUntil(() => pages.Count == 3 && !Scene.Get<GameObject>(handler, "loadingActuality").activeSelf, 5f));
+        Assert.Equal(new[] { "Pourim", "Hanoucca", "Tou Bichvat" }, pages.Select(Title));
+        Transform list = Scene.Get<GameObject>(loader, "actualityListContainer").transform;
+        Assert.Equal(new[] { "Tou Bichvat", "Hanoucca" }, Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponentInChildren<TextMeshProUGUI>().text));
+    }
+
+    [Fact]
     public void BannersRotateTheirItemsInDateOpenDetailsAndAddTheBirthdayNews()
     {
         using var backend = Backend();

@@ -44,11 +44,11 @@ namespace CalleRo.Database
                 .WhereEqualTo("courseId", "WYVmCzZreh0R5QjgakHL")
                 .GetSnapshotAsync();
 
-            // Any missing key or failed cast or download ends the loop and replaces slot 0 with a
-            // placeholder, keeping slots already filled.
-            try
+            // A game with a missing key or a failed cast or download is skipped, and the others are
+            // still read.
+            foreach (DocumentSnapshot game in games)
             {
-                foreach (DocumentSnapshot game in games)
+                try
                 {
                     var news = game.ToDictionary();
                     var title = news["name"].ToString();
@@ -109,13 +109,14 @@ namespace CalleRo.Database
                     }
                     pdfUrl = null;
                 }
-            }
-            catch (Exception)
-            {
-                // With an empty order the array has no slot 0, so this line throws instead of
-                // adding the placeholder.
-                newsData[0] = new Actuality.ActualityData("No news for now",
-                        "There is no news, come back later", true );
+                catch (Exception)
+                {
+                    // The placeholder takes slot 0 only while no game fills it, and a game ordered
+                    // first still replaces it; with an empty order there is no slot 0.
+                    if (newsData.Length > 0 && newsData[0].title == null)
+                        newsData[0] = new Actuality.ActualityData("No news for now",
+                                "There is no news, come back later", true );
+                }
             }
             return newsData.ConvertToList();
         }
