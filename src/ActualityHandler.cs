@@ -67,7 +67,7 @@ public class ActualityHandler : MonoBehaviour
         var updateTimeTask = (Task<QuerySnapshot>)checkTask.Task;
         yield return checkTask;
         
-        if (updateTimeTask.IsCompleted)
+        if (updateTimeTask.IsCompleted && !updateTimeTask.IsFaulted && !updateTimeTask.IsCanceled)
         {
             // Reads only the first matching document, so the query is expected to return at least
             // one result.
