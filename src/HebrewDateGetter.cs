@@ -87,16 +87,15 @@ public class HebrewDateGetter
     /// </summary>
     private void TreatResponse()
     {
-        // in case of connectivity problems
-        if (uwr.result == UnityWebRequest.Result.ConnectionError)
+        // in case of connectivity problems or an HTTP error answer
+        if (uwr.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(uwr.error);
         }
         else
         {
-            // Only connection errors are filtered; any other result with a body is parsed. Fields
-            // missing from the JSON keep their previous values, so on failure hy, hm and hd stay
-            // at their defaults.
+            // Only a successful answer with a body is parsed. Fields missing from the JSON keep
+            // their previous values, so on failure hy, hm and hd stay at their defaults.
             if (uwr.downloadHandler.data != null)
             {
                 JsonUtility.FromJsonOverwrite(uwr.downloadHandler.text,currentDateObject);
