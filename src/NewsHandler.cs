@@ -103,6 +103,9 @@ public class NewsHandler : AInfoElementHandler
                     ) { date_debut_actu = today.ToString("yyyy-MM-dd"), date_fin_actu = today.ToString("yyyy-MM-dd") };
             }
 
+            // Already in the rotation from an earlier check, so it is not added twice.
+            if (news.Contains(birthdayNews))
+                return;
             news.Add(birthdayNews);
 
             if(newsQueue == null)
