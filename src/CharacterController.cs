@@ -124,6 +124,8 @@ public class CharacterController : MonoBehaviour
             {
                 previousState = currentState;
                 currentState = characterStateDico[pKey];
+                // The previous state's countdown must not end the new one.
+                waiting = false;
                 
                 // An empty movement state means the movement animator is left untouched for this
                 // state.
@@ -173,13 +175,18 @@ public class CharacterController : MonoBehaviour
         if(pType != type)
         {
             // currentState is cleared so SetState does not treat the same key as already active
-            // and skips replaying it with the new type's animation.
+            // and skips replaying it with the new type's animation; the state before it is kept for
+            // EndState.
+            CharacterState lastState = previousState;
             previousState = currentState;
             currentState = null;
             type = pType;
 
             if (previousState != null)
+            {
                 SetState(previousState.key);
+                previousState = lastState;
+            }
 
             PlayerPrefs.SetInt("CharacterType",type);
         }

@@ -45,12 +45,13 @@ internal sealed class AvatarScene
         Scene.Set(PanelDictionnary, "panels", Panels);
         Panel(Root, "MainPanel", true);
 
-        // The character: a Spine skeleton whose skin is mixed from "kid" at start, with an entrance state.
+        // The character: a Spine skeleton whose skin is mixed from "kid" at start, with a looping entrance state
+        // and a one-shot happy state.
         var skins = new[] { new Skin("default"), new Skin("kid") };
         skins[0].SetAttachment(0, "body", new Attachment("body"));
         skins[1].SetAttachment(1, "hair", new Attachment("hair-kid"));
         var data = new SkeletonData(new[] { new SlotData(0, "body", "body"), new SlotData(1, "hair", "hair") }, skins,
-            new[] { new Spine.Animation("entrance-girl", 1), new Spine.Animation("entrance-boy", 1) });
+            new[] { "entrance-girl", "entrance-boy", "happy-girl", "happy-boy" }.Select(n => new Spine.Animation(n, 1)).ToArray());
         var asset = new SkeletonDataAsset { atlasAssets = new AtlasAssetBase[] { new Atlas { primary = primary } } };
         Scene.Set(asset, "skeletonData", data);
         GameObject body = Scene.Child(Root, "Character");
@@ -65,18 +66,21 @@ internal sealed class AvatarScene
         Scene.Set(Character, "character", body);
         Scene.Set(Character, "spineAnimationController", spine);
         System.Type stateType = typeof(CharacterController).GetNestedType("CharacterState", BindingFlags.NonPublic);
-        object entrance = Activator.CreateInstance(stateType, true);
-        Scene.Set(entrance, "key", "entrance");
-        Scene.Set(entrance, "loop", true);
-        foreach (string sex in new[] { "Girl", "Boy" })
+        Array states = Array.CreateInstance(stateType, 2);
+        foreach (string key in new[] { "entrance", "happy" })
         {
-            var reference = new AnimationReferenceAsset { name = "entrance-" + sex.ToLower() };
-            Scene.Set(reference, "skeletonDataAsset", asset);
-            Scene.Set(reference, "animationName", reference.name);
-            Scene.Set(entrance, "spine" + sex + "State", reference);
+            object state = Activator.CreateInstance(stateType, true);
+            Scene.Set(state, "key", key);
+            Scene.Set(state, "loop", key == "entrance");
+            foreach (string sex in new[] { "Girl", "Boy" })
+            {
+                var reference = new AnimationReferenceAsset { name = key + "-" + sex.ToLower() };
+                Scene.Set(reference, "skeletonDataAsset", asset);
+                Scene.Set(reference, "animationName", reference.name);
+                Scene.Set(state, "spine" + sex + "State", reference);
+            }
+            states.SetValue(state, key == "entrance" ? 0 : 1);
         }
-        Array states = Array.CreateInstance(stateType, 1);
-        states.SetValue(entrance, 0);
         Scene.Set(Character, "characterStates", states);
 
         Avatar = Scene.Child<CharacterPersonalization>(Root, "Avatar");
@@ -320,6 +324,22 @@ public class AvatarTests
 
         AvatarScene.Press(menu.Avatar, "Validate");
         Assert.True(EngineHost.RunUntil(() => AvatarScene.Key(AvatarScene.Info(child.Id_joueur).character.selectedElements, "hair") == "blond", 1));
+    }
+
+    [Fact]
+    public void AOneShotStateEndsOnlyItselfAndGoesBackToTheStateBeforeItAfterAGenderChange()
+    {
+        var menu = new AvatarScene();
+        menu.Start();
+        menu.Select(menu.NewChild(0));
+        menu.Character.SetState("happy");
+        menu.Character.SetState("entrance");
+        Assert.False(EngineHost.RunUntil(() => menu.Playing != "entrance-girl", 1.5f));
+
+        menu.Character.SetState("happy");
+        Scene.Get<List<Toggle>>(menu.Avatar, "genders")[1].isOn = true;
+        Assert.Equal("happy-boy", menu.Playing);
+        Assert.True(EngineHost.RunUntil(() => menu.Playing == "entrance-boy", 1.5f));
     }
 
     [Fact]
