@@ -210,18 +210,13 @@ public class ImageEditor : MonoBehaviour
         Vector2 size = Vector2.Scale(transform.rect.size, transform.lossyScale);
         if (this.canvas.renderMode == RenderMode.WorldSpace)
         {
-            // For a 1920×1080 reference on a 1080-pixel-high screen: 1 × (1 − 0.5625) × 100 =
-            // 43.75. A portrait reference makes the factor negative.
-            float resizeRatio = Screen.height / canvasScaler.referenceResolution.y;
-            float resolutionRatio = canvasScaler.referenceResolution.y / canvasScaler.referenceResolution.x;
-            resizeRatio *= (1 - resolutionRatio) * 100;
-
-            size *= resizeRatio;
-
             Vector3 centreCamera = transform.position;
             centreCamera.z = this.canvas.planeDistance;
-            // The rect starts at target's pivot projected to the screen, not at its corner.
-            return new Rect((Vector2)this.canvas.worldCamera.WorldToScreenPoint(centreCamera), size);
+            // The rect starts at target's pivot projected to the screen, not at its corner; its size
+            // is the world size projected by the same camera, whatever the reference resolution.
+            Vector2 start = this.canvas.worldCamera.WorldToScreenPoint(centreCamera);
+            size = (Vector2)this.canvas.worldCamera.WorldToScreenPoint(centreCamera + (Vector3)size) - start;
+            return new Rect(start, size);
         }
         else if (this.canvas.renderMode == RenderMode.ScreenSpaceOverlay)
         {

@@ -122,6 +122,23 @@ public class ProfilePictureTests : IDisposable
     }
 
     [Fact]
+    public void OnAWorldSpaceCanvasWithAPortraitReferenceTheCropIsTheFrameTheCameraShows()
+    {
+        Child child = OpenProfile();
+        Canvas canvas = Scene.Get<Canvas>(editor, "canvas");
+        canvas.renderMode = RenderMode.WorldSpace;
+        canvas.worldCamera = Scene.Child<Camera>(menu.Root, "Camera");
+        canvas.transform.localScale = Vector3.one * 0.01f;
+        Scene.Get<CanvasScaler>(editor, "canvasScaler").referenceResolution = new Vector2(1080, 1920);
+
+        Assert.True(Pick("Gallerie"));
+        Scene.Get<Button>(editor, "cropButton").onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => !child.Default_PI, 1));
+        Texture2D saved = ImageUtility.BytesStringToTexture2D(child.infoPlayer.profile_picture);
+        Assert.Equal((216, 216), (saved.width, saved.height));
+    }
+
+    [Fact]
     public void AvatarPictureStaysWhenACameraPictureIsDiscardedOrAPickFails()
     {
         Child child = OpenProfile();
