@@ -483,6 +483,9 @@ public abstract class PersonalizationBase : MonoBehaviour
             if (choice.selected)
             {
                 choice.selected = false;
+                // A single choice is turned off by the group when another is tapped, so only a
+                // multiple choice leaves the selection the buy popup's No restores.
+                if (type.multipleChoice) this.LastSelected.Remove(go.GetComponent<Toggle>());
 
                 ChangeArrow(go, choice.selected);
 
@@ -515,6 +518,11 @@ public abstract class PersonalizationBase : MonoBehaviour
 
 
                 choice.selected = tog.isOn;
+                if (choice.selected && !this.LastSelected.Contains(tog))
+                {
+                    if (!type.multipleChoice) this.LastSelected.Clear();
+                    this.LastSelected.Add(tog);
+                }
 
 
 
