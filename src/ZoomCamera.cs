@@ -23,8 +23,8 @@ public class ZoomCamera : MonoBehaviour
     private void OnEnable()
     {
         // Zero means the starting size has not been captured yet; it is read on the first zoom
-        // call after enabling.
-        initialZoom = 0;
+        // call after enabling, unless the camera was left zoomed in.
+        if (!activeZoom) initialZoom = 0;
     }
 
     public void ZoomIn()
@@ -32,11 +32,13 @@ public class ZoomCamera : MonoBehaviour
         if (initialZoom == 0) initialZoom = controlledCamera.orthographicSize;
         // With the default 0.5, a size of 10 becomes 5, which halves the visible area's height.
         controlledCamera.orthographicSize = initialZoom * zoomFactor;
+        activeZoom = true;
     }
 
     public void ZoomOut()
     {
         if (initialZoom == 0) initialZoom = controlledCamera.orthographicSize;
         controlledCamera.orthographicSize = initialZoom;
+        activeZoom = false;
     }
 }
