@@ -197,6 +197,7 @@ public class CharacterPersonalization : PersonalizationBase
         RenderTexture.active = null;
 
         string pictureBase64 = ImageUtility.Texture2DToBytesString(profile_pictureTexture);
+        Destroy(profile_pictureTexture);
         Session.player.infoPlayer.profile_picture = pictureBase64;
         display.SetProfilePicture(pictureBase64);
         yield return StartCoroutine(Session.player.UpdateChild());
