@@ -31,7 +31,7 @@ public class SpineMixAndMatch : MonoBehaviour
         var skeleton = skeletonAnimation.skeleton;
         // attachmentName holds a slot name, since it is the slotField of the attribute on
         // chosenAttachmentName.
-        int slotIndex = skeleton.FindSlot(attachmentName).Data?.Index ?? -1;
+        int slotIndex = skeleton.FindSlot(attachmentName)?.Data.Index ?? -1;
 
         var chosenAttachment = skeleton.GetAttachment(slotIndex, chosenAttachmentName);
 
