@@ -83,6 +83,9 @@ public class PlayerCreator : MonoBehaviour
         // appending locally.
         YieldTask task = new YieldTask(CalleRo.Firebase.FirebaseSetup.db.Collection("Users").AddAsync(newPlayerDocument));
         yield return task;
+        // A failed add reloads nothing: the form stays open with what was typed.
+        if (task.Task.IsFaulted || task.Task.IsCanceled)
+            yield break;
         Debug.Log(string.Format("Added document with ID: {0}.", task.Task.Id));
 
 
@@ -109,8 +112,8 @@ public class PlayerCreator : MonoBehaviour
         // Only student documents that share the parent's email are loaded.
         YieldTask task = new YieldTask(CalleRo.Firebase.FirebaseSetup.db.Collection("Users").WhereEqualTo("email", Session.parent.email).WhereEqualTo("type", "student").GetSnapshotAsync());
         yield return task;
-        // IsCompleted is also true for faulted tasks, and then Result throws.
-        if (task.Task.IsCompleted)
+        // A faulted or canceled query has no Result and goes to the error branch.
+        if (!task.Task.IsFaulted && !task.Task.IsCanceled)
         {
             QuerySnapshot allUsersQuerySnapshot = ((Task<QuerySnapshot>)task.Task).Result;
             Child[] allchilds = new Child[allUsersQuerySnapshot.Count];

@@ -36,6 +36,25 @@ public class ChildrenTests
     }
 
     [Fact]
+    public void AChildThatCannotBeAddedOrListedLeavesTheFormOpenWithoutACrash()
+    {
+        var menu = new ChildrenMenu().Start();
+        menu.Login(0);
+        var log = new List<(string text, LogType type)>();
+        Application.logMessageReceived += (text, trace, type) => log.Add((text, type));
+        Firebase.Firestore.FirebaseFirestore.DenyForTests("Users");
+        GameObject form = Scene.Get<GameObject>(menu.Creator, "addPlayerPanel");
+        form.SetActive(true);
+
+        menu.Creator.CreatePlayer();
+        menu.Creator.GetPlayers();
+        EngineHost.RunUntil(() => false, 1f);
+
+        Assert.DoesNotContain(log, l => l.type == LogType.Exception || l.text.StartsWith("Added document"));
+        Assert.True(form.activeSelf);
+    }
+
+    [Fact]
     public void J6_ConfirmedChildIsThePlayerInTheMenuWithItsTimerRunning()
     {
         var menu = new ChildrenMenu().Start();
