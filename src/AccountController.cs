@@ -39,6 +39,7 @@ public class AccountController : MonoBehaviour
     [SerializeField] private Toggle age;
     [SerializeField] private Toggle teacher;
     [SerializeField] private TextMeshProUGUI age_errorText;
+    [SerializeField] private TextMeshProUGUI signin_error;
 
     [Header("Player selection")]
     [Space(5)]
@@ -230,7 +231,7 @@ public class AccountController : MonoBehaviour
                             .WhereEqualTo("type", "parent")
                             .GetSnapshotAsync();
         yield return new YieldTask(parentCollection);
-        if (parentCollection.IsCompleted)
+        if (!parentCollection.IsFaulted && !parentCollection.IsCanceled)
         {
             QuerySnapshot parentSnapshot = parentCollection.Result;
             if (parentSnapshot.Count > 0)
@@ -249,7 +250,7 @@ public class AccountController : MonoBehaviour
                             .WhereEqualTo("type", "teacher")
                             .GetSnapshotAsync();
                 yield return new YieldTask(teacherCollection);
-                if (teacherCollection.IsCompleted)
+                if (!teacherCollection.IsFaulted && !teacherCollection.IsCanceled)
                 {
                     QuerySnapshot teacherSnapshot = teacherCollection.Result;
                     if (teacherSnapshot.Count > 0)
@@ -311,6 +312,7 @@ public class AccountController : MonoBehaviour
         else if (signupTask.IsFaulted)
         {
             Debug.LogError("CreateUserWithEmailAndPasswordAsync encountered an error: " + signupTask.Exception);
+            signin_error.gameObject.SetActive(true);
         }
         else
         {

@@ -44,7 +44,7 @@ public sealed class AccountScene
         Scene.Get<UnityEvent>(creator, "onSuccess").AddListener(Account.DisplayPlayers);
         Scene.Set(Account, "playerCreator", creator);
         Scene.Fill(Account);
-        foreach (string error in new[] { "login_error", "signin_confirmPasswordErrorText", "age_errorText" })
+        foreach (string error in new[] { "login_error", "signin_confirmPasswordErrorText", "age_errorText", "signin_error" })
             Get<TextMeshProUGUI>(error).gameObject.SetActive(false);
         Field("login_passwordInputfield").gameObject.AddComponent<TMP_Inputfield_PreviewPassword>();
         Get<Button>("signin_button").onClick.AddListener(Account.TrySignin);
@@ -221,7 +221,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void SignUpNeedsGdprConsentMatchingPasswordsAndTheAgeToggle()
+    public void SignUpNeedsGdprConsentMatchingPasswordsTheAgeToggleAndAnUnusedEmail()
     {
         var scene = new AccountScene();
         EngineHost.Step();
@@ -250,6 +250,11 @@ public class AccountTests
         Assert.True(scene.Get<TextMeshProUGUI>("age_errorText").gameObject.activeSelf);
         Assert.Null(FirebaseAuth.DefaultInstance.CurrentUser);
         Assert.False(SignedIn(Email, Password));
+
+        ExistingParent();
+        scene.Get<Toggle>("age").isOn = true;
+        scene.Account.TrySignin();
+        Assert.True(EngineHost.RunUntil(() => scene.Get<TextMeshProUGUI>("signin_error").gameObject.activeSelf, 2f));
     }
 
     [Fact]
