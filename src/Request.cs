@@ -278,7 +278,8 @@ public class Request : MonoBehaviour
                 uwr.method = "GET";
                 break;
             case RequestMethod.POST:
-                uwr = UnityWebRequest.Post(pURL, pData);
+                // Put sends the string as it is (Post would URL-encode it as a form); the method is POST.
+                uwr = UnityWebRequest.Put(pURL, pData);
                 uwr.method = "POST";
                 uwr.SetRequestHeader("Content-Type", "application/json");
                 break;
@@ -291,6 +292,7 @@ public class Request : MonoBehaviour
 
         // timeOut is in seconds, and 0 means UnityWebRequest applies no timeout.
         uwr.timeout = timeOut;
+        SetToken(pToken);
 
         return uwr;
     }
@@ -355,6 +357,7 @@ public class Request : MonoBehaviour
         }
 
         uwr.timeout = timeOut;
+        SetToken(pToken);
 
         return uwr;
     }

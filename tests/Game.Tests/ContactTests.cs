@@ -126,6 +126,16 @@ public class ContactTests : IDisposable
         Assert.False(noNetwork.activeSelf);
     }
 
+    [Fact]
+    public void AJsonCallGoesOutAsJsonWithTheLoginToken()
+    {
+        Request call = MenuParts.Request(root, "user/infos", "POST", new HttpResponseCode { code = 200, isSuccess = true });
+        call.Send("{\"money\":5}", new Token { id_token = "t0k" });
+        Assert.True(EngineHost.RunUntil(() => backend.Requests.Count == 1, 5f));
+        var sent = backend.Requests[0];
+        Assert.Equal(("{\"money\":5}", "application/json", "Bearer t0k"), (sent.Body, sent.ContentType, sent.Headers["Authorization"]));
+    }
+
     public void Dispose()
     {
         Servers.GameHostMap.Remove(Servers.BackendServer.Host);
