@@ -90,9 +90,8 @@ public class HttpResponseCodeHandler : MonoBehaviour
     public void NetworkError(Request pRequest)
     {
         HttpResponseCode httpResponseCode = new HttpResponseCode();
-        // The message is already translated here and then goes through GetText again in
-        // HandleError.
-        httpResponseCode.message = languageManager.GetText("network_error");
+        // A message is a text key: HandleError translates it.
+        httpResponseCode.message = "network_error";
         httpResponseCode.isSuccess = false;
         httpResponseCode.shouldWarn = true;
         httpResponseCode.canQuit = true;

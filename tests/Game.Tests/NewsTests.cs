@@ -198,7 +198,7 @@ public class NewsTests : IDisposable
         // No server answers: the network error dialog; its Retry sends the call again, now to the backend.
         GameObject errorPanel = Scene.Get<GameObject>(dialog, "errorPanel");
         Assert.True(EngineHost.RunUntil(() => errorPanel.activeSelf, 5f));
-        Assert.Equal(language.GetText(language.GetText("network_error")), Scene.Get<TextMeshProUGUI>(dialog, "errorText").text);
+        Assert.Equal(language.GetText("network_error"), Scene.Get<TextMeshProUGUI>(dialog, "errorText").text);
         Servers.GameHostMap.Add(Servers.BackendServer.Host, backend.Address);
         Scene.Get<Button>(dialog, "retryButton").onClick.Invoke();
 
