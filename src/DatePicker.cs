@@ -93,14 +93,14 @@ public class DatePicker : MonoBehaviour {
 
     /// <summary>
     /// Adding or removing a year and limiting the interactability of the year buttons when they
-    /// reach the min (1900) or the max (current year)
+    /// reach the min (current year minus 100) or the max (current year)
     /// </summary>
     /// <param name="pValue"> the value adding or removing </param>
     public void AddYear(int pValue)
     {
         year = year + pValue;
         //Setting up the interactability of the year buttons
-        year_DownButton.interactable = year > 1900;
+        year_DownButton.interactable = year > DateTime.Now.Year - 100;
         year_UpButton.interactable = year < DateTime.Now.Year;
         //Limiting the year count
         if(year > DateTime.Now.Year) year = DateTime.Now.Year;

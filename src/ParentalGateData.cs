@@ -193,6 +193,9 @@ public class PGChildData
         var task = FirebaseSetup.db.Collection("Users").Document(id).SetAsync(doc, SetOptions.MergeAll);
         yield return new YieldTask(task);
         
-        Debug.Log(string.Format("Updated child pg data with ID: {0}.", id));
+        if (task.IsFaulted || task.IsCanceled)
+            Debug.LogError(string.Format("Updating child pg data with ID {0} failed: {1}", id, task.Exception));
+        else
+            Debug.Log(string.Format("Updated child pg data with ID: {0}.", id));
     }
 }
