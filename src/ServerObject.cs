@@ -130,9 +130,9 @@ public class Child
 
         yield return new YieldTask(taskDelete);
 
-        // The local parent list is changed only after the delete has completed. IndexOf returns -1
+        // The local parent list is changed only after the delete has succeeded. IndexOf returns -1
         // if this child is not in the array, and RemoveAt then throws.
-        if(taskDelete.IsCompleted)
+        if(!taskDelete.IsFaulted && !taskDelete.IsCanceled)
         {
             List<Child> childList = Session.parent.childs.ConvertToList();
             childList.RemoveAt(childList.IndexOf(this));

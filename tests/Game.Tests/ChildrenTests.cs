@@ -98,6 +98,13 @@ public class ChildrenTests
 
         Assert.True(EngineHost.RunUntil(() => !ChildrenMenu.Users.Document(eli).GetSnapshotAsync().Result.Exists, 1f));
         Assert.True(EngineHost.RunUntil(() => Rows(menu).Count() == 1 && Session.parent.childs.Length == 1, 1f));
+
+        // A delete the database refuses leaves the child listed.
+        Firebase.Firestore.FirebaseFirestore.DenyForTests("Users");
+        Row(menu, "Noah").Find("Buttons/Remove").GetComponent<Button>().onClick.Invoke();
+        menu.Editor.DeleteChild();
+        EngineHost.RunUntil(() => false, 0.5f);
+        Assert.Equal(1, Session.parent.childs.Length);
     }
 
     [Fact]
