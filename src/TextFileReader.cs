@@ -57,7 +57,7 @@ public class TextFileReader : MonoBehaviour
 
     private void SetText()
     {
-        if (useCurrentLang)
+        if (useCurrentLang && languageManager)
         {
             // Replaces the "{lang}" token, so "texts/{lang}/intro" becomes "texts/fr/intro" when
             // the language name is "fr".

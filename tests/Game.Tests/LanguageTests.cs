@@ -90,6 +90,18 @@ public class LanguageTests
     }
 
     [Fact]
+    public void AFileTextForTheCurrentLanguageReadsItsPathAsGivenWhenNoLanguageManagerRuns()
+    {
+        GameObject root = Scene.Root("Menu");
+        var reader = Scene.Fill(Scene.Child<TextFileReader>(root, "Reader"));
+        Scene.Set(reader, "path", "text/en");
+        Scene.Set(reader, "useCurrentLang", true);
+        root.SetActive(true);
+        EngineHost.Step();
+        Assert.Equal(Resources.Load<TextAsset>("text/en").text, Scene.Get<TextMeshProUGUI>(reader, "textContainer").text);
+    }
+
+    [Fact]
     public void AFreshStartKeepsTheSavedLanguageAndTheSelectorShowsIt()
     {
         PlayerPrefs.SetInt("language", 1);
