@@ -49,7 +49,17 @@ public class LevelLocalizationAgent : MonoBehaviour
         SetText();
     }
 
-    private void OnDestroy()
+    private void OnEnable()
+    {
+        // The first OnEnable comes before Start, while languageManager is still unset.
+        if (languageManager)
+        {
+            languageManager.LanguageChanged += OnLanguageChanged;
+            SetText();
+        }
+    }
+
+    private void OnDisable()
     {
         languageManager.LanguageChanged -= OnLanguageChanged;
     }

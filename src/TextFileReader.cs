@@ -42,7 +42,17 @@ public class TextFileReader : MonoBehaviour
         SetText();
     }
 
-    private void OnDestroy()
+    private void OnEnable()
+    {
+        // The first OnEnable comes before Start, while languageManager is still unset.
+        if (languageManager)
+        {
+            languageManager.LanguageChanged += OnLanguageChanged;
+            SetText();
+        }
+    }
+
+    private void OnDisable()
     {
         if (languageManager)
         {

@@ -87,6 +87,7 @@ public class LanguageTests
         Assert.Equal(manager.GetText("class_add"), levelText.text);
         Assert.DoesNotMatch("[א-ת]", levelText.text);
         Assert.Same(latin, levelText.font);
+        Assert.Equal(Resources.Load<TextAsset>("text/fr").text, readerText.text);
     }
 
     [Fact]
