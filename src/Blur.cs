@@ -59,11 +59,15 @@ public class Blur : MonoBehaviour
                 yield return 0;
             } while (value >= pTargetValue);
 
-            // The panel is hidden only at the end of a fade down; if already at the target nothing
-            // changes and the panel stays active.
+            // The panel is hidden at the end of a fade down.
             panel.SetActive(false);
             SetIntensity(0);
 
+        }
+        else if (pTargetValue == 0)
+        {
+            // Already at zero (at startup, or hidden twice): nothing fades, so the panel is hidden now.
+            panel.SetActive(false);
         }
     }
 }

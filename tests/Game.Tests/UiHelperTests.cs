@@ -144,6 +144,8 @@ public class UiHelperTests
         blur.Hide();
         Assert.True(EngineHost.RunUntil(() => !blurPanel.activeSelf, 2f));
         Assert.Equal(0f, material.GetFloat("_Size"));
+        blur.Hide();
+        Assert.False(blurPanel.activeSelf);
     }
 
     [Fact]
