@@ -12,7 +12,8 @@ public class LevelLocalizationAgent : MonoBehaviour
         [SerializeField]
         private List<TextMeshProUGUI> TMP_texts;
 
-        private TMP_FontAsset savedFont = null;
+        // Each text's own font, saved before its first switch to the Hebrew font.
+        private Dictionary<TextMeshProUGUI, TMP_FontAsset> savedFonts = new Dictionary<TextMeshProUGUI, TMP_FontAsset>();
 
         public void SetText(LanguageManager pLanguageManager, TMP_FontAsset hebrewFont)
         {
@@ -20,10 +21,10 @@ public class LevelLocalizationAgent : MonoBehaviour
             {
                 if (pLanguageManager.CurrentLang == 2)
                 {
-                    savedFont = TMP_texts[i].font;
+                    savedFonts.TryAdd(TMP_texts[i], TMP_texts[i].font);
                     TMP_texts[i].font = hebrewFont;
                 }
-                else if(savedFont != null)
+                else if(savedFonts.TryGetValue(TMP_texts[i], out TMP_FontAsset savedFont))
                 {
                     TMP_texts[i].font = savedFont;
                 }

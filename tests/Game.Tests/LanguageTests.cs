@@ -55,7 +55,9 @@ public class LanguageTests
         Type elementType = typeof(LevelLocalizationAgent).GetNestedType("TextElement", BindingFlags.NonPublic);
         object element = Activator.CreateInstance(elementType, true);
         Scene.Set(element, "key", "class_add");
-        Scene.Set(element, "TMP_texts", new List<TextMeshProUGUI> { levelText });
+        var caption = Scene.Child<TextMeshProUGUI>(menu, "Caption");
+        caption.font = new TMP_FontAsset { name = "Rounded" };
+        Scene.Set(element, "TMP_texts", new List<TextMeshProUGUI> { levelText, caption });
         Scene.Get<IList>(level, "textElements").Add(element);
         Scene.Set(level, "hebrewFont", hebrew);
 
