@@ -85,11 +85,13 @@ public class LanguageManager : MonoBehaviour
             string value;
             if (localizedTextMenu.TryGetValue(key, out value) == true)
             {
+                // Only the text from the file is unescaped, so an insert keeps its backslashes.
+                value = Regex.Unescape(value);
                 for (int i = 0; i < inserts.Length; i++)
                 {
                     value = value.Replace("{" + i.ToString() + "}", inserts[i]);
                 }
-                return Regex.Unescape(value);
+                return value;
             }
         return key;
     }
