@@ -277,6 +277,8 @@ public class Tutorial : MonoBehaviour
         {
             if (txt.textInfo.pageCount > 1)
             {
+                // Each repeat turns the page from page 1 again, as the step first did.
+                txt.pageToDisplay = 1;
                 yield return new WaitForSeconds(currentTutorialStep.textDuration);
                 txt.pageToDisplay++;
             }
