@@ -36,7 +36,9 @@ public class InputConfirmation : MonoBehaviour, IPointerDownHandler, IPointerUpH
 
     private void Update()
     {
-        if (Input.GetKey(key) || isCounting == 1) //counting
+        // Counting starts when the key goes down, so a key still held after the action does not count again.
+        if (Input.GetKeyDown(key)) { isCounting = 1; }
+        if (isCounting == 1) //counting
         {
             //Check if this selectable is an exception
             if (!exceptions.Contains(eventSystem.currentSelectedGameObject))
