@@ -31,8 +31,8 @@ public class TutorialUtility : MonoBehaviour
 
     private void OnEnable()
     {
-        // Listeners are added on every enable and removed only through the explicit Remove
-        // methods, so re-enabling without removing adds the handler again.
+        // Listeners are added on every enable and removed on disable, so re-enabling adds the
+        // handler once again.
         switch (eventChosen)
         {
             case Events.OnDeselectTMPRO:
@@ -50,6 +50,13 @@ public class TutorialUtility : MonoBehaviour
             case Events.None:
                 break;
         }  
+    }
+
+    private void OnDisable()
+    {
+        if (eventChosen == Events.OnDeselectTMPRO) { RemoveListenerTMPRO(); }
+        if (eventChosen == Events.OnSelectTMPRO) { RemoveSelectListenerTMPRO(); }
+        if (eventChosen == Events.OnRegexInvalid) { RemoveListnerMultipleRegexChecker(objectTriggered); }
     }
 
     private void OnDeselectTMPRO()
@@ -128,7 +135,7 @@ public class TutorialUtility : MonoBehaviour
     }
 
     /// <summary>
-    /// Has no caller in this class; the OnRegexInvalid listener stays attached.
+    /// Called on disable, so the OnRegexInvalid listener leaves with its helper.
     /// </summary>
     private void RemoveListnerMultipleRegexChecker(GameObject gameobject)
     {
