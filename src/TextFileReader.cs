@@ -42,7 +42,17 @@ public class TextFileReader : MonoBehaviour
         SetText();
     }
 
-    private void OnDestroy()
+    private void OnEnable()
+    {
+        // The first OnEnable comes before Start, while languageManager is still unset.
+        if (languageManager)
+        {
+            languageManager.LanguageChanged += OnLanguageChanged;
+            SetText();
+        }
+    }
+
+    private void OnDisable()
     {
         if (languageManager)
         {
@@ -57,7 +67,7 @@ public class TextFileReader : MonoBehaviour
 
     private void SetText()
     {
-        if (useCurrentLang)
+        if (useCurrentLang && languageManager)
         {
             // Replaces the "{lang}" token, so "texts/{lang}/intro" becomes "texts/fr/intro" when
             // the language name is "fr".

@@ -55,7 +55,9 @@ public class LanguageTests
         Type elementType = typeof(LevelLocalizationAgent).GetNestedType("TextElement", BindingFlags.NonPublic);
         object element = Activator.CreateInstance(elementType, true);
         Scene.Set(element, "key", "class_add");
-        Scene.Set(element, "TMP_texts", new List<TextMeshProUGUI> { levelText });
+        var caption = Scene.Child<TextMeshProUGUI>(menu, "Caption");
+        caption.font = new TMP_FontAsset { name = "Rounded" };
+        Scene.Set(element, "TMP_texts", new List<TextMeshProUGUI> { levelText, caption });
         Scene.Get<IList>(level, "textElements").Add(element);
         Scene.Set(level, "hebrewFont", hebrew);
 
@@ -87,6 +89,19 @@ public class LanguageTests
         Assert.Equal(manager.GetText("class_add"), levelText.text);
         Assert.DoesNotMatch("[א-ת]", levelText.text);
         Assert.Same(latin, levelText.font);
+        Assert.Equal(Resources.Load<TextAsset>("text/fr").text, readerText.text);
+    }
+
+    [Fact]
+    public void AFileTextForTheCurrentLanguageReadsItsPathAsGivenWhenNoLanguageManagerRuns()
+    {
+        GameObject root = Scene.Root("Menu");
+        var reader = Scene.Fill(Scene.Child<TextFileReader>(root, "Reader"));
+        Scene.Set(reader, "path", "text/en");
+        Scene.Set(reader, "useCurrentLang", true);
+        root.SetActive(true);
+        EngineHost.Step();
+        Assert.Equal(Resources.Load<TextAsset>("text/en").text, Scene.Get<TextMeshProUGUI>(reader, "textContainer").text);
     }
 
     [Fact]
