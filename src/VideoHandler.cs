@@ -135,7 +135,8 @@ public class VideoHandler : MonoBehaviour
 
     string GetYoutubeVideoID(string pYoutubeUrl)
     {
-        Uri uri = new Uri(pYoutubeUrl);
+        // UriBuilder takes http:// for a link without scheme, which the pattern accepts.
+        Uri uri = new UriBuilder(pYoutubeUrl).Uri;
         var qs = System.Web.HttpUtility.ParseQueryString(uri.Query);
         string id = string.Empty;
         if (qs.AllKeys.Contains("v"))

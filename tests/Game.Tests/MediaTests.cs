@@ -136,7 +136,7 @@ public class MediaTests : IDisposable
         Intro s = EnterIntro(new RoundData
         {
             name = "Round", questions = new QuestionData[0], images = new[] { Url("media/missing.png") },
-            videos = new[] { "https://youtu.be/first", "https://www.youtube.com/watch?v=second&t=5" }
+            videos = new[] { "youtu.be/first", "https://www.youtube.com/watch?v=second&t=5" }
         });
 
         Assert.True(EngineHost.RunUntil(() => log.Contains("HTTP/1.1 404 Not Found"), 5f));
@@ -205,7 +205,7 @@ public class MediaTests : IDisposable
         using var relay = VideoRelayServer.Start();
         GameHostMap.Add(VideoRelayServer.Host, relay.Address);
         News n = NewsVideo();
-        n.player.URL = "https://youtu.be/xyz789";
+        n.player.URL = "youtu.be/xyz789";
         Assert.True(EngineHost.RunUntil(() => Get<Button>(n.player, "playButton").gameObject.activeSelf, 5f));
         Assert.Contains(relay.Requests, r => r.Path == "watch" && r.Query == "v=xyz789&cli=yt-dlp");
         Assert.Contains(relay.Requests, r => r.Path == "videos/xyz789.mp4");

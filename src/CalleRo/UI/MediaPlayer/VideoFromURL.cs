@@ -291,7 +291,8 @@ namespace CalleRo.UI.MediaPlayer
         /// </summary>
         private static string GetYoutubeVideoID(string pYoutubeUrl)
         {
-            var uri = new Uri(pYoutubeUrl);
+            // UriBuilder takes http:// for a link without scheme, which kRegex accepts.
+            var uri = new UriBuilder(pYoutubeUrl).Uri;
             var qs = System.Web.HttpUtility.ParseQueryString(uri.Query);
             return qs.AllKeys.Contains("v") ? qs["v"] : uri.Segments.Last();
         }
