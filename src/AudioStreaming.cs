@@ -55,7 +55,7 @@ public class AudioStreaming : MonoBehaviour
             while (webRequest.result != UnityWebRequest.Result.ConnectionError && !webRequest.isDone)
                 yield return null;
 
-            if (webRequest.result == UnityWebRequest.Result.ConnectionError)
+            if (webRequest.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError(webRequest.error);
                 yield break;

@@ -181,6 +181,7 @@ public class ImageDownloader : MonoBehaviour
                 Debug.Log(request.error);
                 break;
             case UnityWebRequest.Result.ProtocolError:
+            case UnityWebRequest.Result.DataProcessingError:
                 Debug.Log(request.error);
                 break;
             default:

@@ -105,8 +105,8 @@ public class SoundDownloader : MonoBehaviour
 
         yield return www.SendWebRequest();
 
-        // Only connection errors are caught; other failures still fall through to GetContent.
-        if (www.result == UnityWebRequest.Result.ConnectionError)
+        // Any failure (no connection, an HTTP error, undecodable data) is only logged: nothing is set or cached.
+        if (www.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(www.error);
             loadingBar.SetValue(99);

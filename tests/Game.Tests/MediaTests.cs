@@ -125,6 +125,36 @@ public class MediaTests : IDisposable
     }
 
     [Fact]
+    public void FailedSoundDownloadsAreReportedAndNeverCached()
+    {
+        backend.SetStatus("media/late.wav", 404);
+        GameObject root = Scene.Root();
+        AudioSource source = root.AddComponent<AudioSource>();
+        var downloader = root.AddComponent<SoundDownloader>();
+        Scene.Set(downloader, "allowCache", true);
+        LoadingBar loading = Scene.Fill(Scene.Child<LoadingBar>(root, "Loading"));
+        Scene.Set(downloader, "loadingBar", loading);
+        var streaming = root.AddComponent<AudioStreaming>();
+        Scene.Set(streaming, "audioSource", source);
+        root.SetActive(true);
+
+        // The streaming player reports the HTTP error instead of reading the error page as a clip.
+        streaming.SetAudio(Url("media/late.wav"));
+        Assert.True(EngineHost.RunUntil(() => log.Contains("HTTP/1.1 404 Not Found"), 5f));
+
+        // A sound missing on the server caches nothing: once it is there, it is downloaded and cached.
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        Assert.True(EngineHost.RunUntil(() => !loading.gameObject.activeSelf, 5f));
+        backend.SetStatus("media/late.wav", 200);
+        backend.ServeFile("media/late.wav", Wav(8000, 1f), "audio/wav");
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        Assert.True(EngineHost.RunUntil(() => downloader.CurrentClip, 5f));
+        AudioClip clip = downloader.CurrentClip;
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        Assert.Same(clip, source.clip);
+    }
+
+    [Fact]
     public void FailedDownloadsLeaveNoImageAndFallBackToTheSmallerThumbnailThenToRed()
     {
         using var thumbnails = YoutubeImageServer.Start();
