@@ -39,8 +39,8 @@ public class ImageDownloader : MonoBehaviour
     /// </summary>
     private Dictionary<string, Sprite> cache;
     /// <summary>
-    /// Set when a url arrives while the object is inactive, so OnEnable can start the download once
-    /// it becomes active.
+    /// Set when a url arrives while the object is inactive, and while a download runs, so OnEnable
+    /// can start the download (again) once it becomes active.
     /// </summary>
     private bool requestDownload;
 
@@ -63,7 +63,7 @@ public class ImageDownloader : MonoBehaviour
     private void OnDisable()
     {
         // Stopping coroutines on disable cancels any in-flight download; requestDownload is
-        // already false by then, so that download is not resumed on the next enable.
+        // still set then, so that download starts again on the next enable.
         StopAllCoroutines();
         if (fullscreenImage)
             fullscreenImage.SetActive(false);
@@ -162,8 +162,8 @@ public class ImageDownloader : MonoBehaviour
 
         Debug.Log(url);
 
-        // Cleared at the start so a later enable does not launch the same download twice.
-        requestDownload = false;
+        // Kept set until the download ends, so a disable that stops it has the next enable restart it.
+        requestDownload = true;
 
         UnityWebRequest request = UnityWebRequestTexture.GetTexture(pMediaUrl);
 
@@ -209,6 +209,7 @@ public class ImageDownloader : MonoBehaviour
 
         if (loadingBar != null)
             loadingBar.Close();
+        requestDownload = false;
     }
     #endregion WWW request
 

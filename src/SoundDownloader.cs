@@ -35,7 +35,8 @@ public class SoundDownloader : MonoBehaviour
 
     private void OnDisable()
     {
-        // Disabling the object abandons any download in flight.
+        // Disabling the object stops any download in flight; requestDownload is still set then, so
+        // that download starts again on the next enable.
         StopAllCoroutines();
     }
 
@@ -90,6 +91,7 @@ public class SoundDownloader : MonoBehaviour
     IEnumerator DownloadAudio(string pMediaUrl)
     {
         loadingBar.Open();
+        requestDownload = true;
         // The text after '$' must name a Unity AudioType, e.g. "MPEG" or "WAV"; Enum.Parse throws
         // on anything else or when '$' is missing.
         string url = pMediaUrl.Split('$')[0];
@@ -123,6 +125,7 @@ public class SoundDownloader : MonoBehaviour
         }
         loadingBar.SetValue(100);
         loadingBar.Close();
+        requestDownload = false;
     }
 
     public void ClearCache()

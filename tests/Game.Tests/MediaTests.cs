@@ -47,6 +47,9 @@ public class MediaTests : IDisposable
             images = new[] { Url("media/pic.png") }, videos = new[] { Url("media/clip.mp4"), "https://www.youtube.com/watch?v=abc123" }
         };
         Intro s = EnterIntro(round);
+        // Hidden and shown again while downloading, the image downloads anew.
+        s.image.gameObject.SetActive(false);
+        s.image.gameObject.SetActive(true);
 
         // The first media button shows the image; only the arrow towards the next media is shown.
         Assert.True(EngineHost.RunUntil(() => s.image.GetComponent<Image>().sprite, 5f));
@@ -142,12 +145,15 @@ public class MediaTests : IDisposable
         streaming.SetAudio(Url("media/late.wav"));
         Assert.True(EngineHost.RunUntil(() => log.Contains("HTTP/1.1 404 Not Found"), 5f));
 
-        // A sound missing on the server caches nothing: once it is there, it is downloaded and cached.
+        // A sound missing on the server caches nothing: once it is there, it is downloaded (anew after
+        // a hide and show) and cached.
         downloader.SetAudio(Url("media/late.wav") + "$wav");
         Assert.True(EngineHost.RunUntil(() => !loading.gameObject.activeSelf, 5f));
         backend.SetStatus("media/late.wav", 200);
         backend.ServeFile("media/late.wav", Wav(8000, 1f), "audio/wav");
         downloader.SetAudio(Url("media/late.wav") + "$wav");
+        root.SetActive(false);
+        root.SetActive(true);
         Assert.True(EngineHost.RunUntil(() => downloader.CurrentClip, 5f));
         AudioClip clip = downloader.CurrentClip;
         downloader.SetAudio(Url("media/late.wav") + "$wav");
