@@ -85,9 +85,10 @@ public class VideoHandler : MonoBehaviour
             videoPlayer.loopPointReached += PlayVideoFinished;
         }
         
+        // Set even while inactive: OnEnable's GetThumbnail prepares this url.
+        videoPlayer.url = url;
         if (videoPlayer.isActiveAndEnabled)
         {
-            videoPlayer.url = url;
             GetThumbnail();
         }
         else

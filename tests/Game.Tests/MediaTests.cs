@@ -193,6 +193,18 @@ public class MediaTests : IDisposable
     }
 
     [Fact]
+    public void VideoLinkSetWhileThePlayerIsHiddenPlaysOnceShown()
+    {
+        backend.ServeFile("media/clip.mp4", new byte[64], "video/mp4");
+        Intro s = EnterIntro(new RoundData { name = "Round", questions = new QuestionData[0], images = new string[0], videos = new string[0] });
+        // No media: the player is hidden when its link is set, as a question's is before its panel shows.
+        s.video.SetURL(Url("media/clip.mp4"));
+        s.video.transform.parent.gameObject.SetActive(true);
+        s.video.gameObject.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => log.Contains("WebView load " + Url("media/clip.mp4")), 5f));
+    }
+
+    [Fact]
     public void FullscreenSwitchesMoveThePlayerOverTheCanvasAndBack()
     {
         backend.ServeFile("media/clip.mp4", new byte[64], "video/mp4");
