@@ -219,11 +219,11 @@ public class MediaTests : IDisposable
         Assert.Same(n.canvas, player.parent);
         Assert.Equal(Vector2.zero, player.anchorMin);
         Assert.Equal(Vector2.one, player.anchorMax);
-        Assert.Equal(0.1f, video.anchorMin.x, 3);
+        Assert.Equal(0f, video.anchorMin.x, 3);
         n.fullscreen.SwitchToNormal();
         Assert.Same(n.panel, player.parent);
         Assert.Equal(new Vector2(800, 600), player.sizeDelta);
-        Assert.Equal(0.075f, video.anchorMin.x, 3);
+        Assert.Equal(-0.167f, video.anchorMin.x, 3);
 
         // The raw-image player of a scroll view: over its full-screen parent, then back at its size.
         var scroll = Scene.Child(n.canvas.gameObject, "Scroll");
@@ -245,6 +245,20 @@ public class MediaTests : IDisposable
         Assert.Same(scroll.transform, raw.transform.parent);
         Assert.Equal(new Vector2(320, 180), raw.rectTransform.sizeDelta);
         Assert.False(overlay.enabled);
+    }
+
+    [Fact]
+    public void ImageFromUrlFillsItsHeightAndLeavesTheRestOfTheWidthEvenlyOnBothSides()
+    {
+        backend.ServeFile("media/square.png", new Texture2D(100, 100).EncodeToPNG(), "image/png");
+        GameObject root = Scene.Root("Image");
+        ((RectTransform)root.transform).sizeDelta = new Vector2(200, 100);
+        RawImage picture = Scene.Child<RawImage>(root, "Picture");
+        root.AddComponent<ImageFromURL>().URL = Url("media/square.png");
+        root.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => picture.texture, 5f));
+        Assert.Equal(0.25f, picture.rectTransform.anchorMin.x, 3);
+        Assert.Equal(0.75f, picture.rectTransform.anchorMax.x, 3);
     }
 
     [Fact]

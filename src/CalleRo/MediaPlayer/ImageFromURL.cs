@@ -64,8 +64,9 @@ namespace CalleRo.MediaPlayer
 
         /// <summary>
         /// Centres the image horizontally. Example: a world rect of 200×100 and a 400×200 texture
-        /// give a height factor of 2 and a width factor of 200. That makes newWidth 200/200/10 =
-        /// 0.1, so the anchors span 0.1 to 0.9. Values other than FitVertically throw.
+        /// give a height factor of 2 and a width factor of 200 (the texture's width at the rect's
+        /// height). newWidth is the part left uncovered on each side, (1 - 200/200)/2 = 0, so the
+        /// anchors span 0 to 1; a 100×100 texture gives 0.25 to 0.75. Values other than FitVertically throw.
         /// </summary>
         private void CalculateAspectRatio(Texture texture)
         {
@@ -75,7 +76,7 @@ namespace CalleRo.MediaPlayer
                 var textureHeightFactor = (float)texture.height / rectTransformSize.y;
                 var textureWidthFactor = (float)texture.width / textureHeightFactor;
 
-                var newWidth = rectTransformSize.x / textureWidthFactor / 10f;
+                var newWidth = (1f - textureWidthFactor / rectTransformSize.x) / 2f;
 
                 imageRectTransform.anchorMax = new Vector2(1f - newWidth, 1);
                 imageRectTransform.anchorMin = new Vector2(newWidth, 0);

@@ -248,7 +248,9 @@ namespace CalleRo.UI.MediaPlayer
 
         /// <summary>
         /// Example: a 1920×1080 area and a 1280×720 video give a height factor of 0.667 and a width
-        /// factor of 1920. That makes newWidth 1920/1920/10 = 0.1, so the anchors span 0.1 to 0.9.
+        /// factor of 1920 (the video's width at the area's height). newWidth is the part left
+        /// uncovered on each side, (1 - 1920/1920)/2 = 0, so the anchors span 0 to 1; an 800×600 area
+        /// gives (1 - 1066.7/800)/2 = -0.167, the video overflowing both sides.
         /// Other values leave the anchors unchanged.
         /// </summary>
         private void CalculateAspectRatio(Vector2 size)
@@ -259,7 +261,7 @@ namespace CalleRo.UI.MediaPlayer
                 var textureHeightFactor = (float)videoPlayer.height / rectTransformSize.y;
                 var textureWidthFactor = (float)videoPlayer.width / textureHeightFactor;
 
-                var newWidth = rectTransformSize.x / textureWidthFactor / 10f;
+                var newWidth = (1f - textureWidthFactor / rectTransformSize.x) / 2f;
 
                 videoRectTransform.anchorMax = new Vector2(1f - newWidth, 1);
                 videoRectTransform.anchorMin = new Vector2(newWidth, 0);
