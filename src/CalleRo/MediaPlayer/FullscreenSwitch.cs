@@ -58,13 +58,14 @@ namespace CalleRo.MediaPlayer
 
         public void SwitchToNormal()
         {
-            // The parent is restored before position and anchors so the saved local values apply
-            // relative to the original parent.
+            // The parent is restored first so the saved local values apply relative to the original
+            // parent, and the position last: anchors set after it keep the anchored position and
+            // would move the element away from its saved place.
             rectTransform.transform.SetParent(baseParent);
-            rectTransform.localPosition = basePosition;
             rectTransform.anchorMin = baseAnchorMin;
             rectTransform.anchorMax = baseAnchorMax;
             rectTransform.sizeDelta = baseSize;
+            rectTransform.localPosition = basePosition;
             ToNormal?.Invoke();
         }
     }
