@@ -97,8 +97,8 @@ namespace CalleRo.UI.MediaPlayer
 
         /// <summary>
         /// A first GET reads only the Content-Type to choose the decoder, and the file is then
-        /// fetched a second time as a clip. Types other than audio/wav and audio/mpeg fall back to
-        /// UNKNOWN.
+        /// fetched a second time as a clip. Types other than audio/wav and audio/mpeg, and no type
+        /// (no headers from a failed first GET, or no Content-Type), fall back to UNKNOWN.
         /// </summary>
         private IEnumerator DownloadAudioFromURL(string audioUrl)
         {
@@ -106,7 +106,8 @@ namespace CalleRo.UI.MediaPlayer
 
             yield return requestHeader.SendWebRequest();
 
-            string contentType = requestHeader.GetResponseHeaders()["content-type"];
+            string contentType = null;
+            requestHeader.GetResponseHeaders()?.TryGetValue("content-type", out contentType);
 
             var request = contentType switch
             {

@@ -62,10 +62,13 @@ namespace CalleRo.UI.MediaPlayer
         }
 
         /// <summary>
-        /// Example: 0.5 on an 88200-sample clip seeks to sample 44100.
+        /// Example: 0.5 on an 88200-sample clip seeks to sample 44100. Before the clip has
+        /// downloaded there is nothing to seek.
         /// </summary>
         private void SkipToPercent(float pct)
         {
+            if (audioSource.clip == null)
+                return;
             var newTimeSamples = audioSource.clip.samples * pct;
             audioSource.timeSamples = (int)newTimeSamples;
         }
