@@ -47,6 +47,9 @@ public class MediaTests : IDisposable
             images = new[] { Url("media/pic.png") }, videos = new[] { Url("media/clip.mp4"), "https://www.youtube.com/watch?v=abc123" }
         };
         Intro s = EnterIntro(round);
+        // Hidden and shown again while downloading, the image downloads anew.
+        s.image.gameObject.SetActive(false);
+        s.image.gameObject.SetActive(true);
 
         // The first media button shows the image; only the arrow towards the next media is shown.
         Assert.True(EngineHost.RunUntil(() => s.image.GetComponent<Image>().sprite, 5f));
@@ -125,6 +128,39 @@ public class MediaTests : IDisposable
     }
 
     [Fact]
+    public void FailedSoundDownloadsAreReportedAndNeverCached()
+    {
+        backend.SetStatus("media/late.wav", 404);
+        GameObject root = Scene.Root();
+        AudioSource source = root.AddComponent<AudioSource>();
+        var downloader = root.AddComponent<SoundDownloader>();
+        Scene.Set(downloader, "allowCache", true);
+        LoadingBar loading = Scene.Fill(Scene.Child<LoadingBar>(root, "Loading"));
+        Scene.Set(downloader, "loadingBar", loading);
+        var streaming = root.AddComponent<AudioStreaming>();
+        Scene.Set(streaming, "audioSource", source);
+        root.SetActive(true);
+
+        // The streaming player reports the HTTP error instead of reading the error page as a clip.
+        streaming.SetAudio(Url("media/late.wav"));
+        Assert.True(EngineHost.RunUntil(() => log.Contains("HTTP/1.1 404 Not Found"), 5f));
+
+        // A sound missing on the server caches nothing: once it is there, it is downloaded (anew after
+        // a hide and show) and cached.
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        Assert.True(EngineHost.RunUntil(() => !loading.gameObject.activeSelf, 5f));
+        backend.SetStatus("media/late.wav", 200);
+        backend.ServeFile("media/late.wav", Wav(8000, 1f), "audio/wav");
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        root.SetActive(false);
+        root.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => downloader.CurrentClip, 5f));
+        AudioClip clip = downloader.CurrentClip;
+        downloader.SetAudio(Url("media/late.wav") + "$wav");
+        Assert.Same(clip, source.clip);
+    }
+
+    [Fact]
     public void FailedDownloadsLeaveNoImageAndFallBackToTheSmallerThumbnailThenToRed()
     {
         using var thumbnails = YoutubeImageServer.Start();
@@ -136,7 +172,7 @@ public class MediaTests : IDisposable
         Intro s = EnterIntro(new RoundData
         {
             name = "Round", questions = new QuestionData[0], images = new[] { Url("media/missing.png") },
-            videos = new[] { "https://youtu.be/first", "https://www.youtube.com/watch?v=second&t=5" }
+            videos = new[] { "youtu.be/first", "https://www.youtube.com/watch?v=second&t=5" }
         });
 
         Assert.True(EngineHost.RunUntil(() => log.Contains("HTTP/1.1 404 Not Found"), 5f));
@@ -157,6 +193,18 @@ public class MediaTests : IDisposable
     }
 
     [Fact]
+    public void VideoLinkSetWhileThePlayerIsHiddenPlaysOnceShown()
+    {
+        backend.ServeFile("media/clip.mp4", new byte[64], "video/mp4");
+        Intro s = EnterIntro(new RoundData { name = "Round", questions = new QuestionData[0], images = new string[0], videos = new string[0] });
+        // No media: the player is hidden when its link is set, as a question's is before its panel shows.
+        s.video.SetURL(Url("media/clip.mp4"));
+        s.video.transform.parent.gameObject.SetActive(true);
+        s.video.gameObject.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => log.Contains("WebView load " + Url("media/clip.mp4")), 5f));
+    }
+
+    [Fact]
     public void FullscreenSwitchesMoveThePlayerOverTheCanvasAndBack()
     {
         backend.ServeFile("media/clip.mp4", new byte[64], "video/mp4");
@@ -171,11 +219,11 @@ public class MediaTests : IDisposable
         Assert.Same(n.canvas, player.parent);
         Assert.Equal(Vector2.zero, player.anchorMin);
         Assert.Equal(Vector2.one, player.anchorMax);
-        Assert.Equal(0.1f, video.anchorMin.x, 3);
+        Assert.Equal(0f, video.anchorMin.x, 3);
         n.fullscreen.SwitchToNormal();
         Assert.Same(n.panel, player.parent);
         Assert.Equal(new Vector2(800, 600), player.sizeDelta);
-        Assert.Equal(0.075f, video.anchorMin.x, 3);
+        Assert.Equal(-0.167f, video.anchorMin.x, 3);
 
         // The raw-image player of a scroll view: over its full-screen parent, then back at its size.
         var scroll = Scene.Child(n.canvas.gameObject, "Scroll");
@@ -200,12 +248,26 @@ public class MediaTests : IDisposable
     }
 
     [Fact]
+    public void ImageFromUrlFillsItsHeightAndLeavesTheRestOfTheWidthEvenlyOnBothSides()
+    {
+        backend.ServeFile("media/square.png", new Texture2D(100, 100).EncodeToPNG(), "image/png");
+        GameObject root = Scene.Root("Image");
+        ((RectTransform)root.transform).sizeDelta = new Vector2(200, 100);
+        RawImage picture = Scene.Child<RawImage>(root, "Picture");
+        root.AddComponent<ImageFromURL>().URL = Url("media/square.png");
+        root.SetActive(true);
+        Assert.True(EngineHost.RunUntil(() => picture.texture, 5f));
+        Assert.Equal(0.25f, picture.rectTransform.anchorMin.x, 3);
+        Assert.Equal(0.75f, picture.rectTransform.anchorMax.x, 3);
+    }
+
+    [Fact]
     public void YoutubeLinkPlaysThroughTheRelayWithItsProgressBar()
     {
         using var relay = VideoRelayServer.Start();
         GameHostMap.Add(VideoRelayServer.Host, relay.Address);
         News n = NewsVideo();
-        n.player.URL = "https://youtu.be/xyz789";
+        n.player.URL = "youtu.be/xyz789";
         Assert.True(EngineHost.RunUntil(() => Get<Button>(n.player, "playButton").gameObject.activeSelf, 5f));
         Assert.Contains(relay.Requests, r => r.Path == "watch" && r.Query == "v=xyz789&cli=yt-dlp");
         Assert.Contains(relay.Requests, r => r.Path == "videos/xyz789.mp4");
