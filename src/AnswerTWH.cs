@@ -36,6 +36,7 @@ public class AnswerTWH : MonoBehaviour, IEndDragHandler
             answerText.gameObject.SetActive(true);
             if (ImageUtility.IsImageFileURL(answerTWHElement.text))
             {
+                answerText.gameObject.SetActive(false);
                 answerImg.gameObject.SetActive(true);
                 answerImg.SetImage(answerTWHElement.text);
             }

@@ -197,13 +197,14 @@ public class QuestionTests
             + $"'questionVideos':[],'feedbacks':[{{'feedbackText':'Bravo'}},{{'feedbackText':'Non'}}],'answers':[{{'responses':[{Word("chat", true, "A1")},"
             + $"{Word("est", false, "A2")},{Word("noir", true, "A3")}],'intrus':[]}},{{'responses':[],'intrus':[{Word("vert", false, "")}]}}]}}";
         quiz.qgm.jsontest = ("{'id_quiz':'json1','name_quiz':'Mots','description':'','loadedData':{'allRoundData':[{'name':'Mots','images':[],'videos':[],"
-            + $"'questions':[{holes},{holes}]}}]}}}}").Replace('\'', '"');
+            + $"'questions':[{holes},{holes.Replace("vert", "file:///vert.png")}]}}]}}}}").Replace('\'', '"');
         quiz.qgm.SelectQuiz();
         quiz.StartRound();
 
+        bool Shown(AnswerTWH a, string part) => Scene.Get<Component>(a, part).gameObject.activeSelf;
         void Drop(string text, string cell)
         {
-            var w = quiz.bar.GetComponentsInChildren<AnswerTWH>().Single(a => quiz.Text(a, "answerText") == text).GetComponent<DragHandeler>();
+            var w = quiz.bar.GetComponentsInChildren<AnswerTWH>().Single(a => Shown(a, "answerText") && quiz.Text(a, "answerText") == text).GetComponent<DragHandeler>();
             w.OnBeginDrag(null);
             quiz.slots.Find(cell).GetComponent<Slot>().OnDrop(null);
             w.OnEndDrag(null);
@@ -213,6 +214,7 @@ public class QuestionTests
             Assert.True(Run(() => quiz.Current == quiz.input));
             Assert.Equal(3, quiz.bar.GetComponentsInChildren<AnswerTWH>().Length);
             Assert.Equal("est", quiz.Text(quiz.slots.Find("A2").GetComponentInChildren<AnswerTWH>(), "answerText"));
+            Assert.DoesNotContain(quiz.bar.GetComponentsInChildren<AnswerTWH>(), w => Shown(w, "answerImg") && Shown(w, "answerText"));
             Drop(first, "A1");
             Drop(second, "A3");
             quiz.Submit(quiz.twh);
