@@ -876,7 +876,7 @@ public class QuizGameManager : MonoBehaviour
                                                 .GetReferenceFromUrl("gs://app-storage.example/Audio/" + Convert.ToString(outputSoundUrl) + "/audio")
                                                 .GetDownloadUrlAsync();
                 yield return new YieldTask(uriSoundTask);
-                Debug.Log("URL AUDIO INTRO: " + uriSoundTask.Result.OriginalString);
+                Debug.Log("URL AUDIO INTRO: " + (uriSoundTask.Exception == null ? uriSoundTask.Result.OriginalString : ""));
                 roundDatas[0].urlSound = uriSoundTask.Exception == null ? (uriSoundTask.Result.OriginalString + "$" + System.Convert.ToString(outputSoundType).Split('/')[1]) : "";
             }
 
@@ -1126,7 +1126,7 @@ public class QuizGameManager : MonoBehaviour
                                                             .GetDownloadUrlAsync();
                             yield return new YieldTask(uriSoundTask);
 
-                            Debug.Log("URL FB: " + uriSoundTask.Result.OriginalString);
+                            Debug.Log("URL FB: " + (uriSoundTask.Exception == null ? uriSoundTask.Result.OriginalString : ""));
 
                             if (type == "image")
                             {

@@ -96,6 +96,23 @@ public class QuizTests
     }
 
     [Fact]
+    public void AQuizWhoseIntroSoundAndFeedbackPictureAreMissingFromStorageStillStarts()
+    {
+        var quiz = new QuizScene();
+        quiz.SignInChild();
+        var gone = new Dictionary<string, object> { { "id", "gone" }, { "type", "audio/mpeg" } };
+        List<Dictionary<string, object>> questions = TwoChoices();
+        ((Dictionary<string, object>)((List<object>)questions[0]["feedbacks"])[0])["media"] = new Dictionary<string, object> { { "id", "gone" }, { "type", "image/png" } };
+        SeedQuiz("g1", questions);
+        FirebaseFirestore.DefaultInstance.Collection("Games").Document("g1").UpdateAsync(new Dictionary<string, object> { { "introAudio", gone } }).Wait();
+        quiz.Play("g1");
+        quiz.Choose(0);
+        quiz.Submit(quiz.classic);
+        Assert.Equal("True", quiz.Verdict());
+        Assert.Equal("Bravo", quiz.Text(quiz.explanation, "feedbackDisplayText"));
+    }
+
+    [Fact]
     public void UnpublishedAndUnknownQuestionsAreLeftOutAndTheOthersFollowTheGameOrder()
     {
         var quiz = new QuizScene();
