@@ -84,7 +84,7 @@ public class QuestionDrawHandler : AQuestionHandler
         }
         else 
         {
-            CurrentAnswerIsCorrect = "True";
+            CurrentAnswerIsCorrect = currentQuestion.answer.autoCorrect ? "True" : "Wait";
             CurrentFeedbackData = currentQuestion.feedbacks[0];
         }
     }
@@ -278,10 +278,11 @@ public class QuestionDrawHandler : AQuestionHandler
         // A fresh GUID per submission gives every upload its own storage path, so earlier drawings
         // are never overwritten.
         idImage = System.Guid.NewGuid().ToString();
+        url = null;
         YieldTask myTask = new YieldTask(FirebaseSetup.storage.GetReference("Images/" + idImage + "/image").PutBytesAsync(imageToSend));
         Task<StorageMetadata> uploadTask = (Task<StorageMetadata>)myTask.Task;
-        // The loading panel freezes the timer. NotifyMediaFinished unfreezes it, and only on
-        // success.
+        // The loading panel freezes the timer. NotifyMediaFinished unfreezes it on success; a
+        // failed or cancelled upload closes the panel and unfreezes it at once.
         NotifyMediaLoading();
         yield return myTask;
 
@@ -290,6 +291,11 @@ public class QuestionDrawHandler : AQuestionHandler
             url = "gs://storage-bucket.example/Images/" + idImage + "/image";
             Debug.Log(url);
             StartCoroutine(NotifyMediaFinished());
+        }
+        else
+        {
+            notifyPanel.SetActive(false);
+            FreezeTimer(false);
         }
     }
 
@@ -327,8 +333,8 @@ public class QuestionDrawHandler : AQuestionHandler
 
         // An existing answer for this question is overwritten rather than duplicated, so each
         // question keeps one answer document. When several match, only the first returned is
-        // updated.
-        if (taskAnswer.Result.Count == 0)
+        // updated; when the lookup fails, the answer is added.
+        if (!taskAnswer.IsCompletedSuccessfully || taskAnswer.Result.Count == 0)
         {
             myTask = new YieldTask(answerReference.Collection("Answers").AddAsync(studentAnswer));
         }

@@ -530,6 +530,11 @@ public class QuestionOpenHandler : AQuestionHandler
             url = "gs://callero---prod.appspot.com/" + folder + "/" + guid + "/" + fileName;
             Debug.Log(url);
         }
+        else
+        {
+            // A file that did not reach Storage is left out of the answer.
+            filesToSend[Array.IndexOf(filesToSend, fileToSend)] = null;
+        }
     }
 
     public IEnumerator SubmitAnswer()
@@ -632,7 +637,7 @@ public class QuestionOpenHandler : AQuestionHandler
         Task<QuerySnapshot> task = (Task<QuerySnapshot>)checkTask.Task;
         yield return checkTask;
 
-        if (task.Result.Count == 0)
+        if (!task.IsCompletedSuccessfully || task.Result.Count == 0)
         {
             YieldTask addTask = new YieldTask(answerReference.Collection("Answers").AddAsync(studentAnswer));
             yield return addTask;

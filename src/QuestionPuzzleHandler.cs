@@ -312,8 +312,9 @@ public class QuestionPuzzleHandler : AQuestionHandler
         yield return new YieldTask(task);
 
         // Keyed by questionId so a resubmitted question overwrites its earlier answer document
-        // instead of adding a duplicate; only the first match is updated if several exist.
-        if (task.Result.Count == 0)
+        // instead of adding a duplicate; only the first match is updated if several exist, and a
+        // failed lookup adds the answer.
+        if (!task.IsCompletedSuccessfully || task.Result.Count == 0)
         {
             yield return new YieldTask(answerReference.Collection("Answers")
                 .AddAsync(studentAnswer));

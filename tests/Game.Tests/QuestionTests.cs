@@ -155,6 +155,60 @@ public class QuestionTests
         Assert.Equal(1024, drawing.width);
     }
 
+    // A teacher-corrected open question with a recording, then a drawing question whose feedback the teacher wrote.
+    private static QuizScene OpenThenDrawing(out Child child)
+    {
+        var quiz = new QuizScene();
+        child = quiz.SignInChild();
+        SeedImage("model");
+        var drawing = Question("drawing", "Dessine un chien", 4, 60, Answer("", true, media: "model"));
+        ((Dictionary<string, object>)((List<object>)drawing["feedbacks"])[0])["answer"] = "Ton professeur regardera";
+        SeedQuiz("g1", new[] { Question("open", "Raconte", 5, 60, Answer("", true)), drawing });
+        quiz.Play("g1");
+        Scene.Get<Button>(quiz.open, "showAnswerButton").onClick.Invoke();
+        Assert.True(Run(() => quiz.Current == quiz.input));
+        quiz.open.DoRecordButtonClick();
+        Run(() => false, 1f);
+        quiz.open.DoStopButtonClick();
+        return quiz;
+    }
+
+    private static void SubmitDrawing(QuizScene quiz)
+    {
+        quiz.Next();
+        Assert.True(Run(() => quiz.Current == quiz.question));
+        Scene.Get<Button>(quiz.draw, "showAnswerButton").onClick.Invoke();
+        Assert.True(Run(() => quiz.Current == quiz.input && quiz.draw.imageDownloaded.sprite != null));
+        quiz.Submit(quiz.draw);
+        Assert.Equal("Wait", quiz.Verdict());
+    }
+
+    [Fact]
+    public void AFailedUploadIsLeftOutOfTheAnswerAndTheDrawingWaitsForItsTeacherWithTheUploadPanelClosed()
+    {
+        QuizScene quiz = OpenThenDrawing(out Child child);
+        FirebaseStorage.FailUploadsForTests();
+        quiz.Submit(quiz.open);
+        Assert.Equal("Wait", quiz.Verdict());
+        Assert.False(AnswerDoc(child, "q1").ContainsKey("audioFile"));
+        SubmitDrawing(quiz);
+        Assert.True(Run(() => !Scene.Get<GameObject>(quiz.draw, "notifyPanel").activeSelf));
+    }
+
+    [Fact]
+    public void WhenTheAnswersCannotBeLookedUpTheOpenAndDrawingQuestionsStillGoOn()
+    {
+        QuizScene quiz = OpenThenDrawing(out Child child);
+        FirebaseFirestore.DenyForTests("StudentAnswers/" + quiz.controller.StudentAnswerId + "/Answers");
+        var errors = new List<string>();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+        quiz.Submit(quiz.open);
+        Assert.Equal("Wait", quiz.Verdict());
+        SubmitDrawing(quiz);
+        Run(() => false, 1f);
+        Assert.Empty(errors);
+    }
+
     [Fact]
     public void J24_PuzzleIsRightOnceAssembledAndLeavesNothingToTheNextQuestion()
     {
