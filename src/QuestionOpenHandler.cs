@@ -301,17 +301,25 @@ public class QuestionOpenHandler : AQuestionHandler
         float[] data = new float[(int)(samplesPerSec * durationOfClip)];
 
         oldClip.GetData(data, 0);
-        audioSource.clip = AudioClip.Create("RecordedSound", (int)(durationOfClip * samplesPerSec), 1, 44100, false);
+        int frequency = Mathf.RoundToInt(samplesPerSec);
+        audioSource.clip = AudioClip.Create("RecordedSound", (int)(durationOfClip * samplesPerSec), 1, frequency, false);
         audioSource.clip.SetData(data, 0);
 
         float[] samplesData = new float[audioSource.clip.samples * audioSource.clip.channels];
         audioSource.clip.GetData(samplesData, 0);
 
-        byte[] bytesData = new byte[samplesData.Length * 4];
-
-        Buffer.BlockCopy(samplesData, 0, bytesData, 0, bytesData.Length);
-        filesToSend[0] = bytesData;
-        types[0] = "audio/mpeg";
+        // The recording is sent as a mono 16-bit PCM WAV file: RIFF header, "fmt " chunk, "data" chunk.
+        MemoryStream bytesData = new MemoryStream();
+        BinaryWriter writer = new BinaryWriter(bytesData);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF")); writer.Write(36 + samplesData.Length * 2); writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+        writer.Write(16); writer.Write((short)1); writer.Write((short)1); writer.Write(frequency); writer.Write(frequency * 2); writer.Write((short)2); writer.Write((short)16);
+        writer.Write(System.Text.Encoding.ASCII.GetBytes("data")); writer.Write(samplesData.Length * 2);
+        foreach (float sample in samplesData)
+        {
+            writer.Write((short)(Mathf.Clamp(sample, -1f, 1f) * short.MaxValue));
+        }
+        filesToSend[0] = bytesData.ToArray();
+        types[0] = "audio/wav";
 
         audioPreview.GetComponent<SoundBar>().ResetScrollbar();
         audioPreview.GetComponent<SoundBar>().Play();

@@ -90,6 +90,8 @@ public class QuestionTests
             quiz.open.DoRecordButtonClick();
             Run(() => false, 3f);
             quiz.open.DoStopButtonClick();
+            AudioClip clip = Scene.Get<AudioSource>(quiz.open, "audioSource").clip;
+            Assert.Equal(48000f, clip.samples / clip.length);
             quiz.open.AddPhotoMedia();
             Assert.True(Run(() => Scene.Get<GameObject>(quiz.open, "saveImageToGallery").activeSelf));
             quiz.open.SaveImageToGallery();
@@ -119,6 +121,8 @@ public class QuestionTests
             Assert.True(Stored("Audio/" + audio["id"] + "/audio"));
             Assert.True(Stored("Images/" + media[0]["id"] + "/image"));
             string storage = Path.Combine(Scene.DataPath, "firebase-storage");
+            byte[] wav = File.ReadAllBytes(Path.Combine(storage, "Audio", (string)audio["id"], "audio"));
+            Assert.Equal(("audio/wav", "RIFF", 48000, clip.samples * 2), (audio["type"], System.Text.Encoding.ASCII.GetString(wav, 0, 4), BitConverter.ToInt32(wav, 24), BitConverter.ToInt32(wav, 40)));
             Assert.Equal("devoir.pdf", File.ReadAllText(Path.Combine(storage, "PDF", (string)pdf["id"], "pdf")));
             Assert.Equal("film.mp4", File.ReadAllText(Path.Combine(storage, "Videos", (string)media[1]["id"], "video")));
             Assert.Equal(120, child.Money);
