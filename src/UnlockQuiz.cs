@@ -59,6 +59,7 @@ public class UnlockQuiz : MonoBehaviour
         imageQuiz.sprite = img_quiz.sprite;
         notImageQuiz.sprite = img_quiz.sprite;
 
+        notEnoughMoneyPanel.SetActive(false);
         unlockPanel.SetActive(true);
         gameObject.SetActive(true);
     }

@@ -342,6 +342,12 @@ public class BrowseTests
         Assert.Equal(250, Session.player.Money);
         Assert.Equal(new[] { "g1" }, Session.player.infoPlayer.unlockedQuizs);
         Assert.True(Scene.Get<Button>(quizs[1], "lockQuiz").gameObject.activeSelf);
+
+        s.Unlock.gameObject.SetActive(false);
+        Session.player.Money = 500;
+        quizs[1].TryUnlockQuiz();
+        Assert.True(unlockPanel.activeInHierarchy);
+        Assert.False(Scene.Get<GameObject>(s.Unlock, "notEnoughMoneyPanel").activeSelf);
     }
 
     [Fact]
