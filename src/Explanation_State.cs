@@ -197,7 +197,7 @@ public class Explanation_State : State {
 		if (mediaButtons.Count == 1) {
 			mediaButtons [0].GetComponent<Button> ().Click ();
 			AdaptFeedbackTextWhenAlone (0f, 200f);
-		} else if (mediaButtons.Count == 2) {
+		} else if (mediaButtons.Count >= 2) {
 			// Clicking the first, then the second, runs the text layout while the text is shown
 			// and then leaves the second media selected.
 			mediaButtons [0].GetComponent<Button> ().Click ();
