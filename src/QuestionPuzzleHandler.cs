@@ -154,14 +154,15 @@ public class QuestionPuzzleHandler : AQuestionHandler
 
         DisplayQuestion_Base(currentQuestion);
 
+        Image image = questionDisplayText.transform.parent.GetComponent<Image>();
+        // Kept so Submit can put the panel's original sprite back.
+        baseSprite = image.sprite;
+
         // The answer image replaces the question panel's picture only when the question has no
         // images, audio or video of its own.
         if (currentQuestion.questionImgs.Length != 0 || currentQuestion.questionAudio != null || currentQuestion.questionVideos.Length != 0)
             return;
 
-        Image image = questionDisplayText.transform.parent.GetComponent<Image>();
-        // Kept so Submit can put the panel's original sprite back.
-        baseSprite = image.sprite;
         image.sprite = null;
         StartCoroutine(LoadTextureFromWeb(currentQuestion.answer.answerImg));
         questionDisplayText.enabled = false;
@@ -169,10 +170,10 @@ public class QuestionPuzzleHandler : AQuestionHandler
 
     private IEnumerator LoadTextureFromWeb(string uri)
     {
-        UnityWebRequest www = UnityWebRequestTexture.GetTexture(uri);
+        using UnityWebRequest www = UnityWebRequestTexture.GetTexture(uri);
         yield return www.SendWebRequest();
 
-        if(www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError)
+        if(www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError || www.result == UnityWebRequest.Result.DataProcessingError)
         {
             Debug.LogWarning("Probably this is wrong external source: " + uri);
             Debug.Log("DON'T FORGET: the path should starts from 'http://'(for online image) or from 'file://'(for local)");
