@@ -305,6 +305,7 @@ public class QuestionDrawHandler : AQuestionHandler
         // file already in storage.
         yield return StartCoroutine(SendMedia());
 
+        yield return new WaitUntil(() => ServiceLocator.GetService<QuizController>().StudentAnswerId != null);
         DocumentReference answerReference = FirebaseSetup.db.Collection("StudentAnswers").Document(ServiceLocator.GetService<QuizController>().StudentAnswerId);
         Dictionary<string, object> studentAnswer = new Dictionary<string, object> { { "questionId", currentQuestion.id_question }, { "createdAt", System.DateTime.Now } };
         // Only answers awaiting the teacher carry toCorrect, the points value and lastCheck.

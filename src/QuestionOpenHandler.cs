@@ -548,6 +548,7 @@ public class QuestionOpenHandler : AQuestionHandler
     public IEnumerator SubmitAnswer()
     {
         yield return StartCoroutine(SendMedias());
+        yield return new WaitUntil(() => ServiceLocator.GetService<QuizController>().StudentAnswerId != null);
         DocumentReference answerReference = FirebaseSetup.db.Collection("StudentAnswers").Document(ServiceLocator.GetService<QuizController>().StudentAnswerId);
 
         Dictionary<string, object> studentAnswer = new Dictionary<string, object>

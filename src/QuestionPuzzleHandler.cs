@@ -299,6 +299,7 @@ public class QuestionPuzzleHandler : AQuestionHandler
 
     IEnumerator SubmitAnswer()
     {
+        yield return new WaitUntil(() => ServiceLocator.GetService<QuizController>().StudentAnswerId != null);
         // One document per student answer session; each question's result goes into its Answers
         // subcollection.
         DocumentReference answerReference = FirebaseSetup.db.Collection("StudentAnswers").Document(ServiceLocator.GetService<QuizController>().StudentAnswerId);

@@ -92,6 +92,7 @@ public class QuizController : MonoBehaviour {
 
     public void StartRound() {
         Debug.Log("-------------- start");
+        StudentAnswerId = null;
         StartCoroutine(InitStudentAnswer());
         result = 0;
         winnedMoney = 0;
@@ -137,7 +138,7 @@ public class QuizController : MonoBehaviour {
             YieldTask InsertYieldTask = new YieldTask(InsertTask);
             yield return InsertYieldTask;
 
-            if (InsertTask.IsCompleted) {
+            if (InsertTask.IsCompletedSuccessfully) {
                 StudentAnswerId = InsertTask.Result.Id;
 
             }
@@ -192,6 +193,8 @@ public class QuizController : MonoBehaviour {
 
     private IEnumerator UpdateAnswerPoint() {
 
+        // InitStudentAnswer may still be looking up or creating this quiz's record.
+        yield return new WaitUntil(() => StudentAnswerId != null);
         var TempDocRef = CalleRo.Firebase.FirebaseSetup.db.Collection("StudentAnswers").Document(StudentAnswerId);
 
         // MergeAll overwrites only the "point" field and keeps gameId and studentId. The value
