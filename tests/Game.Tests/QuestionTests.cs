@@ -90,6 +90,8 @@ public class QuestionTests
             quiz.open.DoRecordButtonClick();
             Run(() => false, 3f);
             quiz.open.DoStopButtonClick();
+            AudioClip clip = Scene.Get<AudioSource>(quiz.open, "audioSource").clip;
+            Assert.Equal(48000f, clip.samples / clip.length);
             quiz.open.AddPhotoMedia();
             Assert.True(Run(() => Scene.Get<GameObject>(quiz.open, "saveImageToGallery").activeSelf));
             quiz.open.SaveImageToGallery();
@@ -119,6 +121,8 @@ public class QuestionTests
             Assert.True(Stored("Audio/" + audio["id"] + "/audio"));
             Assert.True(Stored("Images/" + media[0]["id"] + "/image"));
             string storage = Path.Combine(Scene.DataPath, "firebase-storage");
+            byte[] wav = File.ReadAllBytes(Path.Combine(storage, "Audio", (string)audio["id"], "audio"));
+            Assert.Equal(("audio/wav", "RIFF", 48000, clip.samples * 2), (audio["type"], System.Text.Encoding.ASCII.GetString(wav, 0, 4), BitConverter.ToInt32(wav, 24), BitConverter.ToInt32(wav, 40)));
             Assert.Equal("devoir.pdf", File.ReadAllText(Path.Combine(storage, "PDF", (string)pdf["id"], "pdf")));
             Assert.Equal("film.mp4", File.ReadAllText(Path.Combine(storage, "Videos", (string)media[1]["id"], "video")));
             Assert.Equal(120, child.Money);
@@ -153,6 +157,60 @@ public class QuestionTests
         var drawing = new Texture2D(2, 2);
         Assert.True(drawing.LoadImage(File.ReadAllBytes(url)));
         Assert.Equal(1024, drawing.width);
+    }
+
+    // A teacher-corrected open question with a recording, then a drawing question whose feedback the teacher wrote.
+    private static QuizScene OpenThenDrawing(out Child child)
+    {
+        var quiz = new QuizScene();
+        child = quiz.SignInChild();
+        SeedImage("model");
+        var drawing = Question("drawing", "Dessine un chien", 4, 60, Answer("", true, media: "model"));
+        ((Dictionary<string, object>)((List<object>)drawing["feedbacks"])[0])["answer"] = "Ton professeur regardera";
+        SeedQuiz("g1", new[] { Question("open", "Raconte", 5, 60, Answer("", true)), drawing });
+        quiz.Play("g1");
+        Scene.Get<Button>(quiz.open, "showAnswerButton").onClick.Invoke();
+        Assert.True(Run(() => quiz.Current == quiz.input));
+        quiz.open.DoRecordButtonClick();
+        Run(() => false, 1f);
+        quiz.open.DoStopButtonClick();
+        return quiz;
+    }
+
+    private static void SubmitDrawing(QuizScene quiz)
+    {
+        quiz.Next();
+        Assert.True(Run(() => quiz.Current == quiz.question));
+        Scene.Get<Button>(quiz.draw, "showAnswerButton").onClick.Invoke();
+        Assert.True(Run(() => quiz.Current == quiz.input && quiz.draw.imageDownloaded.sprite != null));
+        quiz.Submit(quiz.draw);
+        Assert.Equal("Wait", quiz.Verdict());
+    }
+
+    [Fact]
+    public void AFailedUploadIsLeftOutOfTheAnswerAndTheDrawingWaitsForItsTeacherWithTheUploadPanelClosed()
+    {
+        QuizScene quiz = OpenThenDrawing(out Child child);
+        FirebaseStorage.FailUploadsForTests();
+        quiz.Submit(quiz.open);
+        Assert.Equal("Wait", quiz.Verdict());
+        Assert.False(AnswerDoc(child, "q1").ContainsKey("audioFile"));
+        SubmitDrawing(quiz);
+        Assert.True(Run(() => !Scene.Get<GameObject>(quiz.draw, "notifyPanel").activeSelf));
+    }
+
+    [Fact]
+    public void WhenTheAnswersCannotBeLookedUpTheOpenAndDrawingQuestionsStillGoOn()
+    {
+        QuizScene quiz = OpenThenDrawing(out Child child);
+        FirebaseFirestore.DenyForTests("StudentAnswers/" + quiz.controller.StudentAnswerId + "/Answers");
+        var errors = new List<string>();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Exception) errors.Add(text); };
+        quiz.Submit(quiz.open);
+        Assert.Equal("Wait", quiz.Verdict());
+        SubmitDrawing(quiz);
+        Run(() => false, 1f);
+        Assert.Empty(errors);
     }
 
     [Fact]
@@ -197,13 +255,14 @@ public class QuestionTests
             + $"'questionVideos':[],'feedbacks':[{{'feedbackText':'Bravo'}},{{'feedbackText':'Non'}}],'answers':[{{'responses':[{Word("chat", true, "A1")},"
             + $"{Word("est", false, "A2")},{Word("noir", true, "A3")}],'intrus':[]}},{{'responses':[],'intrus':[{Word("vert", false, "")}]}}]}}";
         quiz.qgm.jsontest = ("{'id_quiz':'json1','name_quiz':'Mots','description':'','loadedData':{'allRoundData':[{'name':'Mots','images':[],'videos':[],"
-            + $"'questions':[{holes},{holes}]}}]}}}}").Replace('\'', '"');
+            + $"'questions':[{holes},{holes.Replace("vert", "file:///vert.png")}]}}]}}}}").Replace('\'', '"');
         quiz.qgm.SelectQuiz();
         quiz.StartRound();
 
+        bool Shown(AnswerTWH a, string part) => Scene.Get<Component>(a, part).gameObject.activeSelf;
         void Drop(string text, string cell)
         {
-            var w = quiz.bar.GetComponentsInChildren<AnswerTWH>().Single(a => quiz.Text(a, "answerText") == text).GetComponent<DragHandeler>();
+            var w = quiz.bar.GetComponentsInChildren<AnswerTWH>().Single(a => Shown(a, "answerText") && quiz.Text(a, "answerText") == text).GetComponent<DragHandeler>();
             w.OnBeginDrag(null);
             quiz.slots.Find(cell).GetComponent<Slot>().OnDrop(null);
             w.OnEndDrag(null);
@@ -213,6 +272,7 @@ public class QuestionTests
             Assert.True(Run(() => quiz.Current == quiz.input));
             Assert.Equal(3, quiz.bar.GetComponentsInChildren<AnswerTWH>().Length);
             Assert.Equal("est", quiz.Text(quiz.slots.Find("A2").GetComponentInChildren<AnswerTWH>(), "answerText"));
+            Assert.DoesNotContain(quiz.bar.GetComponentsInChildren<AnswerTWH>(), w => Shown(w, "answerImg") && Shown(w, "answerText"));
             Drop(first, "A1");
             Drop(second, "A3");
             quiz.Submit(quiz.twh);
