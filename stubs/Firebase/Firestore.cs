@@ -46,29 +46,23 @@ namespace Firebase.Firestore
             return path;
         }
 
-        /// <summary>Runs f on the documents of a collection (created empty when absent) under the store's lock.</summary>
-        internal T With<T>(string collection, Func<SortedDictionary<string, Dictionary<string, object>>, T> f)
+        /// <summary>Runs f on the documents of a collection (created empty when absent) under the store's lock, in a task
+        /// that fails when f throws or a test has denied the collection.</summary>
+        internal Task<T> Call<T>(string collection, Func<SortedDictionary<string, Dictionary<string, object>>, T> f)
         {
             lock (collections)
             {
-                if (!collections.TryGetValue(collection, out var docs))
-                    collections[collection] = docs = new SortedDictionary<string, Dictionary<string, object>>(StringComparer.Ordinal);
-                return f(docs);
-            }
-        }
-
-        /// <summary>Runs f as With does, in a task that fails when f throws or a test has denied the collection.</summary>
-        internal Task<T> Call<T>(string collection, Func<SortedDictionary<string, Dictionary<string, object>>, T> f)
-        {
-            try
-            {
-                lock (collections)
+                try
+                {
                     if (denied.Contains(collection)) throw new Exception("PERMISSION_DENIED: Missing or insufficient permissions.");
-                return Task.FromResult(With(collection, f));
-            }
-            catch (Exception e)
-            {
-                return Task.FromException<T>(e);
+                    if (!collections.TryGetValue(collection, out var docs))
+                        collections[collection] = docs = new SortedDictionary<string, Dictionary<string, object>>(StringComparer.Ordinal);
+                    return Task.FromResult(f(docs));
+                }
+                catch (Exception e)
+                {
+                    return Task.FromException<T>(e);
+                }
             }
         }
 
